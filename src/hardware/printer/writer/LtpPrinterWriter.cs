@@ -1,0 +1,74 @@
+using weltator.global;
+using weltator.util;
+using System.Threading;
+using System;
+
+namespace weltator.hardware.printer.writer
+{
+    
+    public class LtpPrinterWriter : PrinterWriter
+    {
+        private string port;
+        public LtpPrinterWriter(string port)
+        {
+            this.port = port;
+        }
+        /// <summary>
+        /// The text is encoded with the ticket encoding before it is sent.
+        /// </summary>
+        public bool Write(string formatText)
+        {
+            return Write(Global.TICKET_ENCODING.GetBytes(formatText));
+        }
+
+        /// <summary>
+        /// Returns true only after a successful write. Every failure is thrown instead of being
+        /// returned as false.
+        /// </summary>
+        public bool Write(byte[] bytes)
+        {
+            var lTPControls = new LPTControls(port);
+            try
+            {
+                if (lTPControls.Open())
+                {
+                    var num = 0;
+                    var flag = lTPControls.Write(bytes);
+                    // After the first failed write there are up to 4 more attempts, each on a
+                    // fresh port object, with 100 ms between failures.
+                    while (!flag && num <= 3)
+                    {
+                        lTPControls = new LPTControls(port);
+                        lTPControls.Open();
+                        flag = lTPControls.Write(bytes);
+                        lTPControls.Close();
+                        if (!flag) Thread.Sleep(100);
+
+                        num++;
+                    }
+
+                    if (!flag) throw new Exception(" 打印失败，端口：" + port);
+                }
+                else
+                {
+                    throw new Exception(" 开启端口失败：" + port);
+                }
+            }
+            finally
+            {
+                try
+                {
+                    // Closes whichever port object was used last. Errors while closing are only
+                    // logged, so they never hide the outcome of the write.
+                    lTPControls.Close();
+                }
+                catch (Exception e)
+                {
+                    LogHelper.Error(e, "LtpCloseExp");
+                }
+            }
+
+            return true;
+        }
+    }
+}

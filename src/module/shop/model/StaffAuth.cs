@@ -1,0 +1,8 @@
+namespace weltator.module.shop.model
+{
+    public class StaffAuth
+    {
+        public string name { get;set;} = "";
+        public string value { get; set; } = "否"; //是或否 
+    } 
+}
