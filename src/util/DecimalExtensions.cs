@@ -18,6 +18,16 @@ namespace weltator.util
             return DecimalUtils.Trim(value, scale);
         }
 
+        public static float Trim(this double value, int scale = 2)
+        {
+            return DecimalUtils.Trim(value, scale);
+        }
+
+        public static string Trim2Str(this float value, int scale = 2)
+        {
+            return DecimalUtils.Trim2Str(value, scale);
+        }
+
         public static string Format(this float value)
         {
             return DecimalUtils.Format(value);

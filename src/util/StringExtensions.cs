@@ -39,6 +39,11 @@ namespace weltator.util
             // Null gives 0; other text is parsed by DecimalUtils.
             return str == null ? 0 : DecimalUtils.Parse(str);
         }
+        public static float Trim(this string value, int decimals) => DecimalUtils.Trim(value, decimals);
+        public static float Parse(this string value) => DecimalUtils.Parse(value);
+        public static int ParseInt(this string value) => DecimalUtils.ParseInt(value);
+        public static bool IsPayAuthCode(this string code) => Utils.IsPayAuthCode(code);
+
         public static byte[] GetBytes(this String self, Encoding encoding = null)
         {
             if (encoding == null)

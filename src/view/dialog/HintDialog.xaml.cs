@@ -1,5 +1,4 @@
 using HandyControl.Controls;
-using HandyControl.Tools;
 using System.Windows;
 using System.Windows.Input;
 

@@ -1,5 +1,4 @@
 using HandyControl.Controls;
-using HandyControl.Tools;
 using weltator.dorvovik;
 using weltator.hardware.scangun;
 using weltator.module.hotkey;

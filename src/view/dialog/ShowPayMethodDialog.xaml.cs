@@ -1,5 +1,4 @@
 using HandyControl.Controls;
-using HandyControl.Tools;
 using weltator.module.member.model;
 using weltator.module.order;
 using weltator.module.order.model;

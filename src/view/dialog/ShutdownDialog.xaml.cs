@@ -1,5 +1,4 @@
 using HandyControl.Controls;
-using HandyControl.Tools;
 using weltator.module.runnable;
 using weltator.util;
 using System.Windows;

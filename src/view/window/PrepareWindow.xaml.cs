@@ -1,4 +1,3 @@
-using weltator.module.cart.check;
 using weltator.module.hotkey;
 using weltator.module.product;
 using weltator.util;

@@ -1,4 +1,3 @@
-using weltator.entity;
 using weltator.module.setting;
 
 namespace weltator.hardware.printer.model

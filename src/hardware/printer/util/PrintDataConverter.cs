@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Speech.Synthesis;
 using weltator.@global;
-using weltator.barcode;
 using weltator.hardware.printer.core;
 using weltator.hardware.printer.model;
 using weltator.hardware.printer.util;

@@ -1,4 +1,3 @@
-using weltator.module.marketing.model;
 using weltator.util;
 
 namespace weltator.module.database.dbhelper

@@ -1,4 +1,3 @@
-using weltator.module.marketing.model;
 using weltator.module.order.model;
 using weltator.util;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Linq;
 using weltator.dorvovik;
 using weltator.@global;
 using weltator.hardware.printer;
-using weltator.hardware.printer.format;
 using weltator.hardware.printer.model;
 using weltator.module.coupon;
 using weltator.module.database.dbhelper;

@@ -1,4 +1,3 @@
-using HandyControl.Tools;
 using weltator.util;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

@@ -1,0 +1,11 @@
+using weltator.net.result;
+
+namespace weltator.net.resultt
+{
+    /// <summary>
+    /// The reply to a member wallet payment, sent to the same endpoint as a code payment.
+    /// </summary>
+    public class VipPayResult : MicroPayResult
+    {
+    }
+}
