@@ -194,7 +194,7 @@ namespace weltator.module.shop
         {
             // The key includes the date, so numbering restarts at 1 each day.
             string date = DateTime.Now.ToString("yyyy-MM-dd");
-            string deviceId = LocalData.Get("HANGUP_NO", "");
+            string deviceId = Config.Get("SHOP_ID");
             string key = date + deviceId;
             string cur_hangup_no = Config.Get(key, "", "auto_shopping");
             if (!string.IsNullOrEmpty(cur_hangup_no))
@@ -205,13 +205,12 @@ namespace weltator.module.shop
                 return 1;
         }
         /// <summary>
-        /// Same scheme as createHangUpNo, keyed by "SERIAL_NO", the date and the stored SHOP_ID
-        /// value.
+        /// Same scheme as createHangUpNo, keyed by "SERIAL_NO", the date and the shop id.
         /// </summary>
         public int createSerialNo()
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd");
-            string deviceId = LocalData.Get("SHOP_ID", "");
+            string deviceId = Config.Get("SHOP_ID");
             string key = date + deviceId;
             string cur_hangup_no = Config.Get("SERIAL_NO" + key, "", "auto_shopping");
             if (!string.IsNullOrEmpty(cur_hangup_no))

@@ -90,6 +90,7 @@ namespace weltator.module.runnable.task
                     map.Put("data", JsonUtils.toJson(opLogModels));
                     var result = HttpRequester.PostSync<LorsaliaResult<Dictionary<string, string>>>(
                         ApiClient.COMMIT_DETAIL_OP_LOG, map, 10);
+                    this.CheckResult(result);
                     if (!isToday)
                     {
                         map.Put("suc_count", offset + "");

@@ -68,7 +68,7 @@ namespace weltator.module.runnable.task
                 else if (!promotionPlanListResult.IsSucceed())
                 {
                     succeed = false;
-                    hint = promotionPlanListResult.errmsg;
+                    hint += promotionPlanListResult.errmsg;
                 }
                 else
                 {
