@@ -7,7 +7,11 @@ namespace weltator.net
     /// </summary>
     public static class ApiClient
     {
-        public static readonly string HOST = ConfigurationManager.AppSettings["ServerUrl"] ?? "http://127.0.0.1:8090/";
+        /// <summary>
+        /// Read from the program's own config file, whichever process has loaded it.
+        /// </summary>
+        public static readonly string HOST = ConfigurationManager.OpenExeConfiguration(typeof(ApiClient).Assembly.Location)
+            .AppSettings.Settings["ServerUrl"].Value;
 
         public static readonly string CHECK_ALREADY_LOGIN = HOST + "api/check_already_login";
         public static readonly string COMMIT_DETAIL_OP_LOG = HOST + "api/commit_detail_op_log";
