@@ -82,7 +82,7 @@ namespace weltator.module.order
         {
 
          
-            AddPro(pro);
+            AddPro(pro, insertIndex: index);
         }
 
         private void addPro(IList<OrderPro> pros)
@@ -202,8 +202,10 @@ namespace weltator.module.order
                     {
                         oPro.addNum(pro.Num);
                         // i-- makes sure the item that shifts into slot i is checked next. Merged
-                        // items are removed from the caller's list.
+                        // items are removed from the caller's list; each merges into the first
+                        // equal line only.
                         pros.RemoveAt(i--);
+                        break;
                     }
                 }
                 if (pros.Count != 0)
@@ -236,7 +238,7 @@ namespace weltator.module.order
                 if (ReferenceEquals(orderPro,pro))
                 {
 
-                    pros.Remove(orderPro);
+                    pros.RemoveAll(p => ReferenceEquals(p, pro));
 
                     Reporter.Get().DelOrderPro(pro);
                     OrderEventBus.Get().NotifyForDelPro(pro);

@@ -298,7 +298,7 @@ namespace weltator.module.order.model
                         pro_discount += pro.getDiscountedPrice();
 
                         // 计算特价优惠的好友会员价金额
-                        if (pro.isFriendPro && pro.DiscountFrom.Equals("特价促销"))
+                        if (pro.isFriendPrice && pro.DiscountFrom.Equals("特价促销"))
                         {
                             pro_friend_discount_price += pro.getDiscountedPrice();
                         }
@@ -606,8 +606,8 @@ namespace weltator.module.order.model
                                 OrderPro newPro = pMax.Copy();
                                 newPro.Num = pMax.Num - num;
                                 pMax.Num = num;
-                                OrderManager.Get().addPro(newPro);
                                 CancelBonus(newPro);
+                                pro_list.Insert(pro_list.IndexOf(pMax) + 1, newPro);
                                 lessPro.Remove(pMax);
                             }
                             else

@@ -75,7 +75,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				}
 				if(!counterPrice.ContainsKey(key))
 				{
-					counterPrice.Put(key, (float)DecimalUtils.Trim((double)resultPro.price, 2), KeyAlreadyExistAction.REPLACE);
+					counterPrice.Put(key, DecimalUtils.Trim(resultPro.price, 2), KeyAlreadyExistAction.REPLACE);
 				}
 				counter.Put(key, counter.Get(key) + number, KeyAlreadyExistAction.REPLACE);
 			}

@@ -83,7 +83,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 			}
 			var folds = getFullFold();
 			folds.Sort (delegate(FullFold o1, FullFold o2) {
-				return o2.getValue() < o1.getValue() ? 1 : 0;
+				return o2.getValue().CompareTo(o1.getValue());
 			});
 			var promotionId = getPromotionId ();
 			foreach(var fold in folds) {
