@@ -65,7 +65,7 @@ namespace weltator.module.order
                 hangup_no = order.getHangUpNoStr()
             };
             // createHangUpNo leaves storing the day's counter to its caller.
-            Config.Set(DateTime.Now.ToString("yyyy-MM-dd") + LocalData.Get("HANGUP_NO", ""), order.getSerialNoInt().ToString());
+            Config.Set(DateTime.Now.ToString("yyyy-MM-dd") + Config.Get("SHOP_ID"), order.getSerialNoInt().ToString());
             hangupOrder.swap(order);
             mOrders.Put(hangupOrder.hang_up_id, hangupOrder);
             Save();
