@@ -20,7 +20,7 @@ namespace weltator.util
         public static extern short VkKeyScan(char ch);
 
         [DllImport("user32.dll")]
-        public static extern uint MapVirtualKey(uint uCode, uint uMapType);
+        public static extern uint MapVirtualKey(int uCode, uint uMapType);
 
         [StructLayout(LayoutKind.Sequential)]
         public struct INPUT
