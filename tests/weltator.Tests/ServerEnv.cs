@@ -1,9 +1,13 @@
+using System;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using weltator.module.database.dbhelper;
 using weltator.module.runnable.task;
 using weltator.net;
 using weltator.server;
+using weltator.util;
 using Xunit;
 
 namespace weltator.Tests
@@ -21,9 +25,20 @@ namespace weltator.Tests
         public static Server Start()
         {
             sServer?.Stop();
-            sServer = new Server();
-            sServer.Start(ApiClient.HOST);
-            return sServer;
+            // Test runs in other checkouts use the same port; wait for it to come free.
+            for (var tries = 0; ; tries++)
+            {
+                sServer = new Server();
+                try
+                {
+                    sServer.Start(ApiClient.HOST);
+                    return sServer;
+                }
+                catch (InvalidOperationException) when (tries < 600)
+                {
+                    Thread.Sleep(200);
+                }
+            }
         }
 
         /// <summary>
@@ -39,15 +54,22 @@ namespace weltator.Tests
         }
 
         /// <summary>
-        /// Closes the shop's database and deletes its file, so the next login starts empty.
+        /// Closes the shop's database and deletes its file, so the next login starts empty. Each
+        /// BaseDbHelper&lt;T&gt; (one per entity type of the DAOs DaoManager hands out) keeps its own connection cache.
         /// </summary>
         public static void DropShopStore(string shopId)
         {
             DaoManager.SetEmpty();
-            foreach (var key in BaseDbHelper<object>.Connections.Keys.Where(k => k.Contains("/" + shopId + "_")).ToList())
+            var helpers = typeof(DaoManager).GetMethods().Select(m => m.ReturnType.BaseType)
+                .Where(t => t != null && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(BaseDbHelper<>)).Distinct();
+            foreach (var helper in helpers)
             {
-                BaseDbHelper<object>.Connections[key].Close();
-                BaseDbHelper<object>.Connections.Remove(key);
+                var connections = (Map<string, SQLiteConnection>)helper.GetField("Connections").GetValue(null);
+                foreach (var key in connections.Keys.Where(k => k.Contains("/" + shopId + "_")).ToList())
+                {
+                    connections[key].Close();
+                    connections.Remove(key);
+                }
             }
             var file = Path.Combine(BaseDbHelper<object>.DB_DIR, shopId + "_" + BaseDbHelper<object>.DB_NAME);
             if (File.Exists(file)) File.Delete(file);
