@@ -10,7 +10,7 @@ namespace weltator.net.Result
     {
         public class Result
         {
-            public System.Windows.Documents.List template_list;
+            public List<object> template_list;
 
             public List<PromotionActivity> activity { get; set; }
         }
