@@ -70,6 +70,8 @@ namespace weltator.server
         public int ProductVersion = 1;
         public string ProductUpdateTime = Now();
         public int PromotionVersion = 1;
+        /// <summary>The most rows a list page holds, whatever _page_size asks (0 = no limit).</summary>
+        public int MaxPageSize;
         /// <summary>proid -> the product version that last changed it.</summary>
         public readonly Dictionary<string, int> ProductVersions = new Dictionary<string, int>();
         /// <summary>{ver, proid, bar_code} per change; bar_code is the one before the change, proid "-100" = multi bar codes.</summary>
@@ -452,11 +454,12 @@ namespace weltator.server
             return o;
         }
 
-        private static JObject Page(Dictionary<string, string> form, IEnumerable<JObject> items, int defaultSize)
+        private JObject Page(Dictionary<string, string> form, IEnumerable<JObject> items, int defaultSize)
         {
             var all = items.ToList();
             var size = (int)Num(F(form, "_page_size"));
             if (size <= 0) size = defaultSize;
+            if (MaxPageSize > 0) size = Math.Min(size, MaxPageSize);
             var page = Math.Max(1, (int)Num(F(form, "_page")));
             var lastPage = Math.Max(1, (all.Count + size - 1) / size);
             return Ok(new JObject
