@@ -13,14 +13,14 @@ namespace weltator.module.database.dbhelper
         /// <summary>
         /// The base constructor runs first and creates the table, so this cleanup always finds it.
         /// Every construction deletes rows dated on or before the day 31 days back, compared as
-        /// text against ToShortDateString.
+        /// yyyy-MM-dd text.
         /// </summary>
         public OpDetailLogDao()
         {
             //清除31天前的数据
             var day = DateTime.Now;
             day = day.AddDays(-31);
-            string dayStr = day.ToShortDateString();
+            string dayStr = day.ToString("yyyy-MM-dd");
             Delete("date <= '" + dayStr+"'");
         }
         public override void CreateTableIfNoExists()

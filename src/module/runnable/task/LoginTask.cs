@@ -80,9 +80,9 @@ namespace weltator.module.runnable.task {
             LogHelper.OpRecord("员工登录："+_staffNo);
 
             WebSocketManager.Get().Open();
-            Reporter.Get().Put("登录成功");
             LoadingHint?.Invoke("正在加载店铺配置，请稍后...");
             InitShopSetConfig();
+            Reporter.Get().Put("登录成功");
             return RESULT_OK;
         }
         private void InitShopSetConfig()
