@@ -74,5 +74,19 @@ namespace weltator.Tests
             var file = Path.Combine(BaseDbHelper<object>.DB_DIR, shopId + "_" + BaseDbHelper<object>.DB_NAME);
             if (File.Exists(file)) File.Delete(file);
         }
+
+        /// <summary>
+        /// Waits up to ten seconds for what runs in the background (ExecAsync tasks, timers, the
+        /// websocket) to show; false if it never does.
+        /// </summary>
+        public static bool WaitFor(Func<bool> done)
+        {
+            for (var i = 0; i < 100; i++)
+            {
+                if (done()) return true;
+                Thread.Sleep(100);
+            }
+            return done();
+        }
     }
 }

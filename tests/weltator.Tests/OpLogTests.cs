@@ -1,0 +1,75 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using weltator.module.database.dbhelper;
+using weltator.module.runnable.task;
+using weltator.module.shop;
+using weltator.module.shop.model;
+using weltator.util;
+using Xunit;
+
+namespace weltator.Tests
+{
+    public class OpLogTests
+    {
+        [Fact]
+        public void TheReporterTimerUploadsTheOperationLog()
+        {
+            var server = ServerEnv.Login();
+            var interval = typeof(Reporter).GetField("sIntervalUpload", BindingFlags.NonPublic | BindingFlags.Static);
+            var initTimer = typeof(Reporter).GetMethod("InitTimer", BindingFlags.NonPublic | BindingFlags.Instance);
+            var normal = interval.GetValue(null);
+            try
+            {
+                // The timer's own path, ticking every 200 ms instead of every two minutes.
+                interval.SetValue(null, 200);
+                initTimer.Invoke(Reporter.Get(), null);
+                Assert.True(ServerEnv.WaitFor(() =>
+                {
+                    lock (server.Lock) return server.OpLogs.Any(l => (string)l["operate_type"] == Reporter.TYPE_LOGIN && (string)l["staff_no"] == "001");
+                }));
+                Assert.True(ServerEnv.WaitFor(() => DaoManager.Get().OpLogDao().Query().Count == 0));
+            }
+            finally
+            {
+                interval.SetValue(null, normal);
+                initTimer.Invoke(Reporter.Get(), null);
+            }
+        }
+
+        [Fact]
+        public void AServerCommandUploadsAPastDaysDetailLogWithItsProgress()
+        {
+            // The shops' machines run with a Chinese culture, whose short date is yyyy/M/d.
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("zh-CN");
+            try
+            {
+                var server = ServerEnv.Login();
+                var day = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
+                for (var i = 0; i < 3; i++)
+                    DaoManager.Get().OpDetailLogDao().Insert(new OpLogModel("Windows自助购-其他", ShopConfigUtils.get().GetCurStaff(), "操作" + i) { date = day });
+
+                // The next day: the register logs in again, and the server asks for that day's log.
+                Assert.True(new LoginTask("1001", "001", "123456").Exec().IsSucceed);
+                Assert.True(ServerEnv.WaitFor(() => { lock (server.Lock) return server.WsClients.Count == 1; }));
+                server.SendCommitOpLog(day);
+
+                Assert.True(ServerEnv.WaitFor(() => { lock (server.Lock) return server.FetchTasks.Values.Any(t => (string)t["status"] == "3"); }));
+                lock (server.Lock)
+                {
+                    Assert.Equal(3, server.DetailOpLogs.Count(l => (string)l["date"] == day));
+                    Assert.Equal(new[] { "1", "2", "3" }, server.Calls.Where(c => c.Api == "report_fetch_task_progress").Select(c => c.Form["status"]));
+                    var task = server.FetchTasks.Values.Single();
+                    Assert.Equal(new[] { "3", "3" }, new[] { (string)task["total_count"], (string)task["suc_count"] });
+                }
+                Assert.Equal(0, DaoManager.Get().OpDetailLogDao().Count("date = '" + day + "' and sync_flag = 0"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+        }
+    }
+}
