@@ -52,7 +52,8 @@ namespace weltator.Tests
                     DaoManager.Get().OpDetailLogDao().Insert(new OpLogModel("Windows自助购-其他", ShopConfigUtils.get().GetCurStaff(), "操作" + i) { date = day });
 
                 // The next day: the register logs in again, and the server asks for that day's log.
-                Assert.True(new LoginTask("1001", "001", "123456").Exec().IsSucceed);
+                var again = new LoginTask("1001", "001", "123456").Exec();
+                Assert.True(again.IsSucceed, again.ErrMsg);
                 Assert.True(ServerEnv.WaitFor(() => { lock (server.Lock) return server.WsClients.Count == 1; }));
                 server.SendCommitOpLog(day);
 

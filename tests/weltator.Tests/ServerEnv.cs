@@ -54,8 +54,9 @@ namespace weltator.Tests
         }
 
         /// <summary>
-        /// Closes the shop's database and deletes its file, so the next login starts empty. Each
-        /// BaseDbHelper&lt;T&gt; (one per entity type of the DAOs DaoManager hands out) keeps its own connection cache.
+        /// Lets go of the shop's database and deletes its file, so the next login starts empty.
+        /// Each BaseDbHelper&lt;T&gt; (one per entity type of DaoManager's DAOs) caches its own
+        /// connections.
         /// </summary>
         public static void DropShopStore(string shopId)
         {
@@ -65,11 +66,10 @@ namespace weltator.Tests
             foreach (var helper in helpers)
             {
                 var connections = (Map<string, SQLiteConnection>)helper.GetField("Connections").GetValue(null);
+                // Not closed: a task of the last test may still be using it (closing it under that
+                // task crashes SQLite); the next DAO opens the new file.
                 foreach (var key in connections.Keys.Where(k => k.Contains("/" + shopId + "_")).ToList())
-                {
-                    connections[key].Close();
                     connections.Remove(key);
-                }
             }
             var file = Path.Combine(BaseDbHelper<object>.DB_DIR, shopId + "_" + BaseDbHelper<object>.DB_NAME);
             if (File.Exists(file)) File.Delete(file);
