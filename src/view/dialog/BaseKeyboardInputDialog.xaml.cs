@@ -351,7 +351,7 @@ namespace weltator.view.dialog
 
         public void OnClickBackspace()
         {
-            tvInput.Clear();
+            BackSpace();
         }
 
         public void OnClickFunctionButton()
@@ -361,7 +361,7 @@ namespace weltator.view.dialog
 
         public void OnClickConfirm()
         {
-            BackSpace();
+            OnEnter();
         }
 
         protected override void OnActivated(EventArgs e)
