@@ -6,6 +6,8 @@ using weltator.module.order.model;
 using weltator.module.runnable;
 using weltator.module.runnable.pay;
 using weltator.module.runnable.task;
+using weltator.module.runnable.task.result;
+using weltator.dorvovik;
 using weltator.net.resultt;
 using weltator.util;
 using weltator.view.window;
@@ -71,12 +73,12 @@ namespace weltator.view.dialog
             RefreshUi();
         }
 
-        private void CodePay()
+        private void CodePay(bool isFace = false)
         {
 
             // Any earlier scan dialog from this window is closed first, so at most one is open.
             mDialogMicroPay?.Close();
-            mDialogMicroPay = new MicroPayDialog(this);
+            mDialogMicroPay = new MicroPayDialog(this, isFace);
 
             // A coupon result is recorded like an ordinary payment, and null is ignored. Order
             // changes and UI updates run on the UI thread.
@@ -118,7 +120,7 @@ namespace weltator.view.dialog
             // taps member pay again to pay. Closed refreshes the UI even if login is cancelled.
             if (!mOrder.isLogined())
             {
-                BaseKeyboardInputDialog dialogKeyboard = new BaseKeyboardInputDialog(this);
+                BaseKeyboardInputDialog dialogKeyboard = new BaseKeyboardInputDialog(this, 1);
                 dialogKeyboard.SetListener((member) =>
                 {
                     mOrder.loginMember(member);
@@ -178,8 +180,8 @@ namespace weltator.view.dialog
         private void FacePay()
         {
 
-            // Face pay here only closes the selection dialog.
-            Close();
+            // Face pay is the scan dialog in its face mode.
+            CodePay(true);
 
         }
 
