@@ -70,8 +70,19 @@ namespace weltator.view.dialog
                 args.Handled = true;
             });
             DelayClose();
+            if (mIsFacePay)
+            {
+                // The SDK answers off the UI thread.
+                QtUtils.Get().callFacePay(mPrice.Format(), false, (suc, msg, fToken, buyerId) => RunOnUiThread(() => OnFacePayCallback(suc, msg, fToken, buyerId)));
+            }
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            // A scan burst finishing after the dialog closed must not start a payment.
+            mScaGunHelper.Cancel();
+        }
 
 
         /// <summary>
@@ -81,6 +92,7 @@ namespace weltator.view.dialog
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
             base.OnPreviewTextInput(e);
+            mScaGunHelper.Analysis(e);
 
             string str = e.Text;
             mPayCode += str;
@@ -212,7 +224,7 @@ namespace weltator.view.dialog
         {
             mActionSucceed = action;
         }
-        Action<PayMethod> mActionSucceed;
+        internal Action<PayMethod> mActionSucceed;
         private void TaskError(String msg)
         {
             if (isClosed) return;

@@ -12,6 +12,7 @@ namespace weltator.view.dialog
     {
         private string ErrorMessage;
         private bool IsFace;
+        private MicroPayDialog mFailedDialog;
         /// <summary>
         /// Six one-second ticks: the hint counts from 5 to 1, and the dialog closes after about 6
         /// s.
@@ -21,6 +22,7 @@ namespace weltator.view.dialog
         {
             ErrorMessage = error;
             IsFace = isface;
+            mFailedDialog = owner as MicroPayDialog;
             InitializeComponent();
         }
         protected override void InitData()
@@ -62,11 +64,14 @@ namespace weltator.view.dialog
 
         /// <summary>
         /// Every close, whether timed or by button, opens a new modal scan dialog with the same
-        /// face flag and no owner. This call blocks until that dialog closes.
+        /// face flag, and the owner and listeners of the scan dialog that failed, so a paid retry
+        /// reaches the order and closes with the pay dialog. This call blocks until it closes.
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
-            new MicroPayDialog(null, IsFace).ShowDialog();
+            var retry = new MicroPayDialog(mFailedDialog?.Owner, IsFace) { ActionVerifyCoupon = mFailedDialog?.ActionVerifyCoupon };
+            retry.SetListener(mFailedDialog?.mActionSucceed);
+            retry.ShowDialog();
 
 
         }
