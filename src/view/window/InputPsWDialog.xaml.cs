@@ -193,9 +193,9 @@ namespace weltator.view.window
 
         public void OnClickBackspace()
         {
-            // Sends a Back key press rather than editing Text, so it acts on whichever element
-            // holds keyboard focus.
-            Keyboard.Press(Key.Back);
+            // Sends a Back key press and release rather than editing Text, so it acts on whichever
+            // element holds keyboard focus.
+            Keyboard.Type(Key.Back);
         }
 
         public void OnClickFunctionButton()
