@@ -336,10 +336,10 @@ namespace weltator.module.promotion.promotionactivity.handler
                 // Matched units are gathered into one block starting at the first hit. Existing
                 // lines are swapped in and one-unit copies are inserted. adjustHitPosition
                 // advances so the units stay in matching order.
-                if (pros.Contains(pro))
+                if (pros.Any(line => ReferenceEquals(line, pro)))
                 {
 
-                    int originalPos = pros.IndexOf(pro);
+                    int originalPos = pros.FindIndex(line => ReferenceEquals(line, pro));
                     //使用adjustHitPosition 而不是minHitPosition的原因，adjustHitPosition为上一个匹配商品的插入位置
                     //防止循环过程中，同时匹配商品A和商品A规格商品B的搭配插入顺序混乱，会反序插入匹配商品
                     ListUtils.Swap(pros, originalPos, adjustHitPosition++);
