@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
@@ -146,12 +147,12 @@ namespace weltator.module.order.model
             float real = (UseVipPrice() ? getVipPrice() : GetTotalOriginalPrice()) - (IsDiscounted() ? getDiscountedPrice() : 0);
             if (!UseVipPrice())
             {
-                real -= DecimalUtils.Trim(Num * (PromotionDiffPrice > 0 ? PromotionDiffPrice : System.Math.Max(PromotionStagedDiffPrice, 0)), 2);
+                real -= DecimalUtils.Trim(Num * (PromotionDiffPrice > 0 ? PromotionDiffPrice : Math.Max(PromotionStagedDiffPrice, 0)), 2);
                 if (PromotionComboDiffPrice > 0) real -= DecimalUtils.Trim(Num * PromotionComboDiffPrice, 2);
                 if (PromotionSpecialComboDiffPrice > 0) real -= DecimalUtils.Trim(Num * PromotionSpecialComboDiffPrice, 2);
                 if (UseBonus() && trade_price > 0) real -= DecimalUtils.Trim(Num * trade_price, 2);
             }
-            return System.Math.Max(DecimalUtils.Trim(real, 2), 0);
+            return Math.Max(DecimalUtils.Trim(real, 2), 0);
         }
 
         public float GetSingleRealPrice()
