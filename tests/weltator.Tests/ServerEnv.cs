@@ -22,8 +22,19 @@ namespace weltator.Tests
         {
             sServer?.Stop();
             sServer = new Server();
-            sServer.Start(ApiClient.HOST);
-            return sServer;
+            // Another test run on this machine may hold the port for a while.
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    sServer.Start(ApiClient.HOST);
+                    return sServer;
+                }
+                catch (System.InvalidOperationException) when (i < 600)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
         }
 
         /// <summary>
