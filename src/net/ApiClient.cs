@@ -32,6 +32,7 @@ namespace weltator.net
         public static readonly string PRODUCT_VER_QUERY = HOST + "api/product_ver_query";
         public static readonly string QUERY_COUPON = HOST + "api/query_coupon";
         public static readonly string QUERY_COUPON_BY_NO_CPT = HOST + "api/query_coupon_by_no_cpt";
+        public static readonly string QUERY_LATEST_VERSION = HOST + "api/query_latest_version";
         public static readonly string QUERY_MEMBER = HOST + "api/query_member";
         public static readonly string REGISTER_COUPON_V2 = HOST + "api/register_coupon_v2";
         public static readonly string REPORT_FETCH_TASK_PROGRESS = HOST + "api/report_fetch_task_progress";
