@@ -95,7 +95,8 @@ namespace weltator.view.window
         }
 
         /// <summary>
-        /// Covers the whole screen, as the kiosk runs, unless Debug turned that off.
+        /// Covers the whole screen, as the kiosk runs, unless Debug turned that off; topmost also keeps
+        /// it above other windows.
         /// </summary>
         protected void FullScreen(bool topmost)
         {
