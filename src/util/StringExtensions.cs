@@ -31,6 +31,8 @@ namespace weltator.util
             return DecimalUtils.Format(value);
         }
 
+        public static string Format(this string value) => DecimalUtils.Format(value);
+
         public static bool IsEmpty(this string value) => string.IsNullOrEmpty(value);
         public static bool NotEmpty(this string value) => !string.IsNullOrEmpty(value);
 
