@@ -44,7 +44,6 @@ namespace weltator.util
         public static float Trim(this string value, int decimals) => DecimalUtils.Trim(value, decimals);
         public static float Parse(this string value) => DecimalUtils.Parse(value);
         public static int ParseInt(this string value) => DecimalUtils.ParseInt(value);
-        public static string Format(this string value) => DecimalUtils.Format(value);
         public static bool IsPayAuthCode(this string code) => Utils.IsPayAuthCode(code);
 
         public static byte[] GetBytes(this String self, Encoding encoding = null)
