@@ -25,18 +25,18 @@ namespace weltator.Tests
         public static Server Start()
         {
             sServer?.Stop();
-            // Test runs in other checkouts use the same port; wait for it to come free.
-            for (var tries = 0; ; tries++)
+            sServer = new Server();
+            // Another test run on this machine may hold the port for a while.
+            for (int i = 0; ; i++)
             {
-                sServer = new Server();
                 try
                 {
                     sServer.Start(ApiClient.HOST);
                     return sServer;
                 }
-                catch (InvalidOperationException) when (tries < 600)
+                catch (System.InvalidOperationException) when (i < 600)
                 {
-                    Thread.Sleep(200);
+                    System.Threading.Thread.Sleep(100);
                 }
             }
         }
@@ -50,6 +50,9 @@ namespace weltator.Tests
             DropShopStore(SHOP_ID);
             var result = new LoginTask(SHOP_ID, "001", "123456").Exec();
             Assert.True(result.IsSucceed, result.ErrMsg);
+            // The login's op-log row is written in the background on the same connection; let it
+            // land before the test uses the store.
+            WaitFor(() => DaoManager.Get().OpDetailLogDao().Query().Any(l => l.operate_type == Reporter.TYPE_LOGIN));
             return server;
         }
 

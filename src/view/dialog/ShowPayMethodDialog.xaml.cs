@@ -5,6 +5,8 @@ using weltator.module.order.model;
 using weltator.module.runnable;
 using weltator.module.runnable.pay;
 using weltator.module.runnable.task;
+using weltator.module.runnable.task.result;
+using weltator.dorvovik;
 using weltator.net.resultt;
 using weltator.util;
 using weltator.view.window;
@@ -70,12 +72,12 @@ namespace weltator.view.dialog
             RefreshUi();
         }
 
-        private void CodePay()
+        private void CodePay(bool isFace = false)
         {
 
             // Any earlier scan dialog from this window is closed first, so at most one is open.
             mDialogMicroPay?.Close();
-            mDialogMicroPay = new MicroPayDialog(this);
+            mDialogMicroPay = new MicroPayDialog(this, isFace);
 
             // A coupon result is recorded like an ordinary payment, and null is ignored. Order
             // changes and UI updates run on the UI thread.
@@ -117,7 +119,7 @@ namespace weltator.view.dialog
             // taps member pay again to pay. Closed refreshes the UI even if login is cancelled.
             if (!mOrder.isLogined())
             {
-                BaseKeyboardInputDialog dialogKeyboard = new BaseKeyboardInputDialog(this);
+                BaseKeyboardInputDialog dialogKeyboard = new BaseKeyboardInputDialog(this, 1);
                 dialogKeyboard.SetListener((member) =>
                 {
                     mOrder.loginMember(member);
@@ -177,8 +179,8 @@ namespace weltator.view.dialog
         private void FacePay()
         {
 
-            // Face pay here only closes the selection dialog.
-            Close();
+            // Face pay is the scan dialog in its face mode.
+            CodePay(true);
 
         }
 
