@@ -70,7 +70,7 @@ namespace weltator.Tests
             {
                 var connections = (Map<string, SQLiteConnection>)helper.GetField("Connections").GetValue(null);
                 // Not closed: a task of the last test may still be using it (closing it under that
-                // task crashes SQLite); the next DAO opens the new file.
+                // task can crash SQLite); the next DAO opens the new file.
                 foreach (var key in connections.Keys.Where(k => k.Contains("/" + shopId + "_")).ToList())
                     connections.Remove(key);
             }
