@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -57,25 +58,24 @@ namespace weltator.Tests
         }
 
         /// <summary>
-        /// Lets go of the shop's database and deletes its file, so the next login starts empty.
-        /// Each BaseDbHelper&lt;T&gt; (one per entity type of DaoManager's DAOs) caches its own
-        /// connections.
+        /// Empties every table of the shop's database, so the next login starts from an empty
+        /// store. The file stays: the DAOs' cached connections, and tasks of the last test that
+        /// may still be running, go on using it.
         /// </summary>
         public static void DropShopStore(string shopId)
         {
-            DaoManager.SetEmpty();
-            var helpers = typeof(DaoManager).GetMethods().Select(m => m.ReturnType.BaseType)
-                .Where(t => t != null && t.IsGenericType && t.GetGenericTypeDefinition() == typeof(BaseDbHelper<>)).Distinct();
-            foreach (var helper in helpers)
+            var name = shopId + "_" + BaseDbHelper<object>.DB_NAME;
+            if (!File.Exists(Path.Combine(BaseDbHelper<object>.DB_DIR, name))) return;
+            using (var conn = new SQLiteConnection(BaseDbHelper<object>.DATA_SOURCE + "/" + name))
             {
-                var connections = (Map<string, SQLiteConnection>)helper.GetField("Connections").GetValue(null);
-                // Not closed: a task of the last test may still be using it (closing it under that
-                // task can crash SQLite); the next DAO opens the new file.
-                foreach (var key in connections.Keys.Where(k => k.Contains("/" + shopId + "_")).ToList())
-                    connections.Remove(key);
+                conn.Open();
+                var tables = new List<string>();
+                using (var query = new SQLiteCommand("select name from sqlite_master where type = 'table'", conn))
+                using (var reader = query.ExecuteReader())
+                    while (reader.Read()) tables.Add(reader.GetString(0));
+                foreach (var table in tables)
+                    using (var delete = new SQLiteCommand("delete from " + table, conn)) delete.ExecuteNonQuery();
             }
-            var file = Path.Combine(BaseDbHelper<object>.DB_DIR, shopId + "_" + BaseDbHelper<object>.DB_NAME);
-            if (File.Exists(file)) File.Delete(file);
         }
 
         /// <summary>
