@@ -831,7 +831,7 @@ namespace weltator.dorvovik
 
                 paymentList.Sort((o, o1) =>
                 {
-                    var newOne = (JObject)o1;
+                    var newOne = (JObject)o;
                     var s = newOne.GetValue("type")?.ToString();
                     if (s != null && s.Equals("优惠"))
                         return 10;
@@ -880,7 +880,7 @@ namespace weltator.dorvovik
         {
             if (!Enable()) return;
             var no = order.getNo();
-            var discountsList = new JsonArray();
+            var discountsList = new JArray();
             var authCode = "";
             var payList = order.pay_list;
             foreach (PayMethod pm in payList)
@@ -930,7 +930,7 @@ namespace weltator.dorvovik
 
             if (discountsList.Count > 0)
             {
-                payInfo.Add("discountList", JsonUtils.fromJson<JObject>(discountsList.ToString(), false));
+                payInfo.Add("discountList", discountsList);
             }
 
             var config = new JObject

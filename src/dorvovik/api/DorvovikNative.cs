@@ -115,7 +115,8 @@ namespace weltator.dorvovik.api
             // existence check. Switching lets the loader also look in this folder for
             // dependencies.
             Directory.SetCurrentDirectory(pathFolder);
-
+            try
+            {
             if (Directory.Exists(pathFolder))
             {
                 // 仅仅扫描Lib根目录的方式，子目录下文件暂时不能加载
@@ -148,9 +149,12 @@ namespace weltator.dorvovik.api
             } else {
                 Console.WriteLine("### ERROR: NO API lib file to load! [{0}]", dylib);
             }
-
+            }
+            finally
+            {
             // 还原当前工作目录
             Directory.SetCurrentDirectory(curDir);
+            }
         }
 
         // ------------ abcp接口调用 --------

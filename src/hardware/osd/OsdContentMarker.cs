@@ -298,7 +298,7 @@ namespace weltator.hardware.osd
                 string lineTxt = TextFormatUtil.endLine();
                 if (!mAppendLineFeed)
                 {
-                    lineTxt = lineTxt.Replace("\n", "");
+                    lineTxt = lineTxt.Replace(Environment.NewLine, "");
                 }
 
                 sb.Append(lineTxt);
@@ -498,7 +498,7 @@ namespace weltator.hardware.osd
                 string lineTxt = TextFormatUtil.endLine();
                 if (!mAppendLineFeed)
                 {
-                    lineTxt = lineTxt.Replace("\n", "");
+                    lineTxt = lineTxt.Replace(Environment.NewLine, "");
                 }
 
                 sb.Append(lineTxt);
@@ -527,7 +527,7 @@ namespace weltator.hardware.osd
             string lineTxt = TextFormatUtil.endLine();
             if (!mAppendLineFeed)
             {
-                lineTxt = lineTxt.Replace("\n", "");
+                lineTxt = lineTxt.Replace(Environment.NewLine, "");
             }
 
             sb?.Append(lineTxt);
@@ -611,7 +611,7 @@ namespace weltator.hardware.osd
             string lineTxt = TextFormatUtil.endLine();
             if (!mAppendLineFeed)
             {
-                lineTxt = lineTxt.Replace("\n", "");
+                lineTxt = lineTxt.Replace(Environment.NewLine, "");
             }
 
             sb.Append(lineTxt);

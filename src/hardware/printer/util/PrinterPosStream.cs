@@ -310,6 +310,8 @@ namespace weltator.hardware.printer.util
                 var newLine = new byte[] {0x0A};
                 write(newLine);
             }
+            // ESC 2 restores the default line spacing for the text that follows.
+            write(new byte[] {0x1B, 0x32});
             write("\n\n");
         }
 

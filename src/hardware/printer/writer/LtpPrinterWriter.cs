@@ -38,10 +38,10 @@ namespace weltator.hardware.printer.writer
                     // fresh port object, with 100 ms between failures.
                     while (!flag && num <= 3)
                     {
+                        lTPControls.Close();
                         lTPControls = new LPTControls(port);
                         lTPControls.Open();
                         flag = lTPControls.Write(bytes);
-                        lTPControls.Close();
                         if (!flag) Thread.Sleep(100);
 
                         num++;
