@@ -356,9 +356,9 @@ namespace weltator.hardware.printer.util
         private void print3Element(PrinterPosStream printer, string str1, string str2, string str3)
         {
             // No line feed is added after endLine, unlike the two-column row.
-            FormatUtil.addLineElement(str1, 3.5f, System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str2, 1, System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str3, 1, System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str1, 3.5f, (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str2, 1, (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str3, 1, (int) System.Windows.HorizontalAlignment.Left);
             printer.print(FormatUtil.endLine());
         }
 
@@ -368,20 +368,20 @@ namespace weltator.hardware.printer.util
             // given to PrinterPosStream.
             printer.setFontSize(FontSizeStr2Int("小号"));
             List<float> weights = printer.GetFontWeight();
-            FormatUtil.addLineElement(str1, weights[0], System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str2, weights[1], System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str3, weights[2], System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str4, weights[3], System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str1, weights[0], (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str2, weights[1], (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str3, weights[2], (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str4, weights[3], (int) System.Windows.HorizontalAlignment.Left);
             printer.print(FormatUtil.endLine());
         }
 
         private void print5Str(PrinterPosStream printer, string str1, string str2, string str3, string str4, string str5)
         {
-            FormatUtil.addLineElement(str1, 2.5f, System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str2, 1, System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str3, 1, System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str4, 1, System.Windows.HorizontalAlignment.Left);
-            FormatUtil.addLineElement(str5, 1, System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str1, 2.5f, (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str2, 1, (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str3, 1, (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str4, 1, (int) System.Windows.HorizontalAlignment.Left);
+            FormatUtil.addLineElement(str5, 1, (int) System.Windows.HorizontalAlignment.Left);
             printer.print(FormatUtil.endLine());
         }
 

@@ -112,14 +112,6 @@ namespace weltator.hardware.printer.util
         }
 
         /// <summary>
-        /// The alignment's values are the align codes: Left 0, Center 1, Right 2.
-        /// </summary>
-        public TextFormatUtil addLineElement(string element, float weight, System.Windows.HorizontalAlignment align)
-        {
-            return addLineElement(element, weight, (int) align);
-        }
-
-        /// <summary>
         /// 把一行的每个元素作为一栏显示出来
         /// </summary>
         /// <returns>显示一行的字符串</returns>
