@@ -298,6 +298,9 @@ namespace weltator.server
             }
             var res = e.Response;
             res.StatusCode = status;
+            // Each reply closes its connection: a kept-alive one the server has since dropped (say a
+            // restart between tests) loses the client's next request under Mono.
+            res.KeepAlive = false;
             res.ContentType = type;
             res.ContentLength64 = body.Length;
             res.OutputStream.Write(body, 0, body.Length);
