@@ -69,7 +69,7 @@ namespace weltator.util
             if (!string.IsNullOrEmpty(week_days))
             {
                 int weekDay = (int)DateTime.Now.DayOfWeek;
-                weekDay = weekDay == 1 ? weekDay = 7 : weekDay - 1;
+                weekDay = weekDay == 0 ? 7 : weekDay;
                 if (!week_days.Contains(weekDay.ToString()))
                 {
                     err("该券在当前时间不可用");

@@ -90,6 +90,7 @@ namespace weltator.net.result
                     pay_method.price = aliResult.price.Trim(2);
                 pay_method.name = aliResult.pay_method;
                 pay_method.pay_no = aliResult.pay_no;
+                pay_method.openid = aliResult.openid;
                 pay_method.paid = true;
                 LogHelper.Info(string.Format("刷码查单成功{0}，单号{1}，金额：{2} ", pay_method.name, payNo, pay_method.price));
                 return pay_method;

@@ -74,7 +74,7 @@ namespace weltator.module.runnable.pay
             {
                 Error("抵抗积分需先登录会员");
             }
-            string vipCard = member.card_no;
+            string vipCard = member.getCardNo();
             float bonusNumber = bonusPay.deduct_bonus;
             float discountPrice = bonusPay.price;
             if (TextUtils.isEmpty(vipCard))

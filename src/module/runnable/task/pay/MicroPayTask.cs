@@ -124,6 +124,7 @@ namespace weltator.module.runnable.task.pay
 
                 pay.name = payResult.pay_method;
                 pay.pay_no = payResult.pay_no;
+                pay.openid = payResult.openid;
 
                 pay.paid = true;
 
