@@ -28,6 +28,7 @@
 // - pay accounts, chosen by the longest prefix of the auth code: "13" pays at once (fee 0.6%);
 //   "28" stays NEED_QUERY for 2 polls then pays; "10" has 1.00 (more is refused "余额不足");
 //   "25" has 1.00 and is pending for 1 poll, then refused. Any other code is refused.
+//   A paid code reports its account's openid (the payer at the channel) where the seed gives one.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -707,6 +708,7 @@ namespace weltator.server
                 : first == "1" ? "微信支付" : first == "2" ? "支付宝支付" : first == "6" ? "银联支付" : "移动支付");
             pay["auth_code"] = authCode;
             pay["account"] = S(account, "prefix");
+            pay["openid"] = S(account, "openid");
             pay["polls_left"] = (int?)account["pending_polls"] ?? 0;
             pay["state"] = "NEED_QUERY";
             if ((int)pay["polls_left"] <= 0) Settle(pay);
@@ -753,7 +755,7 @@ namespace weltator.server
             return Ok(new JObject
             {
                 ["pay_no"] = pay["pay_no"], ["pay_method"] = pay["pay_method"], ["price"] = pay["price"], ["discount_price"] = "0.00",
-                ["openid"] = "", ["fee_info"] = new JObject { ["fee"] = pay["fee"], ["fee_back_price"] = pay["fee"] }
+                ["openid"] = S(pay, "openid"), ["fee_info"] = new JObject { ["fee"] = pay["fee"], ["fee_back_price"] = pay["fee"] }
             });
         }
 
