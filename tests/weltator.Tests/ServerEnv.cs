@@ -1,5 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
-using System.Linq;
 using weltator.module.database.dbhelper;
 using weltator.module.runnable.task;
 using weltator.net;
@@ -39,18 +41,27 @@ namespace weltator.Tests
         }
 
         /// <summary>
-        /// Closes the shop's database and deletes its file, so the next login starts empty.
+        /// Empties every table of the shop's database, so the next login starts empty. The file and
+        /// the DAOs' open connections stay: closing a connection that a background insert is using
+        /// crashes SQLite, and a file deleted under an open connection turns it read-only.
         /// </summary>
         public static void DropShopStore(string shopId)
         {
             DaoManager.SetEmpty();
-            foreach (var key in BaseDbHelper<object>.Connections.Keys.Where(k => k.Contains("/" + shopId + "_")).ToList())
-            {
-                BaseDbHelper<object>.Connections[key].Close();
-                BaseDbHelper<object>.Connections.Remove(key);
-            }
             var file = Path.Combine(BaseDbHelper<object>.DB_DIR, shopId + "_" + BaseDbHelper<object>.DB_NAME);
-            if (File.Exists(file)) File.Delete(file);
+            if (!File.Exists(file)) return;
+            // Readers the DAOs left undisposed hold read locks until they are finalized.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            lock (BaseDbHelper<object>.locker)
+            using (var conn = new SQLiteConnection("Data Source=" + file))
+            {
+                conn.Open();
+                var tables = new List<string>();
+                using (var reader = new SQLiteCommand("select name from sqlite_master where type = 'table'", conn).ExecuteReader())
+                    while (reader.Read()) tables.Add(reader.GetString(0));
+                foreach (var table in tables) new SQLiteCommand("delete from " + table, conn).ExecuteNonQuery();
+            }
         }
     }
 }
