@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using weltator.module.coupon;
+using weltator.module.order;
+using weltator.module.order.model;
+using weltator.module.product;
+using weltator.module.promotion.promotionactivity;
+using weltator.module.runnable.pay;
+using weltator.module.runnable.task;
+using weltator.module.runnable.task.pay;
+using weltator.module.runnable.task.result;
+using weltator.net;
+using weltator.net.Result;
+using weltator.server;
+using weltator.util;
+using Xunit;
+
+namespace weltator.Tests
+{
+    /// <summary>
+    /// Paying an order as the pay dialogs do, through the program's own tasks against the stand-in.
+    /// </summary>
+    public class PayTests
+    {
+        private const string COLA = "6901234500011";   // 3.00
+        private const string OIL = "6901234500103";    // 59.90, 积分换购 107: 49.90 off for 500 points
+
+        private Server mServer;
+
+        /// <summary>
+        /// Logs in, loads the stand-in's products and activities and scans the given products into
+        /// a new order. Login stores the activities through a reply type holding a WPF field Mono
+        /// cannot load, so they are handed to PromotionManager as that reply would.
+        /// </summary>
+        private Order Cart(params string[] barCodes)
+        {
+            mServer = ServerEnv.Login();
+            Assert.True(new LoadProListTask().Exec().IsSucceed);
+            var activities = JsonUtils.fromJson<List<PromotionActivity>>(mServer.Seed["activities"].ToString());
+            typeof(PromotionManager).GetMethod("Replace", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(PromotionManager.get(), new object[] { activities });
+            OrderManager.SetEmpty();
+            foreach (var code in barCodes) OrderManager.Get().addPro(new OrderPro(ProPool.Get().GetProduct(code)));
+            return OrderManager.Get().GetOrder();
+        }
+
+        /// <summary>
+        /// MicroPayDialog's payment of what is left, added to the order as its listener does.
+        /// </summary>
+        private static TaskResult<PayMethod> CodePay(Order order, string authCode)
+        {
+            var result = new MicroPayTask(order.getUnpaidPrice(), authCode, order.getNo()).Exec();
+            if (result.IsSucceed) OrderManager.Get().addPay(result.Data);
+            return result;
+        }
+
+        /// <summary>
+        /// BaseKeyboardInputDialog.QueryCoupon: the coupon looked up by its number, checked by
+        /// CouponUtils.isEnable and added as a voucher payment. The request goes through the
+        /// program's HttpRequester, which is internal to it.
+        /// </summary>
+        private static void UseCoupon(Order order, string no)
+        {
+            var param = new ParamsMap().Put("no", no).Put("pay_price", order.getUnpaidPrice())
+                .Put("order_no", order.getNo()).Put("appid", "YOUR_APP_ID");
+            var post = typeof(ApiClient).Assembly.GetType("weltator.net.RestCsharp.HttpRequester")
+                .GetMethod("PostSync").MakeGenericMethod(typeof(QueryCouponResult));
+            var data = (QueryCouponResult)post.Invoke(null, new object[] { ApiClient.QUERY_COUPON_BY_NO_CPT, param, 30 });
+            Assert.True(data.IsSucceed(), data.getErrMsg());
+            CouponUtils.isEnable(data.result, order);
+            OrderManager.Get().addPay(PayMethod.newVoucherPaymethod(data.result, order.getNo()));
+        }
+
+        /// <summary>Today as vouchers number it: 1 = Monday .. 7 = Sunday.</summary>
+        private static int Today()
+        {
+            return ((int)DateTime.Now.DayOfWeek + 6) % 7 + 1;
+        }
+
+        [Fact]
+        public void CodePayPaidAtOnce()
+        {
+            var order = Cart(COLA);
+            var result = CodePay(order, " 134567890123456789\r\n");
+            Assert.True(result.IsSucceed, result.ErrMsg);
+            Assert.Equal("微信支付", result.Data.name);
+            Assert.Equal(3f, result.Data.price);
+            Assert.Equal(0.02f, result.Data.fee);
+            Assert.Equal("oWx13buyer0000000001", result.Data.openid);
+            Assert.True(order.isPayup());
+            Assert.Equal(order.getNo(), (string)mServer.Payments[result.Data.pay_no]["order_no"]);
+        }
+
+        [Fact]
+        public void CodePayPendingIsPolledUntilPaid()
+        {
+            var order = Cart(COLA);
+            var result = CodePay(order, "284567890123456789");
+            Assert.True(result.IsSucceed, result.ErrMsg);
+            Assert.Equal("支付宝支付", result.Data.name);
+            Assert.Equal("284567890123456789", result.Data.auth_code);
+            Assert.Equal("2088000000000028", result.Data.openid);
+            Assert.Equal(3, mServer.Calls.Count(call => call.Api == "off_line_query"));
+            Assert.True(order.isPayup());
+        }
+
+        [Fact]
+        public void CodePayRefusedGivesTheServersMessage()
+        {
+            var order = Cart(COLA);
+            var result = CodePay(order, "104567890123456789");
+            Assert.False(result.IsSucceed);
+            Assert.Equal("余额不足", result.ErrMsg);
+            Assert.Empty(order.pay_list);
+        }
+
+        [Fact]
+        public void WalletPaysWhenItHoldsEnough()
+        {
+            var order = Cart(OIL);
+            var enough = new MemberPayTask("VIP0001", order.getNo(), 59.9f).Exec();
+            Assert.True(enough.IsSucceed, enough.ErrMsg);
+            Assert.Equal("余额支付", (string)mServer.Payments[enough.Data.pay_no]["pay_method"]);
+            Assert.Equal("140.10", (string)mServer.FindMember("VIP0001")["wallet"]);
+
+            var notEnough = new MemberPayTask("VIP0002", order.getNo(), 59.9f).Exec();
+            Assert.False(notEnough.IsSucceed);
+            Assert.Equal("会员余额不足，当前余额5.00", notEnough.ErrMsg);
+            Assert.Equal("5.00", (string)mServer.FindMember("VIP0002")["wallet"]);
+        }
+
+        [Fact]
+        public void VoucherValidTodayIsConsumedAtFinalPay()
+        {
+            var order = Cart(COLA, COLA);
+            mServer.FindVoucher("Q10002")["week_days"] = Today().ToString();
+            UseCoupon(order, "Q10002");
+            Assert.Equal(1f, order.getUnpaidPrice(), 2);
+            Assert.True(CodePay(order, "134567890123456789").IsSucceed);
+
+            var final = new FinalPayTask(order).Exec();
+            Assert.True(final.IsSucceed, final.ErrMsg);
+            Assert.True(order.pay_list.Single(pay => pay.is_coupon).paid);
+            var voucher = mServer.FindVoucher("Q10002");
+            Assert.Equal("已使用", (string)voucher["status"]);
+            Assert.Equal(order.getNo(), (string)voucher["used_order"]);
+        }
+
+        [Fact]
+        public void VoucherRefusedOnOtherWeekdays()
+        {
+            var order = Cart(COLA, COLA);
+            mServer.FindVoucher("Q10002")["week_days"] = string.Join(",", Enumerable.Range(1, 7).Where(day => day != Today()));
+            var e = Assert.Throws<Exception>(() => UseCoupon(order, "Q10002"));
+            Assert.Equal("该券在当前时间不可用", e.Message);
+        }
+
+        [Fact]
+        public void PointsTradeIsDeductedAtFinalPay()
+        {
+            var order = Cart(OIL);
+            // VIP0001's member discount would take the line out of the trade; VIP0002 has none.
+            mServer.FindMember("VIP0002")["bonus"] = 800;
+            var member = new QueryMemberTask("13900000002").Exec();
+            Assert.True(member.IsSucceed, member.ErrMsg);
+            order.loginMember(member.Data);
+            var trade = order.getBonusTradePay();
+            Assert.Equal(500f, trade.deduct_bonus);
+            Assert.Equal(10f, trade.price, 2);
+            Assert.True(CodePay(order, "134567890123456789").IsSucceed);
+
+            var final = new FinalPayTask(order).Exec();
+            Assert.True(final.IsSucceed, final.ErrMsg);
+            Assert.True(trade.paid);
+            Assert.Equal(-500, (double)mServer.BonusUpdates[order.getNo()]["bonus_num"]);
+            Assert.Equal(300, (double)mServer.FindMember("VIP0002")["bonus"]);
+        }
+    }
+}
