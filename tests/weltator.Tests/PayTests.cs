@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using weltator.module.coupon;
 using weltator.module.order;
 using weltator.module.order.model;
 using weltator.module.product;
@@ -31,16 +28,14 @@ namespace weltator.Tests
 
         /// <summary>
         /// Logs in, loads the stand-in's products and activities and scans the given products into
-        /// a new order. Login stores the activities through a reply type holding a WPF field Mono
-        /// cannot load, so they are handed to PromotionManager as that reply would.
+        /// a new order. Login's activity reply holds a WPF field Mono cannot load, so the
+        /// stand-in's activities are handed to PromotionManager as that reply would.
         /// </summary>
         private Order Cart(params string[] barCodes)
         {
             mServer = ServerEnv.Login();
             Assert.True(new LoadProListTask().Exec().IsSucceed);
-            var activities = JsonUtils.fromJson<List<PromotionActivity>>(mServer.Seed["activities"].ToString());
-            typeof(PromotionManager).GetMethod("Replace", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(PromotionManager.get(), new object[] { activities });
+            CartEnv.Promote(JsonUtils.fromJson<PromotionActivity[]>(mServer.Seed["activities"].ToString()));
             OrderManager.SetEmpty();
             foreach (var code in barCodes) OrderManager.Get().addPro(new OrderPro(ProPool.Get().GetProduct(code)));
             return OrderManager.Get().GetOrder();
