@@ -289,7 +289,7 @@ namespace weltator.module.shop.model
 
         public string getShoppeCode()
         {
-            return Is(shoppe_code_switch, "") ? shoppe_code_value : null;
+            return Is(shoppe_code_switch) ? shoppe_code_value : null;
         }
 
         public bool getIsPrintHandTrick()
