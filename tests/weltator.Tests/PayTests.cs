@@ -42,11 +42,13 @@ namespace weltator.Tests
         }
 
         /// <summary>
-        /// MicroPayDialog's payment of what is left, added to the order as its listener does.
+        /// MicroPayDialog's payment of what is left by a scanned code (no face-pay buyer), added to
+        /// the order as ShowPayMethodDialog's listener does.
         /// </summary>
         private static TaskResult<PayMethod> CodePay(Order order, string authCode)
         {
-            var result = new MicroPayTask(order.getUnpaidPrice(), authCode, order.getNo()).Exec();
+            var payTask = new MicroPayTask(order.getUnpaidPrice(), authCode, order.getNo());
+            var result = new MicroPayWrapperTask(order, "", payTask).Exec();
             if (result.IsSucceed) OrderManager.Get().addPay(result.Data);
             return result;
         }
