@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using RestSharp;
 using weltator.@global;
@@ -90,8 +91,25 @@ namespace weltator.net.RestCsharp
 
         private static void RunOnUiThread(Action action)
         {
-            if (Application.Current != null) Application.Current.Dispatcher.Invoke(action);
-            else action();
+            bool onUi;
+            try
+            {
+                onUi = InvokeOnUi(action);
+            }
+            catch (Exception)
+            {
+                // Without WPF (Mono) InvokeOnUi cannot even be compiled; there is no UI thread then.
+                onUi = false;
+            }
+            if (!onUi) action();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool InvokeOnUi(Action action)
+        {
+            if (Application.Current == null) return false;
+            Application.Current.Dispatcher.Invoke(action);
+            return true;
         }
     }
 }
