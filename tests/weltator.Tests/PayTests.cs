@@ -114,7 +114,7 @@ namespace weltator.Tests
         }
 
         [Fact]
-        public void WalletPaysWhenItHoldsEnough()
+        public void WalletPaysWhenItHoldsEnoughElseRefuses()
         {
             var order = Cart(OIL);
             var enough = new MemberPayTask("VIP0001", order.getNo(), 59.9f).Exec();
