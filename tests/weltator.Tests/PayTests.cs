@@ -1,5 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using weltator.@global;
+using weltator.module.database.dbhelper;
 using weltator.module.order;
 using weltator.module.order.model;
 using weltator.module.product;
@@ -8,6 +12,9 @@ using weltator.module.runnable.pay;
 using weltator.module.runnable.task;
 using weltator.module.runnable.task.pay;
 using weltator.module.runnable.task.result;
+using weltator.module.setting;
+using weltator.module.shop;
+using weltator.module.shop.model;
 using weltator.net;
 using weltator.net.Result;
 using weltator.server;
@@ -68,6 +75,13 @@ namespace weltator.Tests
             Assert.True(data.IsSucceed(), data.getErrMsg());
             CouponUtils.isEnable(data.result, order);
             OrderManager.Get().addPay(PayMethod.newVoucherPaymethod(data.result, order.getNo()));
+        }
+
+        /// <summary>Waits up to 10 s for what the program does after a task has returned.</summary>
+        private static void Until(Func<bool> done)
+        {
+            for (var i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
+            Assert.True(done());
         }
 
         /// <summary>Today as vouchers number it: 1 = Monday .. 7 = Sunday.</summary>
@@ -173,6 +187,41 @@ namespace weltator.Tests
             Assert.True(trade.paid);
             Assert.Equal(-500, (double)mServer.BonusUpdates[order.getNo()]["bonus_num"]);
             Assert.Equal(300, (double)mServer.FindMember("VIP0002")["bonus"]);
+        }
+        [Fact]
+        public void FinishingStoresSyncsAwardsPointsAndPrintsTheIssuedCoupon()
+        {
+            var order = Cart(OIL);   // 56.91 for VIP0001, over the 30 of 满额返券 111
+            order.loginMember(new QueryMemberTask("VIP0001").Exec().Data);
+            var conf = JsonUtils.fromJson<ShopConfigList>(LocalData.Get("SHOP_CONF_LIST", ""));
+            conf.shoppe_code_switch = "是";
+            conf.shoppe_code_value = "2000001";
+            ShopConfigUtils.get().SaveShopConfigList(conf);
+            GlobalSetting.SetEmpty();
+            GlobalSetting.Get().DeviceSetting.UsbPrinterName = "POS58";
+            File.Delete("POS58.prn");
+            Assert.True(CodePay(order, "134567890123456789").IsSucceed);
+            Assert.True(new FinalPayTask(order).Exec().IsSucceed);
+            var no = order.getNo();
+
+            // The stand-in answers nothing while its lock is held, so the sync waits for it.
+            lock (mServer.Lock)
+            {
+                Assert.True(new FinishOrderTask(order).Exec().IsSucceed);
+                Assert.Equal(no, DaoManager.Get().OfflineOrderDao().QueryAll().Single().no);
+            }
+            Until(() => DaoManager.Get().OfflineOrderDao().QueryAll().Count == 0);
+            // 2000001, 05691 fen and the EAN-13 check digit.
+            Assert.Equal("2000001056912", (string)mServer.Orders[no]["order_info"]["shoppe_code"]);
+
+            // The receipt is printed last, once the points and the coupon are back; it ends with a cut.
+            var ticket = "";
+            Until(() => (ticket = File.Exists("POS58.prn") ? Global.TICKET_ENCODING.GetString(File.ReadAllBytes("POS58.prn")) : "").Contains("\x1DVA"));
+            Assert.Equal(1056, (double)mServer.FindMember("VIP0001")["bonus"]);
+            var coupon = mServer.Seed["vouchers"].Single(v => (string)v["vip_no"] == "VIP0001");
+            Assert.Equal("满30减5券", (string)coupon["name"]);
+            foreach (var text in new[] { "会员积分：1056.00", "本次消费获取积分:56", "满30减5券", "下次购物满30元可用" })
+                Assert.Contains(text, ticket);
         }
     }
 }
