@@ -188,6 +188,7 @@ namespace weltator.Tests
             Assert.Equal(-500, (double)mServer.BonusUpdates[order.getNo()]["bonus_num"]);
             Assert.Equal(300, (double)mServer.FindMember("VIP0002")["bonus"]);
         }
+
         [Fact]
         public void FinishingStoresSyncsAwardsPointsAndPrintsTheIssuedCoupon()
         {
