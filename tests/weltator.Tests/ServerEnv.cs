@@ -58,23 +58,26 @@ namespace weltator.Tests
         }
 
         /// <summary>
-        /// Empties every table of the shop's database, so the next login starts from an empty
-        /// store. The file stays: the DAOs' cached connections, and tasks of the last test that
-        /// may still be running, go on using it.
+        /// Empties every table of the shop's database, so the next login starts empty. The file and
+        /// the DAOs' open connections stay: closing a connection that a background insert is using
+        /// crashes SQLite, and a file deleted under an open connection turns it read-only.
         /// </summary>
         public static void DropShopStore(string shopId)
         {
-            var name = shopId + "_" + BaseDbHelper<object>.DB_NAME;
-            if (!File.Exists(Path.Combine(BaseDbHelper<object>.DB_DIR, name))) return;
-            using (var conn = new SQLiteConnection(BaseDbHelper<object>.DATA_SOURCE + "/" + name))
+            DaoManager.SetEmpty();
+            var file = Path.Combine(BaseDbHelper<object>.DB_DIR, shopId + "_" + BaseDbHelper<object>.DB_NAME);
+            if (!File.Exists(file)) return;
+            // Readers the DAOs left undisposed hold read locks until they are finalized.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            lock (BaseDbHelper<object>.locker)
+            using (var conn = new SQLiteConnection("Data Source=" + file))
             {
                 conn.Open();
                 var tables = new List<string>();
-                using (var query = new SQLiteCommand("select name from sqlite_master where type = 'table'", conn))
-                using (var reader = query.ExecuteReader())
+                using (var reader = new SQLiteCommand("select name from sqlite_master where type = 'table'", conn).ExecuteReader())
                     while (reader.Read()) tables.Add(reader.GetString(0));
-                foreach (var table in tables)
-                    using (var delete = new SQLiteCommand("delete from " + table, conn)) delete.ExecuteNonQuery();
+                foreach (var table in tables) new SQLiteCommand("delete from " + table, conn).ExecuteNonQuery();
             }
         }
 
