@@ -376,9 +376,11 @@ namespace weltator.module.order
         {
 
             // Runs through ExecAsync. GetPros is read when the task runs, so edits made after this
-            // call may be included in the save.
+            // call may be included in the save. Reading and writing under one lock keeps an
+            // earlier save from landing after a later one.
             new SimpleTask(() =>{
-                Dao().UpdateByStaffNo(StaffNo(), GetPros());
+                var dao = Dao();
+                lock (dao) dao.UpdateByStaffNo(StaffNo(), GetPros());
              }
             ).ExecAsync();
             
