@@ -7,6 +7,7 @@ using weltator.module.order;
 using weltator.module.order.model;
 using weltator.module.order.@event;
 using weltator.module.promotion.promotionactivity;
+using weltator.module.runnable;
 using weltator.module.runnable.task.result;
 using weltator.module.shop;
 using weltator.util;
@@ -375,15 +376,12 @@ namespace weltator.module.order
         private void Save2db()
         {
 
-            // Runs through ExecAsync. GetPros is read when the task runs, so edits made after this
-            // call may be included in the save. Reading and writing under one lock keeps an
-            // earlier save from landing after a later one.
-            new SimpleTask(() =>{
-                var dao = Dao();
-                lock (dao) dao.UpdateByStaffNo(StaffNo(), GetPros());
-             }
-            ).ExecAsync();
-            
+            // The staff and the lines are taken now, and the saves run one after another on their
+            // own queue, so the last edit's save lands last and a later clear or staff change
+            // cannot reach an earlier save.
+            var staffNo = StaffNo();
+            var pros = new List<OrderPro>(GetPros());
+            TaskManager.Get().Add2Stack(new SimpleTask(() => Dao().UpdateByStaffNo(staffNo, pros)), "SAVE_CART");
 
         }
 
