@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using weltator.module.order;
 using weltator.module.order.model;
@@ -10,6 +9,7 @@ using weltator.module.promotion.promotionactivity;
 using weltator.module.promotion.promotionplan;
 using weltator.module.shop;
 using weltator.module.shop.model;
+using weltator.net.Result;
 using weltator.util;
 
 namespace weltator.Tests
@@ -59,13 +59,11 @@ namespace weltator.Tests
         }
 
         /// <summary>
-        /// What PromotionManager.set does after storing the list. set itself takes a
-        /// PromotionListResult, whose unused template_list field is a WPF type Mono cannot load.
+        /// Hands the activities to the cart as a refresh from the backend does.
         /// </summary>
         public static void Promote(params PromotionActivity[] activities)
         {
-            typeof(PromotionManager).GetMethod("Replace", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(PromotionManager.get(), new object[] { activities.ToList() });
+            PromotionManager.get().set(new PromotionListResult { result = new PromotionListResult.Result { activity = activities.ToList() } });
         }
 
         /// <summary>

@@ -34,15 +34,13 @@ namespace weltator.Tests
         private Server mServer;
 
         /// <summary>
-        /// Logs in, loads the stand-in's products and activities and scans the given products into
-        /// a new order. Login's activity reply holds a WPF field Mono cannot load, so the
-        /// stand-in's activities are handed to PromotionManager as that reply would.
+        /// Logs in (which loads the stand-in's activities), loads its products and scans the given
+        /// products into a new order.
         /// </summary>
         private Order Cart(params string[] barCodes)
         {
             mServer = ServerEnv.Login();
             Assert.True(new LoadProListTask().Exec().IsSucceed);
-            CartEnv.Promote(JsonUtils.fromJson<PromotionActivity[]>(mServer.Seed["activities"].ToString()));
             OrderManager.SetEmpty();
             foreach (var code in barCodes) OrderManager.Get().addPro(new OrderPro(ProPool.Get().GetProduct(code)));
             return OrderManager.Get().GetOrder();
