@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using weltator.module.order;
 using weltator.module.order.model;
 using weltator.module.product;
@@ -24,7 +23,7 @@ namespace weltator.Tests
         {
             // The last test's cart is saved in the background; let those saves land in its own shop.
             OrderManager.SetEmpty();
-            Thread.Sleep(50);
+            TestEnv.LetCartSavesLand();
             TestEnv.NewShop();
             ShopConfigUtils.get().saveStaffInfo(new Staff { id = "1", no = "001", name = "收银员" });
             ShopConfigUtils.get().saveShopConfig(new ShopConf { vip_discount = new List<string> { "discount", "vip_price" } });

@@ -48,6 +48,7 @@ namespace weltator.Tests
         public static Server Login()
         {
             var server = Start();
+            TestEnv.LetCartSavesLand();
             DropShopStore(SHOP_ID);
             var result = new LoginTask(SHOP_ID, "001", "123456").Exec();
             Assert.True(result.IsSucceed, result.ErrMsg);

@@ -1,5 +1,8 @@
 using System;
+using System.Threading;
 using weltator.module.database.dbhelper;
+using weltator.module.runnable;
+using weltator.module.runnable.task.result;
 using weltator.module.shop;
 using weltator.util;
 using Xunit;
@@ -21,6 +24,16 @@ namespace weltator.Tests
             DaoManager.SetEmpty();
             LocalData.Init(shopId);
             return shopId;
+        }
+
+        /// <summary>
+        /// Waits for the cart saves already queued, so a late one can't land in the next test's store.
+        /// </summary>
+        public static void LetCartSavesLand()
+        {
+            var landed = new ManualResetEventSlim();
+            TaskManager.Get().Add2Stack(new SimpleTask(landed.Set), "SAVE_CART");
+            Assert.True(landed.Wait(5000));
         }
     }
 }
