@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -10,6 +11,7 @@ using weltator.hardware.printer;
 using weltator.module.database.dbhelper;
 using weltator.module.order.@event;
 using weltator.module.order.model;
+using weltator.module.promotion.promotionactivity;
 using weltator.module.runnable.task;
 using weltator.module.setting;
 using weltator.module.shop;
@@ -70,13 +72,17 @@ namespace weltator.Tests
             Shown(shown => shown.Contains("商品A/69A") && shown.Contains("合计:3.00"));
             manager.SetNum(a, 2);
             Shown(shown => shown.Contains("商品A/69A") && shown.Contains("合计:6.00"));
+            // A scanned line shows at its promotion's price.
+            var discount = CartEnv.Activity("打折促销");
+            discount.pro_result = new List<PromotionPro> { new PromotionPro { proid = "B", discount = "0.5" } };
+            CartEnv.Promote(discount);
             CartEnv.Scan("69B");
-            Shown(shown => shown.Contains("商品B/69B") && shown.Contains("合计:8.00"));
+            Shown(shown => shown.Contains("商品B/69B") && shown.Contains("合计:7.00"));
             manager.DelPro(a);
-            Shown(shown => !shown.Contains("商品A") && shown.Contains("合计:2.00"));
-            manager.addPay(new PayMethod("现金支付", 2));
+            Shown(shown => !shown.Contains("商品A") && shown.Contains("合计:1.00"));
+            manager.addPay(new PayMethod("现金支付", 1));
             OrderEventBus.Get().NotifyForOrderFinish(manager.GetOrder().copy());
-            Shown(shown => shown.Contains("实收:2.00") && shown.Contains("现金支付:2.00"));
+            Shown(shown => shown.Contains("实收:1.00") && shown.Contains("现金支付:1.00"));
             // Each redraw clears the display first, with the device serial number as the code.
             Assert.Contains("clear 127.0.0.1:6605 " + DeviceUtils.getSN(), File.ReadAllText("djosd.log"));
         }

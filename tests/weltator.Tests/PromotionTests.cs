@@ -185,6 +185,14 @@ namespace weltator.Tests
             manager.SetNum(a, 1);
             Assert.Same(a, manager.GetPros().Single());
             Assert.Equal(0, CartEnv.Pay("赠送"), 2);
+
+            // Deleting one of two lines that trigger the gift takes the gift and its saving away.
+            CartEnv.Scan("69A");
+            Assert.Equal(3, CartEnv.Pay("赠送"), 2);
+            manager.DelPro(a);
+            Assert.Equal("A", manager.GetPros().Single().ProId);
+            Assert.Equal(0, CartEnv.Pay("赠送"), 2);
+            Assert.Equal(10, Unpaid(), 2);
         }
 
         private static PromotionActivity Combo(bool fixedB)

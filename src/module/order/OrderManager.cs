@@ -139,13 +139,11 @@ namespace weltator.module.order
                     pros.Add(orderPro);
                 }
 
-                
-                OrderEventBus.Get().NotifyForAddedPro(orderPro);
-
                 // setup reports whether a promotion applies. Discount totals are recounted only
                 // then, or when the item has discounts.
                 var isPromotion = PromotionManager.get().setup(orderPro);
                 if (isDiscount || isPromotion) mOrder.recountDiscountPrice();
+                OrderEventBus.Get().NotifyForAddedPro(orderPro);
 
                 OnProEdited();
             }
@@ -169,10 +167,10 @@ namespace weltator.module.order
                 }
                 // No equal line was found, so the item is added as a new line.
                 pros.Add(orderPro);
-                OrderEventBus.Get().NotifyForAddedPro(orderPro);
 
                 var isPromotion = PromotionManager.get().setup(orderPro);
                 if (isDiscount || isPromotion) mOrder.recountDiscountPrice();
+                OrderEventBus.Get().NotifyForAddedPro(orderPro);
                 MergeAndResortPros();
                 OnProEdited();
             }
@@ -251,7 +249,7 @@ namespace weltator.module.order
                         b1 = PromotionManager.get().setup(orderPro);
                     }
 
-                    if (b1 || orderPro.HasDiscounts())
+                    if (b1 || orderPro.HasDiscounts() || PromotionManager.get().promotional(orderPro))
                     {
                         mOrder.recountDiscountPrice();
                     }
