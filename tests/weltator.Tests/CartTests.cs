@@ -108,9 +108,12 @@ namespace weltator.Tests
         }
 
         [Fact]
-        public void AHungUpOrderComesBackWithItsLinesMemberAndNumber()
+        public void AHungUpOrderComesBackWithItsLinesMemberNumberAndPromotions()
         {
             var manager = CartEnv.Open(CartEnv.Pro("A", "10"), CartEnv.Pro("B", "20"));
+            var spend = CartEnv.Activity("满减活动", "all");
+            spend.full_fold = new List<FullFold> { new FullFold { count = 20, rate = 5 } };
+            CartEnv.Promote(spend);
             var held = HangupOrderManager.Get();
             Assert.False(held.Hangup()); // nothing to hold
             CartEnv.Scan("69A", 2);
@@ -133,6 +136,7 @@ namespace weltator.Tests
             HangupOrderManager.Get().Delete(list[1].hang_up_id);
             HangupOrderManager.Get().Restore(list[0].hang_up_id);
             Assert.Equal(2, manager.GetPros().Single().Num);
+            Assert.Equal(15, manager.GetOrder().getUnpaidPrice(), 2);
             Assert.Equal("张三", manager.GetOrder().member.name);
             Assert.Equal(no, manager.GetOrder().getNo());
             Assert.Equal(0, HangupOrderManager.Get().Count());

@@ -4,6 +4,7 @@ using System.Linq;
 using weltator.hardware.osd;
 using weltator.module.database.dbhelper;
 using weltator.module.order.model.hanguporder;
+using weltator.module.promotion.promotionactivity;
 using weltator.module.shop;
 using weltator.util;
 
@@ -75,8 +76,8 @@ namespace weltator.module.order
         }
 
         /// <summary>
-        /// Replaces the cart with the held order (lines as they were held, its member and order no)
-        /// and drops it from the held list.
+        /// Replaces the cart with the held order (lines as they were held, its member and order no),
+        /// works its promotions out again and drops it from the held list.
         /// </summary>
         public void Restore(string hangUpId)
         {
@@ -87,6 +88,8 @@ namespace weltator.module.order
             manager.GetOrder().setNo(hangupOrder.order_no);
             manager.GetOrder().loginMember(hangupOrder.member);
             manager.RestorePros(hangupOrder.pro_list);
+            PromotionManager.get().setupOrder(manager.GetOrder());
+            manager.GetOrder().recountDiscountPrice();
             mOrders.Remove(hangUpId);
             Save();
         }
