@@ -192,6 +192,8 @@ namespace weltator.Tests
         {
             var order = Cart(OIL);   // 56.91 for VIP0001, over the 30 of 满额返券 111
             order.loginMember(new QueryMemberTask("VIP0001").Exec().Data);
+            // Beside the template coupon, a cash coupon of 8 at the same threshold.
+            PromotionManager.get().getPromotionById("111").getCoupon().Add(new PromotionCoupon { full = 30, price = 8 });
             var conf = JsonUtils.fromJson<ShopConfigList>(LocalData.Get("SHOP_CONF_LIST", ""));
             conf.shoppe_code_switch = "是";
             conf.shoppe_code_value = "2000001";
@@ -217,10 +219,29 @@ namespace weltator.Tests
             var ticket = "";
             Until(() => (ticket = File.Exists("POS58.prn") ? Global.TICKET_ENCODING.GetString(File.ReadAllBytes("POS58.prn")) : "").Contains("\x1DVA"));
             Assert.Equal(1056, (double)mServer.FindMember("VIP0001")["bonus"]);
-            var coupon = mServer.Seed["vouchers"].Single(v => (string)v["vip_no"] == "VIP0001");
-            Assert.Equal("满30减5券", (string)coupon["name"]);
-            foreach (var text in new[] { "会员积分：1056.00", "本次消费获取积分:56", "满30减5券", "下次购物满30元可用" })
+            var coupons = mServer.Seed["vouchers"].Where(v => (string)v["vip_no"] == "VIP0001").ToList();
+            Assert.Equal(new[] { "满30减5券", "现金券" }, coupons.Select(v => (string)v["name"]));
+            Assert.Equal("8.00", (string)coupons[1]["price"]);
+            foreach (var text in new[] { "会员积分：1056.00", "本次消费获取积分:56", "满30减5券", "下次购物满30元可用", "满0减8.00" })
                 Assert.Contains(text, ticket);
+        }
+
+        [Fact]
+        public void OrdersFinishedOnOneDayAreNumberedInTurn()
+        {
+            var order = Cart(COLA);
+            var nos = new string[2];
+            for (var i = 0; i < 2; i++)
+            {
+                if (i > 0) OrderManager.Get().addPro(new OrderPro(ProPool.Get().GetProduct(COLA)));
+                OrderManager.Get().addPay(new PayMethod("现金支付", 3));
+                nos[i] = order.getNo();
+                Assert.True(new FinishOrderTask(order).Exec().IsSucceed);
+                OrderManager.Get().clear();
+            }
+            Until(() => nos.All(mServer.Orders.ContainsKey));
+            var serials = nos.Select(no => (int)mServer.Orders[no]["order_info"]["serial_no"]).ToList();
+            Assert.Equal(serials[0] + 1, serials[1]);
         }
     }
 }

@@ -43,6 +43,8 @@ namespace weltator.module.runnable.task
             mOrder.create_time = mOrder.finish_time = DateUtils.getTimeStampSeconds().ToString() ?? "";
             mOrder.staff = ShopConfigUtils.get().GetCurStaff();
             string no = mOrder.getNo();
+            // createSerialNo leaves storing the day's counter to its caller.
+            Config.Set("SERIAL_NO" + DateTime.Now.ToString("yyyy-MM-dd") + Config.Get("SHOP_ID"), mOrder.getSerialNoInt().ToString());
             try
             {
                 var shappeCode = ShopConfigUtils.get().getShoppeCode();
@@ -246,8 +248,8 @@ namespace weltator.module.runnable.task
                     }
 
                     dbCoupon.type = "现金券";
-                    dbCoupon.price = (long)(cp.full * 100);
-                    // For example, full = 5 gives price 500, then 50000, formatted as "050000".
+                    dbCoupon.price = DecimalUtils.parse2fen(dbCoupon.price);
+                    // For example, price 8 gives 800, then 80000, formatted as "080000".
                     s = "0" + string.Format("{0:D6}", DecimalUtils.ParseLong((dbCoupon.price * 100) + ""));
                 }
 
