@@ -16,7 +16,7 @@
 //   2 红富士苹果 weighed, type "散称", bar_code (PLU) "10002", 12.80/kg; 18 早餐套餐 type "套餐";
 //   the rest type "普通". All start at product version 1.
 // - activities (template_type: id -> product): 打折促销 101 -> 3 (0.8); 特价活动 102 -> 4 (1.50);
-//   第二件打折 103 -> 5 (0.5); 满折促销 104 -> 6 (2 pcs 0.9); 满件活动 105 -> 7 (3 for 10.00);
+//   第二件打折 103 -> 5 (0.5); 满折促销 104 -> 6 (2 pcs 0.9); 满件活动 105 -> 7 (3.00 each in whole 3s: 3 for 9.00);
 //   满减活动 106 -> category 31 (products 8, 9; 50 off 10); 积分换购 107 -> 10 (49.90 + 500 points,
 //   members only); 搭赠促销 108 -> buy 2 of 11 get 1 of 12; 组合活动 109 -> 13 + 14 for 9.00;
 //   组合特价活动 110 -> 15 (6.00) + 16 (10.00); 满额返券 111 -> spend 30 get coupon template "21".
