@@ -76,12 +76,6 @@ namespace weltator.view.dialog
             }
         }
 
-        protected override void OnClosed(EventArgs e)
-        {
-            base.OnClosed(e);
-            // A scan burst finishing after the dialog closed must not start a payment.
-            mScaGunHelper.Cancel();
-        }
 
 
         /// <summary>
@@ -91,7 +85,6 @@ namespace weltator.view.dialog
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
             base.OnPreviewTextInput(e);
-            mScaGunHelper.Analysis(e);
 
             string str = e.Text;
             mPayCode += str;
