@@ -1,3 +1,4 @@
+using weltator.dorvovik;
 using weltator.hardware.scangun;
 using weltator.module.hotkey;
 using weltator.module.member.model;
@@ -137,11 +138,14 @@ namespace weltator.view.window
             tbMember.Text = order.isLogined() ? "会员：" + order.member.name : "";
             tbCount.Text = "共" + order.getProSum().Format3() + "件";
             tbTotal.Text = "应付：" + order.getUnpaidPrice().Format();
+            QtUtils.Get().ShowProMenu(order);
         }
 
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
             base.OnPreviewTextInput(e);
+            // Text typed into the search box is a keyword, not a scan.
+            if (sbSearch.IsKeyboardFocusWithin) return;
             // The scanner's text goes to the helper, which hands back each whole code to OnScan.
             mScanGunHelper.Analysis(e);
         }
@@ -241,7 +245,6 @@ namespace weltator.view.window
             Authorize(() =>
             {
                 OrderManager.Get().SetNum(pro, pro.Num + step);
-                Reporter.Get().EditOrderPro(pro);
                 RefreshList();
             });
         }
