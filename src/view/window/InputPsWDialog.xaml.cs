@@ -193,8 +193,9 @@ namespace weltator.view.window
 
         public void OnClickBackspace()
         {
-            // Sends a Back key press and release rather than editing Text, so it acts on whichever
-            // element holds keyboard focus.
+            // Sends a Back key press and release rather than editing Text, to the password box,
+            // which gets back the focus the keypad took.
+            tbInputPsw.Focus();
             Keyboard.Type(Key.Back);
         }
 
