@@ -21,10 +21,12 @@
 //   members only); 搭赠促销 108 -> buy 2 of 11 get 1 of 12; 组合活动 109 -> 13 + 14 for 9.00;
 //   组合特价活动 110 -> 15 (6.00) + 16 (10.00); 满额返券 111 -> spend 30 get coupon template "21".
 //   Price plan PP0001 -> product 17 at 5.00.
-// - members VIP0001 王芳 tel 13900000001 wallet 200.00 bonus 1000 (ali_user_id 2088000000000001);
-//   VIP0002 赵磊 tel 13900000002 wallet 5.00 bonus 50.
-// - vouchers Q10001 满50减10; Q10002 无门槛5元 (owned by ali_user_id 2088000000000001);
-//   Q10003 套餐券 for product 18; Q10004 already used by order OLD0001.
+// - members 80000001 王芳 tel 13900000001 wallet 200.00 bonus 1000 (ali_user_id 2088000000000001);
+//   80000002 赵磊 tel 13900000002 wallet 5.00 bonus 50.
+// - vouchers 910001 满50减10; 910002 无门槛5元 (owned by ali_user_id 2088000000000001);
+//   910003 套餐券 for product 18; 910004 already used by order OLD0001.
+// Member numbers and voucher codes are digits, as the keypad dialogs take them; item numbers
+// (a001..) and spelling codes (cn_py, e.g. kkkl) are lower case, as the on-screen keyboard types.
 // - pay accounts, chosen by the longest prefix of the auth code: "13" pays at once (fee 0.6%);
 //   "28" stays NEED_QUERY for 2 polls then pays; "10" has 1.00 (more is refused "余额不足");
 //   "25" has 1.00 and is pending for 1 poll, then refused. Any other code is refused.

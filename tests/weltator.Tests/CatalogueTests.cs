@@ -82,7 +82,7 @@ namespace weltator.Tests
         {
             ServerEnv.Login();
             var member = new QueryMemberTask("13900000001").Exec().Data;
-            Assert.Equal("VIP0001", member.card_no);
+            Assert.Equal("80000001", member.card_no);
             Assert.Equal("200.00", member.wallet);
             Assert.Equal("找不到该会员", new QueryMemberTask("13900000009").Exec().ErrMsg);
         }

@@ -129,30 +129,30 @@ namespace weltator.Tests
         public void WalletPaysWhenItHoldsEnoughElseRefuses()
         {
             var order = Cart(OIL);
-            var enough = new MemberPayTask("VIP0001", order.getNo(), 59.9f).Exec();
+            var enough = new MemberPayTask("80000001", order.getNo(), 59.9f).Exec();
             Assert.True(enough.IsSucceed, enough.ErrMsg);
             Assert.Equal("余额支付", (string)mServer.Payments[enough.Data.pay_no]["pay_method"]);
-            Assert.Equal("140.10", (string)mServer.FindMember("VIP0001")["wallet"]);
+            Assert.Equal("140.10", (string)mServer.FindMember("80000001")["wallet"]);
 
-            var notEnough = new MemberPayTask("VIP0002", order.getNo(), 59.9f).Exec();
+            var notEnough = new MemberPayTask("80000002", order.getNo(), 59.9f).Exec();
             Assert.False(notEnough.IsSucceed);
             Assert.Equal("会员余额不足，当前余额5.00", notEnough.ErrMsg);
-            Assert.Equal("5.00", (string)mServer.FindMember("VIP0002")["wallet"]);
+            Assert.Equal("5.00", (string)mServer.FindMember("80000002")["wallet"]);
         }
 
         [Fact]
         public void VoucherValidTodayIsConsumedAtFinalPay()
         {
             var order = Cart(COLA, COLA);
-            mServer.FindVoucher("Q10002")["week_days"] = Today().ToString();
-            UseCoupon(order, "Q10002");
+            mServer.FindVoucher("910002")["week_days"] = Today().ToString();
+            UseCoupon(order, "910002");
             Assert.Equal(1f, order.getUnpaidPrice(), 2);
             Assert.True(CodePay(order, "134567890123456789").IsSucceed);
 
             var final = new FinalPayTask(order).Exec();
             Assert.True(final.IsSucceed, final.ErrMsg);
             Assert.True(order.pay_list.Single(pay => pay.is_coupon).paid);
-            var voucher = mServer.FindVoucher("Q10002");
+            var voucher = mServer.FindVoucher("910002");
             Assert.Equal("已使用", (string)voucher["status"]);
             Assert.Equal(order.getNo(), (string)voucher["used_order"]);
         }
@@ -161,8 +161,8 @@ namespace weltator.Tests
         public void VoucherRefusedOnOtherWeekdays()
         {
             var order = Cart(COLA, COLA);
-            mServer.FindVoucher("Q10002")["week_days"] = string.Join(",", Enumerable.Range(1, 7).Where(day => day != Today()));
-            var e = Assert.Throws<Exception>(() => UseCoupon(order, "Q10002"));
+            mServer.FindVoucher("910002")["week_days"] = string.Join(",", Enumerable.Range(1, 7).Where(day => day != Today()));
+            var e = Assert.Throws<Exception>(() => UseCoupon(order, "910002"));
             Assert.Equal("该券在当前时间不可用", e.Message);
         }
 
@@ -170,8 +170,8 @@ namespace weltator.Tests
         public void PointsTradeIsDeductedAtFinalPay()
         {
             var order = Cart(OIL);
-            // VIP0001's member discount would take the line out of the trade; VIP0002 has none.
-            mServer.FindMember("VIP0002")["bonus"] = 800;
+            // 80000001's member discount would take the line out of the trade; 80000002 has none.
+            mServer.FindMember("80000002")["bonus"] = 800;
             var member = new QueryMemberTask("13900000002").Exec();
             Assert.True(member.IsSucceed, member.ErrMsg);
             order.loginMember(member.Data);
@@ -184,14 +184,14 @@ namespace weltator.Tests
             Assert.True(final.IsSucceed, final.ErrMsg);
             Assert.True(trade.paid);
             Assert.Equal(-500, (double)mServer.BonusUpdates[order.getNo()]["bonus_num"]);
-            Assert.Equal(300, (double)mServer.FindMember("VIP0002")["bonus"]);
+            Assert.Equal(300, (double)mServer.FindMember("80000002")["bonus"]);
         }
 
         [Fact]
         public void FinishingStoresSyncsAwardsPointsAndPrintsTheIssuedCoupon()
         {
-            var order = Cart(OIL);   // 56.91 for VIP0001, over the 30 of 满额返券 111
-            order.loginMember(new QueryMemberTask("VIP0001").Exec().Data);
+            var order = Cart(OIL);   // 56.91 for 80000001, over the 30 of 满额返券 111
+            order.loginMember(new QueryMemberTask("80000001").Exec().Data);
             // Beside the template coupon, a cash coupon of 8 at the same threshold.
             PromotionManager.get().getPromotionById("111").getCoupon().Add(new PromotionCoupon { full = 30, price = 8 });
             var conf = JsonUtils.fromJson<ShopConfigList>(LocalData.Get("SHOP_CONF_LIST", ""));
@@ -218,8 +218,8 @@ namespace weltator.Tests
             // The receipt is printed last, once the points and the coupon are back; it ends with a cut.
             var ticket = "";
             Until(() => (ticket = File.Exists("POS58.prn") ? Global.TICKET_ENCODING.GetString(File.ReadAllBytes("POS58.prn")) : "").Contains("\x1DVA"));
-            Assert.Equal(1056, (double)mServer.FindMember("VIP0001")["bonus"]);
-            var coupons = mServer.Seed["vouchers"].Where(v => (string)v["vip_no"] == "VIP0001").ToList();
+            Assert.Equal(1056, (double)mServer.FindMember("80000001")["bonus"]);
+            var coupons = mServer.Seed["vouchers"].Where(v => (string)v["vip_no"] == "80000001").ToList();
             Assert.Equal(new[] { "满30减5券", "现金券" }, coupons.Select(v => (string)v["name"]));
             Assert.Equal("8.00", (string)coupons[1]["price"]);
             foreach (var text in new[] { "会员积分：1056.00", "本次消费获取积分:56", "满30减5券", "下次购物满30元可用", "满0减8.00" })
