@@ -1,6 +1,7 @@
 using weltator.module.hotkey;
 using weltator.module.product;
 using weltator.util;
+using weltator.view.dialog;
 using System;
 using System.Windows;
 using System.Windows.Input;
@@ -25,6 +26,7 @@ namespace weltator.view.window
         {
             Map<Key, Action> map = new Map<Key, Action>();
             map.Put(Key.Return, OnEnter, KeyAlreadyExistAction.REPLACE);
+            map.Put(Key.F1, ShowSetting, KeyAlreadyExistAction.REPLACE);
             // Enter and the start button both run OnEnter, so either one starts a session.
             HotKeyManager.Get().Register(this, map);
         }
@@ -38,6 +40,19 @@ namespace weltator.view.window
                 OnEnter();
                 args.Handled = true;
             };
+            btSetting.Click += (sender, args) =>
+            {
+                ShowSetting();
+                args.Handled = true;
+            };
+        }
+
+        /// <summary>
+        /// 设备设置: the receipt printer's name and paper size.
+        /// </summary>
+        private void ShowSetting()
+        {
+            new DeviceSettingDialog(this).ShowDialog();
         }
 
         /// <summary>
