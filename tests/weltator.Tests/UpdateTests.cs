@@ -29,6 +29,10 @@ namespace weltator.Tests
             var again = new QueryLatestVersionTask().Exec();
             Assert.True(again.IsSucceed, again.ErrMsg);
             Assert.Null(again.Data);
+
+            // The program's own version (the build's 1.0.0.0) is not newer than itself.
+            server.Seed["soft"]["version_name"] = "1.0.0.0";
+            Assert.Null(new QueryLatestVersionTask().Exec().Data);
         }
     }
 }
