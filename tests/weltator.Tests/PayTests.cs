@@ -227,6 +227,24 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void AnOrderFinishedWhileTheServerIsDownIsSyncedAtTheNextOnlineLogin()
+        {
+            var order = Cart(COLA);
+            OrderManager.Get().addPay(new PayMethod("现金支付", 3));
+            var no = order.getNo();
+            mServer.Stop();
+            Assert.True(new FinishOrderTask(order).Exec().IsSucceed);
+            // Let its own sync fail first.
+            Thread.Sleep(500);
+            Assert.Equal(no, DaoManager.Get().OfflineOrderDao().QueryAll().Single().no);
+
+            mServer = ServerEnv.Start();
+            Assert.True(new LoginTask(ServerEnv.SHOP_ID, "001", "123456").Exec().IsSucceed);
+            Until(() => mServer.Orders.ContainsKey(no));
+            Until(() => DaoManager.Get().OfflineOrderDao().QueryAll().Count == 0);
+        }
+
+        [Fact]
         public void OrdersFinishedOnOneDayAreNumberedInTurn()
         {
             var order = Cart(COLA);

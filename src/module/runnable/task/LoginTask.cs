@@ -80,6 +80,7 @@ namespace weltator.module.runnable.task {
             LogHelper.OpRecord("员工登录："+_staffNo);
 
             WebSocketManager.Get().Open();
+            SyncOfflineOrders();
             LoadingHint?.Invoke("正在加载店铺配置，请稍后...");
             InitShopSetConfig();
             Reporter.Get().Put("登录成功");
@@ -106,6 +107,25 @@ namespace weltator.module.runnable.task {
             
             var ip = config.result.cash_ip;
             InitOsd(ip);
+        }
+
+        /// <summary>
+        /// Orders whose sync failed are sent again as FinishOrderTask sent them, and dropped from
+        /// the store once the server takes them.
+        /// </summary>
+        private static void SyncOfflineOrders()
+        {
+            var dao = DaoManager.Get().OfflineOrderDao();
+            foreach (var order in dao.QueryAll())
+            {
+                var no = order.no;
+                HttpRequester.Post<BaseResult>(ApiClient.SYNC_ORDER, new Map<string, string> { { "order_list", order.content } },
+                    res =>
+                    {
+                        if (res.IsSucceed()) dao.DeleteByNo(no);
+                        else LogHelper.Warn("同步离线订单失败：单号" + no + "，返回数据：" + JsonUtils.toJson(res));
+                    }, err => LogHelper.Warn("同步离线订单失败：单号" + no + "，可能是网络原因"));
+            }
         }
 
         private static void InitOsd(string ip) {
