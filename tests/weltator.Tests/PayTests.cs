@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using weltator.dorvovik;
 using weltator.@global;
 using weltator.module.database.dbhelper;
 using weltator.module.order;
@@ -113,6 +114,33 @@ namespace weltator.Tests
             Assert.Equal("2088000000000028", result.Data.openid);
             Assert.Equal(3, mServer.Calls.Count(call => call.Api == "off_line_query"));
             Assert.True(order.isPayup());
+        }
+
+        [Fact]
+        public void FacePayTakesThePresentedBuyersCodeAndPaysWithIt()
+        {
+            var order = Cart(COLA);
+            QtUtils.Get().Init();
+            Until(() => QtUtils.Enable());
+            string[] answer = null;
+            Action<bool, string, string, string> listener = (suc, msg, code, buyerId) => answer = new[] { suc.ToString(), msg, code, buyerId };
+
+            // Nobody at the camera: the customer cancels.
+            File.Delete("face.txt");
+            QtUtils.Get().callFacePay("3.00", false, listener);
+            Until(() => answer != null);
+            Assert.Equal(new[] { "False", "用户取消刷脸", "", "" }, answer);
+
+            answer = null;
+            File.WriteAllText("face.txt", "2088000000000013 134567890123456789");
+            QtUtils.Get().callFacePay("3.00", false, listener);
+            Until(() => answer != null);
+            Assert.Equal(new[] { "True", "", "134567890123456789", "2088000000000013" }, answer);
+            // MicroPayDialog.OnGetCode with the buyer id.
+            var result = new MicroPayWrapperTask(order, answer[3], new MicroPayTask(order.getUnpaidPrice(), answer[2], order.getNo())).Exec();
+            Assert.True(result.IsSucceed, result.ErrMsg);
+            Assert.Equal("134567890123456789", result.Data.auth_code);
+            Assert.Equal(3f, result.Data.price);
         }
 
         [Fact]
