@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using weltator.dorvovik;
 using weltator.@global;
@@ -122,6 +123,20 @@ namespace weltator.Tests
             var order = Cart(COLA);
             QtUtils.Get().Init();
             Until(() => QtUtils.Enable());
+            try
+            {
+                FacePay(order);
+            }
+            finally
+            {
+                // The SDK is started once per process; forget it here, so later tests start it themselves.
+                typeof(QtUtils).GetField("mIsInitOk", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                typeof(QtUtils).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+        }
+
+        private static void FacePay(Order order)
+        {
             string[] answer = null;
             Action<bool, string, string, string> listener = (suc, msg, code, buyerId) => answer = new[] { suc.ToString(), msg, code, buyerId };
 
