@@ -116,7 +116,7 @@ namespace weltator.util
             {
                 foreach (var pro in order.pro_list)
                 {
-                    if (!except_cate_id.Contains(pro.CateId + ",") && !except_cate_id.Contains("," + pro.CateId))
+                    if (!("," + except_cate_id + ",").Contains("," + pro.CateId + ","))
                     {
                         price += pro.GetRealPrice();
                     }

@@ -210,6 +210,21 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void VoucherIsCappedAtWhatItsExcludedCategoriesLeave()
+        {
+            var order = Cart(COLA, OIL);   // categories 11 and 13
+            mServer.FindVoucher("910002")["except_cate_id"] = "13";
+            UseCoupon(order, "910002");
+            Assert.Equal(3f, order.pay_list.Single(pay => pay.is_coupon).price, 2);
+
+            // Ids 113 and 2 are neither 11 nor 13.
+            order = Cart(COLA, OIL);
+            mServer.FindVoucher("910002")["except_cate_id"] = "113,2";
+            UseCoupon(order, "910002");
+            Assert.Equal(5f, order.pay_list.Single(pay => pay.is_coupon).price, 2);
+        }
+
+        [Fact]
         public void PointsTradeIsDeductedAtFinalPay()
         {
             var order = Cart(OIL);
