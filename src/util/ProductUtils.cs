@@ -29,6 +29,7 @@ namespace weltator.util
                         case "斤":
                         case "500g":
                         case "500G":
+                        case "500克":
                             gWeight = gWeight / 500;
                             break;
                         case "两":
@@ -52,7 +53,7 @@ namespace weltator.util
             {
                 return false;
             }
-            // This list is wider than the units getWeightByUnit converts.
+            // This list is wider than the units getWeightByUnit converts: grams are kept as they are.
             return unit.Equals("斤") || unit.Equals("两")
                     || unit.Equals("克") || unit.Equals("公斤") || unit.Equals("千克")
                     || unit.EqualsIgnoreCase("g") || unit.EqualsIgnoreCase("kg")

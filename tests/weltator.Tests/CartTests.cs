@@ -21,7 +21,8 @@ namespace weltator.Tests
         public void EveryKindOfCodeFindsItsProductAndEachScanAddsALine()
         {
             var manager = CartEnv.Open(CartEnv.Pro("A", "10"), new Product { proid = "W", bar_code = "2212345", name = "苹果", price = "20",
-                type = "散称", unit_name = "kg", cate_id = "C1", supplier_id = "S1" });
+                type = "散称", unit_name = "kg", cate_id = "C1", supplier_id = "S1" }, new Product { proid = "J", bar_code = "2254321",
+                name = "大米", price = "3", type = "散称", unit_name = "500克", cate_id = "C1", supplier_id = "S1" });
             ProPool.Get().ReplaceMultiCode(new Map<string, List<string>> { { "7701", new List<string> { "69A" } } });
 
             CartEnv.Scan("69A");
@@ -29,12 +30,14 @@ namespace weltator.Tests
             CartEnv.Scan("7701");
             // Scale label: prefix 22, PLU 12345, 1500 g, check digit.
             var weighed = CartEnv.Scan("2212345015006");
+            // A label for a product sold by the 500 g unit: 1500 g is 3 units.
+            Assert.Equal(3f, CartEnv.Scan("2254321015003").Num);
 
-            Assert.Equal(new[] { "A", "A", "A", "W" }, manager.GetPros().Select(pro => pro.ProId));
+            Assert.Equal(new[] { "A", "A", "A", "W", "J" }, manager.GetPros().Select(pro => pro.ProId));
             Assert.True(weighed.IsLoose);
             Assert.Equal(1.5f, weighed.Num);
             Assert.Equal("2212345015006", weighed.loose_bar_code);
-            Assert.Equal(60, manager.GetOrder().getTotalPrice(), 2);
+            Assert.Equal(69, manager.GetOrder().getTotalPrice(), 2);
             Assert.False(new FindProByCodeTask("404").Exec().IsSucceed);
         }
 
