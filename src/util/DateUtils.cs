@@ -18,21 +18,21 @@ namespace weltator.util
 
         public static DateTime FormatDate(string timeStamp, bool isSeconds = false)
         {
-            DateTime time = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+            DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // The zeros convert the value to 100 ns ticks: seconds ×10^7, milliseconds ×10^4. "1"
-            // with isSeconds gives 10,000,000 ticks, one second after the local epoch. Non-numeric
-            // input throws.
+            // with isSeconds gives 10,000,000 ticks, one second after the epoch, in local time at
+            // that moment. Non-numeric input throws.
             long lTime = long.Parse(timeStamp + (isSeconds ? "0000000" : "0000"));
-            return time.Add(new TimeSpan(lTime));
+            return time.Add(new TimeSpan(lTime)).ToLocalTime();
         }
 
         public static string GetCurFormatDate()
         {
-            DateTime time = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+            DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // Current local time truncated to whole seconds.
             long lTime = long.Parse(getTimeStampSeconds() + "0000000");
             TimeSpan toNow = new TimeSpan(lTime);
-            return time.Add(toNow).ToString("yyyy-MM-dd HH:mm:ss");
+            return time.Add(toNow).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         public static string SimpleFormat(DateTime dt)

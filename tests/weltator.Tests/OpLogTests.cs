@@ -39,6 +39,31 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void AnOperationIsTimedInLocalSummerTime()
+        {
+            // A zone in summer time now, an hour ahead of its offset on 1 January 1970.
+            var zone = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin").IsDaylightSavingTime(DateTime.UtcNow) ? "Europe/Berlin" : "Australia/Sydney";
+            var cached = typeof(TimeZone).GetField("currentTimeZone", BindingFlags.NonPublic | BindingFlags.Static);
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            try
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+                cached.SetValue(null, null);
+                var operated = DateTime.ParseExact(DateUtils.GetCurFormatDate(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                Assert.InRange((DateTime.Now - operated).TotalSeconds, -2, 2);
+                // A stamp read back, as a hung-up order's time.
+                Assert.InRange((DateTime.Now - DateUtils.FormatDate(DateUtils.getTimeStamp().ToString())).TotalSeconds, -2, 2);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+                cached.SetValue(null, null);
+            }
+        }
+
+        [Fact]
         public void AServerCommandUploadsAPastDaysDetailLogWithItsProgress()
         {
             // The shops' machines run with a Chinese culture, whose short date is yyyy/M/d.
