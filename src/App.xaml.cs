@@ -11,10 +11,8 @@ namespace weltator
     public partial class App : Application
     {
 
-        [System.Runtime.InteropServices.DllImport("kernel32.dll")]
+        [System.Runtime.InteropServices.DllImport("kernel32.dll", SetLastError = true)]
         static extern IntPtr CreateMutex(int lpSecurityAttributes, bool bInitialOwner,string lpName);
-        [System.Runtime.InteropServices.DllImport("kernel32.dll")]
-        static extern int GetLastError();
         const int ERROR_ALREADY_EXISTS = 183;
 
         protected override void OnStartup(StartupEventArgs e)
@@ -22,7 +20,7 @@ namespace weltator
             base.OnStartup(e);
 
             IntPtr ptr = CreateMutex(0, true, "星辰自助购");
-            if (GetLastError() == ERROR_ALREADY_EXISTS)
+            if (System.Runtime.InteropServices.Marshal.GetLastWin32Error() == ERROR_ALREADY_EXISTS)
             {
                 // A second copy is let through only when the running one asked for a restart and
                 // set restartFlag to "true" before starting it.

@@ -4,12 +4,14 @@
  * - GetPrivateProfileString/WritePrivateProfileString (util/Config.cs): a real INI file,
  *   <spool dir>/weltator_config.ini (the path's last part, see spool.h).
  * - CreateMutex/GetLastError (App.xaml.cs): a named mutex is an flock on <spool dir>/<name>.mutex,
- *   held until the process ends; a second holder gets ERROR_ALREADY_EXISTS (183).
+ *   held until the process ends; a second holder gets ERROR_ALREADY_EXISTS (183), also in errno,
+ *   where Mono reads the last error of a SetLastError import.
  * - CreateFile/WriteFile/CloseHandle (hardware/LPTControls.cs): the port "lpt1" is the file
  *   <spool dir>/lpt1.prn; bytes are appended. Share mode 0 opens it exclusively.
  * - LoadLibrary/GetProcAddress/FreeLibrary (dorvovik/api/DorvovikNative.cs): dlopen/dlsym/dlclose. */
 #include <ctype.h>
 #include <dlfcn.h>
+#include <errno.h>
 #include <fcntl.h>
 #include <stdint.h>
 #include <string.h>
@@ -26,9 +28,9 @@ void *CreateMutex(int attrs, int initialOwner, const char *name)
     char path[4096];
     spool_path(path, sizeof path, name, ".mutex");
     int fd = open(path, O_RDWR | O_CREAT, 0644);
-    if (fd < 0) { last_error = 5; return NULL; }
+    if (fd < 0) { errno = last_error = 5; return NULL; }
     /* The lock is a new open of the file, so it also conflicts within the same process. */
-    last_error = flock(fd, LOCK_EX | LOCK_NB) == 0 ? 0 : 183;
+    errno = last_error = flock(fd, LOCK_EX | LOCK_NB) == 0 ? 0 : 183;
     return (void *)(intptr_t)(fd + 1);
 }
 
