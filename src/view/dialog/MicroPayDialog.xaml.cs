@@ -197,6 +197,9 @@ namespace weltator.view.dialog
                 }
                 if (isClosed) return;
                 mActionSucceed?.Invoke(method);
+                // A paid scan closes this dialog too; what is left is paid from the pay dialog,
+                // since this one charges its opening price.
+                Close();
             }
             else
             {
