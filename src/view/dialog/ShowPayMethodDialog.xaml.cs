@@ -135,6 +135,11 @@ namespace weltator.view.dialog
                 
                 return;
             }
+            if (mIsPaying)
+            {
+                ToastWaring("请先等待上一笔支付完成");
+                return;
+            }
             Member member  = mOrder.member;
             // Both sides are trimmed to two decimals before comparing. A balance equal to the
             // unpaid price is enough.
@@ -149,6 +154,7 @@ namespace weltator.view.dialog
             PayMethod cashpayMethod = new PayMethod("余额支付", unpaidPrice.Trim(2), 0);
             string vipNo = member.vip_no;
             // The charge is the unpaid price captured above, not one read when the task runs.
+            mIsPaying = true;
             TaskManager.Get().Enqueue(new MemberPayTask(vipNo, mOrder.getNo(), unpaidPrice), delegate (TaskResult<VipPayResult> result)
             {
                 mIsPaying = false;
