@@ -90,6 +90,8 @@ namespace weltator.util
             // tick skip the upload while another is marked as running.
             mTimer.Elapsed += (object sender, ElapsedEventArgs args) =>
             {
+                // Checked before the finally below, which would clear the running upload's flag.
+                if (mIsUploading) return;
                 try
                 {
                     //不用这个定时器也可以，用旁路任务，一直在后台跑，有添加任务立马执行！
@@ -98,7 +100,6 @@ namespace weltator.util
                         {
                             return; //不上报的话，不用计算时间
                         }
-                        if (mIsUploading) return;
                         mIsUploading = true;
                         // At most 500 rows are taken per tick; anything beyond waits for later
                         // ticks.
