@@ -164,8 +164,8 @@ namespace weltator.view.window
             e.Handled = true;
         }
         /// <summary>
-        /// Drops as many characters from the end as are selected, then appends; e.g. "1234" with
-        /// "34" selected and input "5" gives "125". A full selection clears the box first.
+        /// Drops the selected characters, then appends; e.g. "1234" with "23" selected and input
+        /// "5" gives "145". A full selection clears the box first.
         /// </summary>
         public void OnClickNum(string num)
         {
@@ -174,7 +174,7 @@ namespace weltator.view.window
             var s_lenth = textbox.SelectedText.Length;
             if (s_lenth < textbox_lenth)
             {
-                textbox.Text = textbox.Text.Substring(0, textbox_lenth - s_lenth);
+                textbox.Text = textbox.Text.Remove(textbox.SelectionStart, s_lenth);
             }
             else
             {
