@@ -18,7 +18,7 @@ namespace weltator.view.dialog
 
         private Action _cancelAction = null;
 
-        public AlertDialog(Window owner) : base(null)
+        public AlertDialog(Window owner) : base(owner)
         {
             InitializeComponent();
         }
