@@ -18,6 +18,8 @@ namespace weltator.view.dialog
                                 //更新ui,并告知是否可以进行下一次操做
                 RunOnUiThread(() =>
                 {
+                    // A cancel may come between this tick and its UI action.
+                    if (isClosed) return;
                     if (cur > 0)
                     {
                         tvHint.Text = string.Format("{0}秒后自动关机", cur);
