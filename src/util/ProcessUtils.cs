@@ -36,6 +36,7 @@ namespace weltator.util
         {
             // The path is relative to HKEY_LOCAL_MACHINE and is read only.
             var Key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path);
+            Key?.Dispose();
             return Key != null ? true : false;
         }
 
