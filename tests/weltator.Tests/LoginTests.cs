@@ -18,6 +18,8 @@ namespace weltator.Tests
             Assert.Equal("1001", ShopConfigUtils.get().GetShopId());
             Assert.Equal("001", ShopConfigUtils.get().GetCurStaff().no);
             Assert.Equal(EncryptUtils.Md5("123456"), LocalData.Get("Sign"));
+            // The staff password dialog's copy is kept as the hash too, never as typed.
+            Assert.Equal(EncryptUtils.Md5("123456"), LocalData.Get("PSW"));
             Assert.Equal(11, PromotionManager.get().getAllPromotion().Count);
             Assert.Equal(3, ShopConfigUtils.get().GetProGeneralitiesList().Count);
             Assert.True(ShopConfigUtils.get().reportOpLog());

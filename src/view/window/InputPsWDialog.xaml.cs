@@ -138,8 +138,8 @@ namespace weltator.view.window
                 return;
             }
 
-            // string.Equals is ordinal and case-sensitive.
-            if (!(input.Equals(Psw)))
+            // The staff password is kept as its MD5, as the login sends it; string.Equals is ordinal.
+            if (!(EncryptUtils.Md5(input).Equals(Psw)))
             {
                 ToastWaring("密码错误,请重新输入");
                 return;

@@ -75,7 +75,7 @@ namespace weltator.module.runnable.task {
             LocalData.Put("ALI_MCH_ID", loginResult.ali_mch_id);
             LocalData.Put("AUTH_APP_ID", loginResult.auth_app_id);
             LocalData.Put("Sign", psw);
-            LocalData.Put("PSW", _password);
+            LocalData.Put("PSW", psw);
             LocalData.Put("STAFF_NO", _staffNo);
             LogHelper.OpRecord("员工登录："+_staffNo);
 
