@@ -68,10 +68,11 @@ namespace weltator.module.database.dbhelper
             Debug.WriteLine(s);
             SQLiteCommand command = new SQLiteCommand(s, conn);
             command.Parameters.AddWithValue("@vkey", key);
-            SQLiteDataReader reader = command.ExecuteReader();
-            while (reader.Read()) {
-                def = reader.GetString(0);
-                break;
+            using (SQLiteDataReader reader = command.ExecuteReader()) {
+                while (reader.Read()) {
+                    def = reader.GetString(0);
+                    break;
+                }
             }
             
             return def;
@@ -100,8 +101,8 @@ namespace weltator.module.database.dbhelper
                         var key = sr.GetString(0);
                         var value = sr.GetString(1);
                         // Column order is vkey, value, expire_time, matching the CREATE TABLE
-                        // statement.
-                        long expireTime = sr.GetInt64(2);
+                        // statement. A row from Insert has no expire_time and never expires.
+                        long expireTime = sr.IsDBNull(2) ? 0 : sr.GetInt64(2);
 
                         //利用查询这个方法同时把过期的数据处理了
                         if (expireTime > 0 && now > expireTime)
