@@ -69,6 +69,9 @@ namespace weltator.Tests
             // The cart is written in the background after each edit.
             Assert.True(SpinWait.SpinUntil(() => JsonUtils.toJson(JsonUtils.fromJson<List<OrderPro>>(
                 DaoManager.Get().ShoppingCartProDao().QueryByStaffNo("001").LastOrDefault())) == json, 5000));
+            // Reading every cart gives the same, decoded.
+            TestEnv.LetCartSavesLand();
+            Assert.Equal(DaoManager.Get().ShoppingCartProDao().QueryByStaffNo("001"), DaoManager.Get().ShoppingCartProDao().QueryAll());
 
             OrderManager.SetEmpty();
             var after = OrderManager.Get().GetPros();

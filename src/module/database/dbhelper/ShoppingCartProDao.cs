@@ -40,7 +40,7 @@ namespace weltator.module.database.dbhelper
 
             List<string> list = new List<string>();
 
-            var s = "select content from " + TableName();
+            var s = "select content_json from " + TableName();
 
             Debug.WriteLine(s);
             SQLiteCommand command = new SQLiteCommand(s, conn);
@@ -48,7 +48,7 @@ namespace weltator.module.database.dbhelper
                 while (sr.Read())
                 {
                     var str = sr.GetString(0);
-                    list.Add(str);
+                    list.Add(Base64Utils.decode(str));
                 }
             }
             return list;
@@ -72,15 +72,17 @@ namespace weltator.module.database.dbhelper
 
             SQLiteCommand command = new SQLiteCommand(s, conn);
             command.Parameters.AddWithValue("@staffNo", staffNo);
-            SQLiteDataReader sr = command.ExecuteReader();
-            // select * returns id, staff_no and content_json. Index 2 is only read when that third
-            // column is present.
-            var n = sr.FieldCount;
-            while (sr.Read())
+            using (SQLiteDataReader sr = command.ExecuteReader())
             {
-                if (n > 2) {
-                    var str = sr.GetString(2);
-                    list.Add(Base64Utils.decode(str));
+                // select * returns id, staff_no and content_json. Index 2 is only read when that third
+                // column is present.
+                var n = sr.FieldCount;
+                while (sr.Read())
+                {
+                    if (n > 2) {
+                        var str = sr.GetString(2);
+                        list.Add(Base64Utils.decode(str));
+                    }
                 }
             }
 
