@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using weltator.module.database.dbhelper;
+using weltator.module.runnable;
 using weltator.module.runnable.task;
+using weltator.module.runnable.task.result;
 using weltator.module.shop;
 using weltator.module.shop.model;
 using weltator.util;
@@ -36,6 +40,34 @@ namespace weltator.Tests
                 interval.SetValue(null, normal);
                 initTimer.Invoke(Reporter.Get(), null);
             }
+        }
+
+        [Fact]
+        public void AQueueOverItsLimitDropsItsOldestWaitingTasksAndKeepsTheRunningOne()
+        {
+            // The log's rows are written through such a queue, as are cart saves and receipts.
+            var release = new ManualResetEventSlim();
+            var ran = new List<int>();
+            TaskManager.Get().Add2Stack(new SimpleTask(() => { release.Wait(5000); lock (ran) ran.Add(0); }), "limit4", 4);
+            for (var i = 1; i <= 4; i++)
+            {
+                var n = i;
+                TaskManager.Get().Add2Stack(new SimpleTask(() => { lock (ran) ran.Add(n); }), "limit4", 4);
+            }
+            release.Set();
+            Assert.True(ServerEnv.WaitFor(() => { lock (ran) return ran.Contains(4); }));
+            Assert.Equal(new[] { 0, 3, 4 }, ran);
+        }
+
+        [Fact]
+        public void ARefusedUploadLeavesTodaysRowsToSendAgain()
+        {
+            var server = ServerEnv.Login();
+            var today = DateTime.Now.ToString("yyyy-MM-dd");
+            // The server has ended the session and answers each upload with a failure.
+            lock (server.Lock) server.Sessions.Clear();
+            Assert.False(new CommitOpLogTask(today).Exec().IsSucceed);
+            Assert.NotEqual(0, DaoManager.Get().OpDetailLogDao().Count("date = '" + today + "' and sync_flag = 0"));
         }
 
         [Fact]

@@ -58,10 +58,11 @@ namespace weltator.module.runnable
                 tasks.Add(task);
                 if (tasks.Count > maxCount)
                 {
-                    for (int i = 0; i < tasks.Count / 2; i++)
+                    // Drops the older half of the waiting tasks; the first one is running.
+                    for (int i = tasks.Count / 2; i > 0; i--)
                     {
-                        tasks[i]?.OnDiscard();
-                        tasks.RemoveAt(i);
+                        tasks[1]?.OnDiscard();
+                        tasks.RemoveAt(1);
                     }
                 }
                 if (tasks.Count == 1)
