@@ -102,6 +102,8 @@ namespace weltator.server
         /// <summary>Files served by GET at /download/&lt;name&gt;.</summary>
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         public readonly List<Call> Calls = new List<Call>();
+        /// <summary>APIs named here answer with a failure, as a backend in trouble does.</summary>
+        public readonly HashSet<string> Refused = new HashSet<string>();
 
         private HttpServer mHttp;
         private int mSeq;
@@ -315,6 +317,7 @@ namespace weltator.server
             Calls.Add(new Call { Api = api, Form = form });
             Func<Dictionary<string, string>, JObject, JObject> handler;
             if (!mApis.TryGetValue(api, out handler)) return Fail("未知接口：" + api, "404");
+            if (Refused.Contains(api)) return Fail("服务器繁忙，请稍后再试", "500");
             JObject session = null;
             if (!NoTokenApis.Contains(api))
             {

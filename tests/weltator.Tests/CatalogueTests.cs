@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using weltator.module.database.dbhelper;
 using weltator.module.product;
+using weltator.module.product.model;
 using weltator.module.promotion.promotionactivity;
 using weltator.module.promotion.promotionplan;
 using weltator.module.runnable.task;
@@ -31,12 +33,20 @@ namespace weltator.Tests
             Assert.True(ServerEnv.WaitFor(() => DaoManager.Get().ProductDao().QueryAll().Count == 4));
 
             server.UpdateProductPrice("1", "3.50");
+            // Product 4 gets a new bar code and product 3 is withdrawn.
+            server.ChangeProduct("4", p => p["bar_code"] = "6909999999999");
+            server.ChangeProduct("3", p => p["deprecated"] = true);
             var incr = new LoadProListTask().Exec();
             Assert.True(incr.Data.is_incr_loaded);
-            Assert.Equal("2", incr.Data.latest_pro_ver_id);
+            Assert.Equal("4", incr.Data.latest_pro_ver_id);
             Assert.Equal(4, CallCount(server, "get_product_list"));
             Assert.Equal("3.50", ProPool.Get().GetProduct("6901234500011").price);
-            Assert.Equal(18, ProPool.Get().MapPro.Count);
+            Assert.Null(ProPool.Get().GetProduct("6901234500042"));
+            Assert.Equal("4", ProPool.Get().GetProduct("6909999999999").proid);
+            Assert.Null(ProPool.Get().GetProduct("6901234500035"));
+            Assert.Equal(17, ProPool.Get().MapPro.Count);
+            // What is kept for the next start holds each product once.
+            Assert.True(ServerEnv.WaitFor(() => DaoManager.Get().ProductDao().QueryAll().SelectMany(row => JsonUtils.fromJson<List<Product>>(row)).Count() == 17));
         }
 
         [Fact]
@@ -58,6 +68,17 @@ namespace weltator.Tests
             {
                 lock (server.Lock) return server.Calls.Any(c => c.Api == "product_ver_query" && c.Form.ContainsKey("promotion_version_id") && c.Form["promotion_version_id"] == "2");
             }));
+
+            // A change whose products can't be fetched leaves the product as it was, until the next query.
+            server.UpdateProductPrice("1", "3.50");
+            lock (server.Lock) server.Refused.Add("fetch_diff_pro_list");
+            Assert.True(new QueryAndReportVerIdTask().Exec().IsSucceed);
+            Assert.Equal("3.00", ProPool.Get().GetProduct("6901234500011")?.price);
+            Assert.Equal("2", LocalData.Get("PRO_VER_ID_TEMP"));
+            lock (server.Lock) server.Refused.Clear();
+            Assert.True(new QueryAndReportVerIdTask().Exec().IsSucceed);
+            Assert.Equal("3.50", ProPool.Get().GetProduct("6901234500011")?.price);
+            Assert.Equal("3", LocalData.Get("PRO_VER_ID_TEMP"));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using weltator.module.runnable.task.result;
 namespace weltator.module.runnable.task {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using util;
     using net;
     using net.RestCsharp;
@@ -138,13 +139,17 @@ namespace weltator.module.runnable.task {
                         {
                             mIsIncrLoaded = true;
                             var data = result.Data;
-                            proList.AddRange(data.pro_list);
+                            // A changed product replaces its old copy (by proid); a withdrawn one is dropped.
+                            var changed = new HashSet<string>(data.pro_list.Select(pro => pro.proid));
+                            proList.RemoveAll(pro => changed.Contains(pro.proid));
+                            proList.AddRange(data.pro_list.Where(pro => !pro.deprecated));
                             needLoadProList = false;
                             LogHelper.Info(string.Format("增量更新商品，商品版本号跨度：{0}~{1}，数量：{2}", cur_version_id,
                                 latest_version_id,
                                 data.pro_list.Count));
                             if (list != null) {
-                                list.Add(JsonUtils.toJson(data.pro_list));
+                                list.Clear();
+                                list.Add(JsonUtils.toJson(proList));
                                 Save2db(list);
                             }
                         }

@@ -34,32 +34,34 @@ namespace weltator.module.runnable.task {
                 && !curProVerId.Equals(newProVerId) //版本不重复
                 && httpResult.prolist != null) //服务端返回了需要更新的商品
             {
-                CommitVersionId(newProVerId, "");
-                #region MyRegion
-                var shouldReloadMultiCode = false;
-                foreach (PatchPro pro in httpResult.prolist) {
-                    if (pro.proid.NotEmpty() && pro.proid.Equals("-100"))
-                    {
-                        shouldReloadMultiCode = true;
-                    }
-                    var barCode = pro.bar_code;
-                    if(!string.IsNullOrEmpty(barCode))ProPool.Get().Deprecate(barCode); //先将旧的商品从内存中删除
-                } 
-                if (shouldReloadMultiCode)
-                {
-                    try
-                    {
-                        var multiBarcodeMap = new LoadProListTask().loadMultiBarcodeProRelation();
-                        ProPool.Get().ReplaceMultiCode(multiBarcodeMap);
-                        LogHelper.Info("实时更新多品码："+ multiBarcodeMap?.Count);
-                    }
-                    catch (Exception e)
-                    {
-                        LogHelper.Error(e, "多品码加载失败");
-                    }
-                }
-				var newProResult = new FetchDiffProListTask(curProVerId,newProVerId).Exec();  //使用其返回的商品信息刷新内存中的商品
+                // The changed products are fetched first: if that fails, the pool and the version stay
+                // as they are and the next query tries again.
+                var newProResult = new FetchDiffProListTask(curProVerId,newProVerId).Exec();  //使用其返回的商品信息刷新内存中的商品
                 if (newProResult.IsSucceed) {
+                    CommitVersionId(newProVerId, "");
+                    #region MyRegion
+                    var shouldReloadMultiCode = false;
+                    foreach (PatchPro pro in httpResult.prolist) {
+                        if (pro.proid.NotEmpty() && pro.proid.Equals("-100"))
+                        {
+                            shouldReloadMultiCode = true;
+                        }
+                        var barCode = pro.bar_code;
+                        if(!string.IsNullOrEmpty(barCode))ProPool.Get().Deprecate(barCode); //先将旧的商品从内存中删除
+                    } 
+                    if (shouldReloadMultiCode)
+                    {
+                        try
+                        {
+                            var multiBarcodeMap = new LoadProListTask().loadMultiBarcodeProRelation();
+                            ProPool.Get().ReplaceMultiCode(multiBarcodeMap);
+                            LogHelper.Info("实时更新多品码："+ multiBarcodeMap?.Count);
+                        }
+                        catch (Exception e)
+                        {
+                            LogHelper.Error(e, "多品码加载失败");
+                        }
+                    }
                     var newPros= newProResult.Data;
                     if (newPros.pro_list != null) {
                         LogHelper.Info($"实时增量更新商品，商品版本号跨度：{curProVerId}~{newProVerId}，数量：{newPros.pro_list.Count}");
@@ -68,8 +70,8 @@ namespace weltator.module.runnable.task {
                             ProPool.Get().Put(pro);
                         }
                     }
+                    #endregion
                 }
-                #endregion
             }
             var localPromoVerId = LocalData.Get("PROMOTION_VER_ID", "");
             if (localPromoVerId != null && localPromoVerId.Equals(newPromotionVerId))return httpResult;
