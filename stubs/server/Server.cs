@@ -625,14 +625,14 @@ namespace weltator.server
                 var voucher = FindVoucher(code);
                 if (voucher == null)
                 {
-                    // "1" + coupon_id + time + check: a coupon template; "0" + 6-digit amount (1/10000 yuan) + ...: cash coupon.
+                    // "1" + coupon_id + time + check: a coupon template; "0" + 6-digit amount in fen + ...: cash coupon.
                     var template = code.StartsWith("1")
                         ? Arr("coupon_templates").Cast<JObject>().Where(t => code.StartsWith("1" + S(t, "id"))).OrderByDescending(t => S(t, "id").Length).FirstOrDefault()
                         : null;
                     if (template == null && !(code.StartsWith("0") && code.Length >= 7)) return Fail("无法识别的券码：" + code);
                     voucher = template != null
                         ? (JObject)template.DeepClone()
-                        : new JObject { ["id"] = "", ["type"] = "现金券", ["name"] = "现金券", ["price"] = Money(Num(code.Substring(1, 6)) / 10000), ["limit"] = "0" };
+                        : new JObject { ["id"] = "", ["type"] = "现金券", ["name"] = "现金券", ["price"] = Money(Num(code.Substring(1, 6)) / 100), ["limit"] = "0" };
                     voucher["no"] = code;
                     voucher["status"] = "未使用";
                     voucher["stack_num"] = 0;

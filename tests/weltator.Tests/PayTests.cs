@@ -235,8 +235,9 @@ namespace weltator.Tests
         {
             var order = Cart(OIL);   // 56.91 for 80000001, over the 30 of 满额返券 111
             order.loginMember(new QueryMemberTask("80000001").Exec().Data);
-            // Beside the template coupon, a cash coupon of 8 at the same threshold.
+            // Beside the template coupon, cash coupons of 8 and of 120 at the same threshold.
             PromotionManager.get().getPromotionById("111").getCoupon().Add(new PromotionCoupon { full = 30, price = 8 });
+            PromotionManager.get().getPromotionById("111").getCoupon().Add(new PromotionCoupon { full = 30, price = 120 });
             var conf = JsonUtils.fromJson<ShopConfigList>(LocalData.Get("SHOP_CONF_LIST", ""));
             conf.shoppe_code_switch = "是";
             conf.shoppe_code_value = "2000001";
@@ -263,8 +264,9 @@ namespace weltator.Tests
             Until(() => (ticket = File.Exists("POS58.prn") ? Global.TICKET_ENCODING.GetString(File.ReadAllBytes("POS58.prn")) : "").Contains("\x1DVA"));
             Assert.Equal(1056, (double)mServer.FindMember("80000001")["bonus"]);
             var coupons = mServer.Seed["vouchers"].Where(v => (string)v["vip_no"] == "80000001").ToList();
-            Assert.Equal(new[] { "满30减5券", "现金券" }, coupons.Select(v => (string)v["name"]));
-            Assert.Equal("8.00", (string)coupons[1]["price"]);
+            Assert.Equal(new[] { "满30减5券", "现金券", "现金券" }, coupons.Select(v => (string)v["name"]));
+            Assert.Equal(new[] { "8.00", "120.00" }, coupons.Skip(1).Select(v => (string)v["price"]));
+            Assert.Equal(((string)coupons[1]["no"]).Length, ((string)coupons[2]["no"]).Length);
             foreach (var text in new[] { "会员积分：1056.00", "本次消费获取积分:56", "满30减5券", "下次购物满30元可用", "满0减8.00" })
                 Assert.Contains(text, ticket);
         }

@@ -249,8 +249,9 @@ namespace weltator.module.runnable.task
 
                     dbCoupon.type = "现金券";
                     dbCoupon.price = DecimalUtils.parse2fen(dbCoupon.price);
-                    // For example, price 8 gives 800, then 80000, formatted as "080000".
-                    s = "0" + string.Format("{0:D6}", DecimalUtils.ParseLong((dbCoupon.price * 100) + ""));
+                    // The amount in fen: for example, price 8 gives 800, formatted as "000800". The
+                    // 999 cap keeps it to six digits.
+                    s = "0" + string.Format("{0:D6}", DecimalUtils.ParseLong(dbCoupon.price + ""));
                 }
 
                 if (string.IsNullOrEmpty(dbCoupon.name))
