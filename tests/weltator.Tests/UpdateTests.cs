@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using weltator.module.runnable.task;
 using weltator.util;
 using Xunit;
@@ -23,6 +24,15 @@ namespace weltator.Tests
             Assert.Equal((string)server.Seed["soft"]["file_text"], File.ReadAllText(path));
             Assert.Equal(new FileInfo(path).Length, done);
             File.Delete(path);
+
+            // A name without an extension, from a link with a query; a second copy is numbered beside it.
+            server.Files["weltator_patch"] = Encoding.UTF8.GetBytes("patch");
+            var first = new DownLoadTask(server.Prefix + "download/weltator_patch?v=2").Exec().Data;
+            var second = new DownLoadTask(server.Prefix + "download/weltator_patch?v=2").Exec().Data;
+            File.Delete(first);
+            File.Delete(second);
+            Assert.Equal(Path.GetFullPath("download/weltator_patch"), Path.GetFullPath(first));
+            Assert.Equal(Path.GetFullPath("download/weltator_patch(1)"), Path.GetFullPath(second));
 
             // The login window stores the version the staff chose to ignore.
             LocalData.Put(LocalDataKey.IGNORE_UPDATE_VERSION, "2.5.0");

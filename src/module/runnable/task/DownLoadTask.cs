@@ -86,18 +86,19 @@ namespace weltator.module.runnable.task
             status = Status.DOWNLOADING;
 
             Stream stream = null, fileStream = null;
+            WebResponse webResponse = null;
             try
             {
                 WebRequest webRequest = WebRequest.Create(url);
-                WebResponse webResponse = webRequest.GetResponse();
+                webResponse = webRequest.GetResponse();
                 long length = webResponse.ContentLength;
 
                 // Splits file_path rather than fileName, so file_name_only keeps the folder. For
                 // example, "download/a.zip" gives "download/a" and "zip", then tries
-                // "download/a(1).zip".
+                // "download/a(1).zip"; "download/a" tries "download/a(1)".
                 int index = file_path.LastIndexOf(".");
                 string suffix = "";
-                string file_name_only = fileName;
+                string file_name_only = file_path;
                 if (index > 0)
                 {
                     suffix = file_path.Substring(index + 1, file_path.Length - index - 1);
@@ -110,7 +111,7 @@ namespace weltator.module.runnable.task
                 while (File.Exists(file_path))
                 {
                     file_exist_count++;
-                    string tempPath = file_name_only + "(" + file_exist_count + ")." + suffix;
+                    string tempPath = file_name_only + "(" + file_exist_count + ")" + (suffix.Length > 0 ? "." + suffix : "");
                     if (!File.Exists(tempPath))
                     {
                         file_path = tempPath;
@@ -150,6 +151,7 @@ namespace weltator.module.runnable.task
             {
                 stream?.Close();
                 fileStream?.Close();
+                webResponse?.Close();
                 // A cancelled download has its partial file deleted. Status becomes COMPLETED in
                 // every case.
                 if (released)
@@ -171,6 +173,8 @@ namespace weltator.module.runnable.task
 
         private string GetFileName(string url)
         {
+            // The query string and fragment are no part of the name.
+            url = url.Split('?', '#')[0];
             int index = url.LastIndexOf("/");
             string suffix = "";
             if (index > 0)
