@@ -164,9 +164,12 @@ namespace weltator.module.database.dbhelper
                 SQLiteConnection connection = GetConn();
                 // True when sqlite_master lists a table with this name.
                 string sql = "select * from sqlite_master WHERE type='table' AND name='" + TableName() + "';";
-                SQLiteDataReader reader = new SQLiteCommand(sql, connection).ExecuteReader();
-                bool exis = reader.HasRows;
-                return exis;
+                using (SQLiteCommand command = new SQLiteCommand(sql, connection))
+                using (SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    bool exis = reader.HasRows;
+                    return exis;
+                }
             }
         }
     }

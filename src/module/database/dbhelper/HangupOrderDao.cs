@@ -35,14 +35,16 @@ namespace weltator.module.database.dbhelper
             string sql = "select * from " + this.TableName() + " where staff_no = @staff_no";
             SQLiteCommand command = new SQLiteCommand(sql, conn);
             command.Parameters.AddWithValue("@staff_no", staffNo);
-            SQLiteDataReader reader = command.ExecuteReader();
-            while (reader.Read())
+            using (SQLiteDataReader reader = command.ExecuteReader())
             {
-                HangupOrderTableModel dbModel = new HangupOrderTableModel();
-                dbModel.id = reader.GetInt32(0);
-                dbModel.staff_no = reader.GetString(1);
-                dbModel.content_json = reader.GetString(2);
-                kList.Add(dbModel);
+                while (reader.Read())
+                {
+                    HangupOrderTableModel dbModel = new HangupOrderTableModel();
+                    dbModel.id = reader.GetInt32(0);
+                    dbModel.staff_no = reader.GetString(1);
+                    dbModel.content_json = reader.GetString(2);
+                    kList.Add(dbModel);
+                }
             }
             return kList;
         }

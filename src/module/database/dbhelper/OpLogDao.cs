@@ -59,12 +59,14 @@ namespace weltator.module.database.dbhelper
                 }
 
                 sql += string.Format(" limit {0} offset {1}", limit, offset);
-                SQLiteCommand command = new SQLiteCommand(sql, conn);
-                SQLiteDataReader reader = command.ExecuteReader();
-                while (reader.Read())
+                using (SQLiteCommand command = new SQLiteCommand(sql, conn))
+                using (SQLiteDataReader reader = command.ExecuteReader())
                 {
-                    OpLogModel dbModel = this.ReadRecord(reader);
-                    kList.Add(dbModel);
+                    while (reader.Read())
+                    {
+                        OpLogModel dbModel = this.ReadRecord(reader);
+                        kList.Add(dbModel);
+                    }
                 }
                 return kList;
             }

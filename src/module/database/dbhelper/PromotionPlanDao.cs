@@ -71,18 +71,19 @@ namespace weltator.module.database.dbhelper
 
             Debug.WriteLine(s);
             SQLiteCommand command = new SQLiteCommand(s, conn);
-            SQLiteDataReader sr = command.ExecuteReader();
-
-            while (sr.Read()) 
+            using (SQLiteDataReader sr = command.ExecuteReader())
             {
-                var model = new PromotionPlanTableModel();
-                // Reads by position: 0 is id and 1 is the content, as in the CREATE TABLE
-                // statement.
-                model.id = sr.GetInt32(0);
-                model.content = sr.GetString(1);
-                model.content = Base64Utils.decode(model.content);
-                Debug.WriteLine("活动方案：" + model.id + "   " + model.content);
-                list.Add(model);
+                while (sr.Read()) 
+                {
+                    var model = new PromotionPlanTableModel();
+                    // Reads by position: 0 is id and 1 is the content, as in the CREATE TABLE
+                    // statement.
+                    model.id = sr.GetInt32(0);
+                    model.content = sr.GetString(1);
+                    model.content = Base64Utils.decode(model.content);
+                    Debug.WriteLine("活动方案：" + model.id + "   " + model.content);
+                    list.Add(model);
+                }
             }
 
             return list;
