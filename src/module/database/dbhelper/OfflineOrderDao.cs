@@ -53,18 +53,21 @@ namespace weltator.module.database.dbhelper
 
         public override void Insert(params OffLineOrder[] content)
         {
-            var conn = GetConn();
-            var command = new SQLiteCommand(conn);
-            foreach (var c in content)
+            lock (locker)
             {
-                // Content is encoded here and decoded in QueryAll. The two must stay paired.
-                var cc = Base64Utils.encode(c.content);
-                command.CommandText = "INSERT INTO  " + TableName()
-                                                      + " (no,content)  VALUES(@no,@content)";
-                command.Parameters.Clear();
-                command.Parameters.AddWithValue("@no", c.no ?? "");
-                command.Parameters.AddWithValue("@content", cc ?? "");
-                command.ExecuteNonQuery();
+                var conn = GetConn();
+                var command = new SQLiteCommand(conn);
+                foreach (var c in content)
+                {
+                    // Content is encoded here and decoded in QueryAll. The two must stay paired.
+                    var cc = Base64Utils.encode(c.content);
+                    command.CommandText = "INSERT INTO  " + TableName()
+                                                          + " (no,content)  VALUES(@no,@content)";
+                    command.Parameters.Clear();
+                    command.Parameters.AddWithValue("@no", c.no ?? "");
+                    command.Parameters.AddWithValue("@content", cc ?? "");
+                    command.ExecuteNonQuery();
+                }
             }
         }
 
