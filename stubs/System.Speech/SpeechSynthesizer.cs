@@ -11,7 +11,7 @@ namespace System.Speech.Synthesis
     /// appending each text as a line to voice.txt in $WELTATOR_SPOOL_DIR, else the working
     /// directory.
     /// </summary>
-    public sealed class SpeechSynthesizer
+    public sealed class SpeechSynthesizer : IDisposable
     {
         private const string FileVoice = "voice.txt";
 
@@ -32,6 +32,11 @@ namespace System.Speech.Synthesis
             var dir = Environment.GetEnvironmentVariable("WELTATOR_SPOOL_DIR");
             File.AppendAllText(Path.Combine(string.IsNullOrEmpty(dir) ? "." : dir, FileVoice),
                 textToSpeak + "\n", Encoding.UTF8);
+        }
+
+        public void Dispose()
+        {
+            // The file voice holds nothing open between calls.
         }
     }
 

@@ -40,7 +40,7 @@ namespace weltator.module.runnable.task
                     if (printerWriter == null) {
                         throw new Exception($"不支持的打印机类型：{printer.type}");
                     }
-                    result.Succeed = printerWriter.Write(buffer);
+                    result.Succeed &= printerWriter.Write(buffer);
                 } catch (Exception e) {
                     PrintErr(e.Message);
                     LogHelper.Warn("打印失败：" + e.Message);

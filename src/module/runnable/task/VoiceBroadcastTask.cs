@@ -57,6 +57,10 @@ namespace weltator.module.runnable.task
             {
                 LogHelper.Error(e, "播报异常");
             }
+            finally
+            {
+                synthesizer.Dispose();
+            }
             return 0;
         }
     }

@@ -163,12 +163,13 @@ namespace weltator.module.runnable.task.pay
         }
 
         /// <summary>
-        /// Only sets the flag. A request already in progress is not interrupted; the loop stops at
-        /// its next check.
+        /// Sets the flag and releases a running query. A request already in progress is not
+        /// interrupted; each loop stops at its next check.
         /// </summary>
         public void Release()
         {
             mReleased = true;
+            mTaskQuery?.Release();
         }
     }
 }
