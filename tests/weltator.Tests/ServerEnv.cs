@@ -68,9 +68,6 @@ namespace weltator.Tests
             DaoManager.SetEmpty();
             var file = Path.Combine(BaseDbHelper<object>.DB_DIR, shopId + "_" + BaseDbHelper<object>.DB_NAME);
             if (!File.Exists(file)) return;
-            // Readers the DAOs left undisposed hold read locks until they are finalized.
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
             lock (BaseDbHelper<object>.locker)
             using (var conn = new SQLiteConnection("Data Source=" + file))
             {
