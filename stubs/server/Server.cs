@@ -102,6 +102,8 @@ namespace weltator.server
         /// <summary>Files served by GET at /download/&lt;name&gt;.</summary>
         public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
         public readonly List<Call> Calls = new List<Call>();
+        /// <summary>APIs named here answer with a failure, as a backend in trouble does.</summary>
+        public readonly HashSet<string> Refused = new HashSet<string>();
 
         private HttpServer mHttp;
         private int mSeq;
@@ -315,6 +317,7 @@ namespace weltator.server
             Calls.Add(new Call { Api = api, Form = form });
             Func<Dictionary<string, string>, JObject, JObject> handler;
             if (!mApis.TryGetValue(api, out handler)) return Fail("未知接口：" + api, "404");
+            if (Refused.Contains(api)) return Fail("服务器繁忙，请稍后再试", "500");
             JObject session = null;
             if (!NoTokenApis.Contains(api))
             {
@@ -622,14 +625,14 @@ namespace weltator.server
                 var voucher = FindVoucher(code);
                 if (voucher == null)
                 {
-                    // "1" + coupon_id + time + check: a coupon template; "0" + 6-digit amount (1/10000 yuan) + ...: cash coupon.
+                    // "1" + coupon_id + time + check: a coupon template; "0" + 6-digit amount in fen + ...: cash coupon.
                     var template = code.StartsWith("1")
                         ? Arr("coupon_templates").Cast<JObject>().Where(t => code.StartsWith("1" + S(t, "id"))).OrderByDescending(t => S(t, "id").Length).FirstOrDefault()
                         : null;
                     if (template == null && !(code.StartsWith("0") && code.Length >= 7)) return Fail("无法识别的券码：" + code);
                     voucher = template != null
                         ? (JObject)template.DeepClone()
-                        : new JObject { ["id"] = "", ["type"] = "现金券", ["name"] = "现金券", ["price"] = Money(Num(code.Substring(1, 6)) / 10000), ["limit"] = "0" };
+                        : new JObject { ["id"] = "", ["type"] = "现金券", ["name"] = "现金券", ["price"] = Money(Num(code.Substring(1, 6)) / 100), ["limit"] = "0" };
                     voucher["no"] = code;
                     voucher["status"] = "未使用";
                     voucher["stack_num"] = 0;
