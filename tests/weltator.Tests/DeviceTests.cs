@@ -8,6 +8,8 @@ using weltator.dorvovik;
 using weltator.@global;
 using weltator.hardware.osd;
 using weltator.hardware.printer;
+using weltator.hardware.printer.model;
+using weltator.hardware.printer.util;
 using weltator.module.database.dbhelper;
 using weltator.module.order.@event;
 using weltator.module.order.model;
@@ -53,6 +55,26 @@ namespace weltator.Tests
             Assert.True(qr > ticket.IndexOf("现金支付", StringComparison.Ordinal));
             Assert.True(ticket.IndexOf("\x1B\x32", qr, StringComparison.Ordinal) > qr);
             Assert.EndsWith("\x1DVA\0\x1D!\0", ticket);
+        }
+
+        [Fact]
+        public void ACodeRowPrintsItsOwnKindOfCodeWithItsOwnReadableLine()
+        {
+            var printer = new Printer { spe = "80mm" };
+            string Job(bool custom, params string[] row)
+            {
+                var rows = new List<string[]> { row };
+                var job = custom ? PrintDataConverter.get().ConvertCustom(rows, printer) : PrintDataConverter.get().Convert(rows, printer);
+                return Encoding.GetEncoding("ISO-8859-1").GetString(job);
+            }
+
+            // A QR code is 250 dots wide, a barcode 300 (ESC * 33, then the width low byte first).
+            Assert.Contains("\x1B*\x21\xFA\0", Job(false, "TAG_QRCODE", "20240517", ""));
+            Assert.Contains("\x1B*\x21\x2C\x01", Job(true, "BAR_CODE", "20240517", "True", "MIN"));
+            var plain = Job(false, "TAG_BARCODE", "20240517", "False");
+            Assert.Contains("\x1B*\x21\x2C\x01", plain);
+            // The readable line under the bars follows each row's flag.
+            Assert.NotEqual(plain, Job(false, "TAG_BARCODE", "20240517", "True"));
         }
 
         [Fact]

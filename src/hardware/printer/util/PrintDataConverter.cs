@@ -44,8 +44,9 @@ namespace weltator.hardware.printer.util
         private BitmapEncode mEncode;
 
         /// <summary>
-        /// Rendered QR and barcode images, keyed by the exact text encoded. They are reused across
-        /// jobs so repeated codes are not encoded again.
+        /// Rendered QR and barcode images, keyed by the kind of code, a barcode's readable-line flag
+        /// and the exact text encoded. They are reused across jobs so repeated codes are not encoded
+        /// again.
         /// </summary>
         private CacheMap<string, Bitmap> Bitmaps = new CacheMap<string, Bitmap>(10);
 
@@ -190,12 +191,12 @@ namespace weltator.hardware.printer.util
                         // a barcode or another command sets left alignment.
                         printer.setAlignCenter();
                         var urlStr = sdata[1];
-                        var bmp = Bitmaps.Get(urlStr);
+                        var bmp = Bitmaps.Get("QR:" + urlStr);
                         if (bmp == null && mEncode != null)
                         {
                             bmp = mEncode.url2Bitmap(urlStr);
                             if (bmp != null)
-                                Bitmaps.Put(urlStr, bmp, KeyAlreadyExistAction.REPLACE);
+                                Bitmaps.Put("QR:" + urlStr, bmp, KeyAlreadyExistAction.REPLACE);
                         }
 
                         // If encoding fails, the row prints nothing further, not even its caption.
@@ -220,12 +221,12 @@ namespace weltator.hardware.printer.util
                             // row leaves it off.
                             showHri = sdata[2].Equals("True");
                         }
-                        var barcodeBmp = Bitmaps.Get(barcodeStr);
+                        var barcodeBmp = Bitmaps.Get("BAR:" + showHri + ":" + barcodeStr);
                         if (barcodeBmp == null && mEncode != null)
                         {
                             barcodeBmp = mEncode.barcode2Bitmap(barcodeStr,showHri);
                             if (barcodeBmp != null)
-                                Bitmaps.Put(barcodeStr, barcodeBmp, KeyAlreadyExistAction.REPLACE);
+                                Bitmaps.Put("BAR:" + showHri + ":" + barcodeStr, barcodeBmp, KeyAlreadyExistAction.REPLACE);
                         }
 
                         if (barcodeBmp == null)
@@ -315,12 +316,12 @@ namespace weltator.hardware.printer.util
                             {
                                 showHri = sdata[2].Equals("True");
                             }
-                            var barcodeBmp = Bitmaps.Get(barcodeStr);
+                            var barcodeBmp = Bitmaps.Get("BAR:" + showHri + ":" + barcodeStr);
                             if (barcodeBmp == null && mEncode != null)
                             {
                                 barcodeBmp = mEncode.barcode2Bitmap(barcodeStr,showHri);
                                 if (barcodeBmp != null)
-                                    Bitmaps.Put(barcodeStr, barcodeBmp, KeyAlreadyExistAction.REPLACE);
+                                    Bitmaps.Put("BAR:" + showHri + ":" + barcodeStr, barcodeBmp, KeyAlreadyExistAction.REPLACE);
                             }
 
                             if (barcodeBmp == null)
