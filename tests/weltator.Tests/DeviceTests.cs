@@ -78,6 +78,14 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void ATextWiderThanItsColumnIsCutToTheColumn()
+        {
+            // 4 bytes a line: the first column gets 1 byte, too few for the two dots.
+            var line = new TextFormatUtil(4).addLineElement("合计", 1).addLineElement("12.00", 3).endLine();
+            Assert.Equal(" 1.." + Environment.NewLine, line);
+        }
+
+        [Fact]
         public void TheCustomerDisplayFollowsTheCart()
         {
             File.Delete("djosd.log");

@@ -157,7 +157,7 @@ namespace weltator.hardware.printer.util
         /// <summary>
         /// Chars are kept until the running byte count passes holdSize minus the bytes of "..". The
         /// char that crossed is dropped. For example, with one byte per char, "ABCDEFGH" at size 6
-        /// becomes "ABCD..".
+        /// becomes "ABCD..". A column too narrow for the dots is left blank.
         /// </summary>
         private string subText(string showText, int holdSize)
         {
@@ -176,7 +176,7 @@ namespace weltator.hardware.printer.util
                 }
             }
 
-            showText = showText.Substring(0, endIndex) + "..";
+            showText = showText.Substring(0, endIndex) + (holdSize < dotsSize ? "" : "..");
             return formatText(showText, holdSize, 0);
         }
 
