@@ -118,6 +118,22 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void TheCustomerDisplayReportsAClearAndShowsTheCashDrawerWithNobodyLoggedIn()
+        {
+            File.Delete("djosd.log");
+            TestEnv.NewShop();
+            ShopConfigUtils.get().saveShop(new Shop { id = "1", name = "一号店" });
+            OsdManager.Get().setIP("127.0.0.1");
+
+            var cleared = new List<Result>();
+            OsdManager.Get().GetOsd().clearContent(cleared.Add);
+            WaitFor("djosd.log", log => cleared.Count > 0);
+            Assert.Equal(Result.OK, Assert.Single(cleared));
+            OsdContentMarker.Get().OpenCash(true);
+            Shown(shown => shown.StartsWith("手动开钱箱 收银员:"));
+        }
+
+        [Fact]
         public void TheCustomerScreenSdkStartsAndIsHandedTheBasketAndTheTradeResult()
         {
             File.Delete("dorvovik.log");

@@ -103,7 +103,8 @@ namespace weltator.hardware.osd
         {
             Add2Task(() =>
             {
-                DjOsdDll.WFOSD_clear(_mIp, port(), DeviceUtils.getSN());
+                short r = DjOsdDll.WFOSD_clear(_mIp, port(), DeviceUtils.getSN());
+                callback?.Invoke(ParseCode(r));
             });
         }
 

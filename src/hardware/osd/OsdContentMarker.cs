@@ -243,7 +243,7 @@ namespace weltator.hardware.osd
             StringBuilder sb = new StringBuilder();
             string cash = manual ? "手动开钱箱" : "开钱箱";
             string content = cash + " 收银员:" + Staff()
-                                 .no;
+                                 ?.no;
             EndLine(sb, content, TextFormatUtil);
             return sb.ToString();
         }
