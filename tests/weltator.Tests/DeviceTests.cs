@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using weltator.dorvovik;
+using weltator.dorvovik.api;
 using weltator.@global;
 using weltator.hardware.osd;
 using weltator.hardware.printer;
@@ -161,6 +162,29 @@ namespace weltator.Tests
             Assert.Contains("payStatus\\\":0", result);
             Assert.Contains("discountList", result);
             Assert.Contains("抹零", result);
+        }
+
+        [Fact]
+        public void TheCustomerScreenSdkLoadsTheDependenciesForTheProcesssWidthOrNone()
+        {
+            var api = Path.GetFullPath("extend/dorvovik/ant-dorvovik/bpaas_api.dll");
+            var depends = "extend/dorvovik/sysOSLibs/" + (IntPtr.Size == 8 ? "x64" : "x86");
+            var code = 0;
+            DorvovikInvoke.CallbackResponse finished = (c, subCode, msg, result) => code = c;
+            // A dependency library of the process's width is loaded before the API library (what QtUtils.Init does).
+            Directory.CreateDirectory(depends);
+            File.Copy("extend/osd/djosd.dll", depends + "/dep.dll", true);
+            DorvovikInvoke.SetAPIPathFile(api);
+            DorvovikInvoke.DorvovikInit(QtUtils.appId, "1", "{}", null, finished);
+            Assert.Equal(1000, code);
+            Assert.Contains("/" + depends + "/dep.dll", File.ReadAllText("/proc/self/maps"));
+
+            // With no dependency folder the API library is loaded all the same.
+            Directory.Delete(depends, true);
+            code = 0;
+            DorvovikInvoke.SetAPIPathFile(api);
+            DorvovikInvoke.DorvovikInit(QtUtils.appId, "1", "{}", null, finished);
+            Assert.Equal(1000, code);
         }
 
         [Fact]

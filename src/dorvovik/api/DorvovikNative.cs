@@ -86,7 +86,7 @@ namespace weltator.dorvovik.api
                 cpuArch = @"extend/dorvovik/sysOSLibs/x86";
             } else if (IntPtr.Size == 8)
             {
-                cpuArch = @"extend/dorvovik/sysOSLibs/x86";
+                cpuArch = @"extend/dorvovik/sysOSLibs/x64";
             }
             return cpuArch;
         }
@@ -111,10 +111,9 @@ namespace weltator.dorvovik.api
             // -------- 加载所有内核文件-------------
             // 设置新的当前工作目录
             String pathFolder = Path.GetFullPath(PathFolderSysDepends());
-            // The folder must exist, because the working directory is switched before the
-            // existence check. Switching lets the loader also look in this folder for
-            // dependencies.
-            Directory.SetCurrentDirectory(pathFolder);
+            // Only a folder that exists is switched to; a missing one is skipped. Switching lets
+            // the loader also look in this folder for dependencies.
+            if (Directory.Exists(pathFolder)) Directory.SetCurrentDirectory(pathFolder);
             try
             {
             if (Directory.Exists(pathFolder))
@@ -144,7 +143,7 @@ namespace weltator.dorvovik.api
             // ---- 加载API文件
             if (File.Exists(dylib))
             {
-                // Loaded while the working directory still points at the dependency folder.
+                // Loaded while the working directory still points at the dependency folder, if any.
                 mDylibAPI = LoadLibrary(dylib);
             } else {
                 Console.WriteLine("### ERROR: NO API lib file to load! [{0}]", dylib);
