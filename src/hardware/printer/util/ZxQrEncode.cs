@@ -47,7 +47,7 @@ namespace weltator.hardware.printer.util
 
         /// <summary>
         /// Re-encodes the image as JPEG at the given quality (0 to 100) and reads it back as a new
-        /// Bitmap.
+        /// Bitmap, copied so that it no longer needs the stream it was read from.
         /// </summary>
         public static Bitmap CompressBitmap(Bitmap bitmap, long quality)
         {
@@ -61,8 +61,11 @@ namespace weltator.hardware.printer.util
                 //保存图片
                 bitmap.Save(stream, myImageCodecInfo, myEncoder);
                 stream.Position = 0;
-                var result = new Bitmap(stream);
-                return result;
+                using (var read = new Bitmap(stream))
+                {
+                    var result = new Bitmap(read);
+                    return result;
+                }
             }
         }
 
