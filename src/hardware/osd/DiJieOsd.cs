@@ -20,8 +20,8 @@ namespace weltator.hardware.osd
 
         /// <summary>
         /// Returns false for a null IP. Otherwise the IP is stored before the SDK call, so enable()
-        /// turns true even when SDK init fails or throws. The result is true only when the SDK
-        /// returns 1.
+        /// turns true even when SDK init fails; an init that throws is logged and clears the IP
+        /// again. The result is true only when the SDK returns 1.
         /// </summary>
         public bool init(String ip)
         {
@@ -34,8 +34,10 @@ namespace weltator.hardware.osd
                 r = DjOsdDll.initWfSDK(ip, port());
                 LogHelper.Info("osd 初始化结果："+r);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                LogHelper.Error(e, "osd 初始化异常");
+                setIP(null);
             }
             return r == 1;
         }
@@ -64,7 +66,10 @@ namespace weltator.hardware.osd
         public void setContent(String content, bool clear, Action<Result> callback)
         {
             if (!enable())
+            {
+                callback?.Invoke(Result.CANCEL);
                 return;
+            }
             if (clear)
             {
                 // The clear is queued before the new content is queued, so the redraw does not
