@@ -305,9 +305,7 @@ namespace weltator.hardware.osd
                 lineList.Add(lineTxt);
             }
 
-            // Line() is called without sb. The separator therefore appears only when the output is
-            // rebuilt from lineList below.
-            lineList.Add(Line());
+            lineList.Add(Line(sb));
             float amount = 0;
             float discount = 0;
             string pays = "支付项:";
