@@ -216,9 +216,9 @@ namespace weltator.hardware.printer
                 printData.print("收银员：" + order.staff.no);
             }
 
-            // When the amount received matches the real total, it is printed here as a single line
-            // instead.
-            if (Math.Abs(totalRealPrice - totalInputPrice) < 0.001)
+            // When the amount received is within 0.01 of the real total, it is printed here as a
+            // single line instead.
+            if (Math.Abs(totalRealPrice - totalInputPrice) <= 0.01)
             {
                 printData.print("实收：" + Format(totalInputPrice));
             }
