@@ -63,7 +63,7 @@ namespace weltator.hardware.printer.util
         {
             // Reads the whole file into memory. A file longer than Int32.MaxValue bytes makes
             // Convert.ToInt32 throw.
-            var fileStream = new System.IO.FileStream(szFileName, System.IO.FileMode.Open);
+            var fileStream = new System.IO.FileStream(szFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             var binaryReader = new System.IO.BinaryReader(fileStream);
             var array = new byte[fileStream.Length];
             var flag = false;
