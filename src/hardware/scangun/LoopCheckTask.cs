@@ -59,9 +59,13 @@ namespace weltator.hardware.scangun
             }
 
             mIsActive = false;
-            // Clears the buffer so the next Reset starts empty. The returned text is the last
-            // snapshot taken.
-            mStringBuilder?.Clear();
+            // Takes what arrived after the last check and clears the buffer under the same lock, so
+            // the next Reset starts empty and no character is lost in between.
+            lock (this)
+            {
+                old_content = mStringBuilder.ToString();
+                mStringBuilder.Clear();
+            }
             return old_content;
         }
 
