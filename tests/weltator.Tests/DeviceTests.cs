@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -11,6 +12,7 @@ using weltator.hardware.osd;
 using weltator.hardware.printer;
 using weltator.hardware.printer.model;
 using weltator.hardware.printer.util;
+using weltator.hardware.printer.writer;
 using weltator.module.database.dbhelper;
 using weltator.module.order.@event;
 using weltator.module.order.model;
@@ -76,6 +78,23 @@ namespace weltator.Tests
             Assert.Contains("\x1B*\x21\x2C\x01", plain);
             // The readable line under the bars follows each row's flag.
             Assert.NotEqual(plain, Job(false, "TAG_BARCODE", "20240517", "True"));
+        }
+
+        [Fact]
+        public void AFailedParallelPortWriteIsRetriedOnTheReopenedPort()
+        {
+            // A port that takes no bytes: lpt1.prn, where the stand-in writes the port, is the full device.
+            File.Delete("lpt1.prn");
+            Process.Start("ln", "-s /dev/full lpt1.prn").WaitForExit();
+            try
+            {
+                var e = Assert.Throws<Exception>(() => new LtpPrinterWriter("lpt1").Write("x"));
+                Assert.Equal(" 打印失败，端口：lpt1", e.Message);
+            }
+            finally
+            {
+                File.Delete("lpt1.prn");
+            }
         }
 
         [Fact]
