@@ -829,7 +829,9 @@ namespace weltator.dorvovik
                     paymentList.Add(payload);
                 }
 
-                paymentList.Sort((o, o1) =>
+                // Each entry's rank: discounts last, aggregated payments first; the sort compares
+                // both entries' ranks.
+                Func<object, int> rank = o =>
                 {
                     var newOne = (JObject)o;
                     var s = newOne.GetValue("type")?.ToString();
@@ -842,7 +844,8 @@ namespace weltator.dorvovik
                         return -10;
                     }
                     return 0;
-                });
+                };
+                paymentList.Sort((o, o1) => rank(o) - rank(o1));
                 if (paymentList.Count > 0)
                 {
                     // payment takes the name of the first entry after sorting, and is left out
