@@ -1,13 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
 using weltator.dorvovik;
+using weltator.dorvovik.api;
 using weltator.@global;
 using weltator.hardware.osd;
 using weltator.hardware.printer;
+using weltator.hardware.printer.model;
+using weltator.hardware.printer.util;
+using weltator.hardware.printer.writer;
 using weltator.module.database.dbhelper;
 using weltator.module.order.@event;
 using weltator.module.order.model;
@@ -56,6 +61,51 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void ACodeRowPrintsItsOwnKindOfCodeWithItsOwnReadableLine()
+        {
+            var printer = new Printer { spe = "80mm" };
+            string Job(bool custom, params string[] row)
+            {
+                var rows = new List<string[]> { row };
+                var job = custom ? PrintDataConverter.get().ConvertCustom(rows, printer) : PrintDataConverter.get().Convert(rows, printer);
+                return Encoding.GetEncoding("ISO-8859-1").GetString(job);
+            }
+
+            // A QR code is 250 dots wide, a barcode 300 (ESC * 33, then the width low byte first).
+            Assert.Contains("\x1B*\x21\xFA\0", Job(false, "TAG_QRCODE", "20240517", ""));
+            Assert.Contains("\x1B*\x21\x2C\x01", Job(true, "BAR_CODE", "20240517", "True", "MIN"));
+            var plain = Job(false, "TAG_BARCODE", "20240517", "False");
+            Assert.Contains("\x1B*\x21\x2C\x01", plain);
+            // The readable line under the bars follows each row's flag.
+            Assert.NotEqual(plain, Job(false, "TAG_BARCODE", "20240517", "True"));
+        }
+
+        [Fact]
+        public void AFailedParallelPortWriteIsRetriedOnTheReopenedPort()
+        {
+            // A port that takes no bytes: lpt1.prn, where the stand-in writes the port, is the full device.
+            File.Delete("lpt1.prn");
+            Process.Start("ln", "-s /dev/full lpt1.prn").WaitForExit();
+            try
+            {
+                var e = Assert.Throws<Exception>(() => new LtpPrinterWriter("lpt1").Write("x"));
+                Assert.Equal(" 打印失败，端口：lpt1", e.Message);
+            }
+            finally
+            {
+                File.Delete("lpt1.prn");
+            }
+        }
+
+        [Fact]
+        public void ATextWiderThanItsColumnIsCutToTheColumn()
+        {
+            // 4 bytes a line: the first column gets 1 byte, too few for the two dots.
+            var line = new TextFormatUtil(4).addLineElement("合计", 1).addLineElement("12.00", 3).endLine();
+            Assert.Equal(" 1.." + Environment.NewLine, line);
+        }
+
+        [Fact]
         public void TheCustomerDisplayFollowsTheCart()
         {
             File.Delete("djosd.log");
@@ -88,6 +138,22 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void TheCustomerDisplayReportsAClearAndShowsTheCashDrawerWithNobodyLoggedIn()
+        {
+            File.Delete("djosd.log");
+            TestEnv.NewShop();
+            ShopConfigUtils.get().saveShop(new Shop { id = "1", name = "一号店" });
+            OsdManager.Get().setIP("127.0.0.1");
+
+            var cleared = new List<Result>();
+            OsdManager.Get().GetOsd().clearContent(cleared.Add);
+            WaitFor("djosd.log", log => cleared.Count > 0);
+            Assert.Equal(Result.OK, Assert.Single(cleared));
+            OsdContentMarker.Get().OpenCash(true);
+            Shown(shown => shown.StartsWith("手动开钱箱 收银员:"));
+        }
+
+        [Fact]
         public void TheCustomerScreenSdkStartsAndIsHandedTheBasketAndTheTradeResult()
         {
             File.Delete("dorvovik.log");
@@ -115,6 +181,29 @@ namespace weltator.Tests
             Assert.Contains("payStatus\\\":0", result);
             Assert.Contains("discountList", result);
             Assert.Contains("抹零", result);
+        }
+
+        [Fact]
+        public void TheCustomerScreenSdkLoadsTheDependenciesForTheProcesssWidthOrNone()
+        {
+            var api = Path.GetFullPath("extend/dorvovik/ant-dorvovik/bpaas_api.dll");
+            var depends = "extend/dorvovik/sysOSLibs/" + (IntPtr.Size == 8 ? "x64" : "x86");
+            var code = 0;
+            DorvovikInvoke.CallbackResponse finished = (c, subCode, msg, result) => code = c;
+            // A dependency library of the process's width is loaded before the API library (what QtUtils.Init does).
+            Directory.CreateDirectory(depends);
+            File.Copy("extend/osd/djosd.dll", depends + "/dep.dll", true);
+            DorvovikInvoke.SetAPIPathFile(api);
+            DorvovikInvoke.DorvovikInit(QtUtils.appId, "1", "{}", null, finished);
+            Assert.Equal(1000, code);
+            Assert.Contains("/" + depends + "/dep.dll", File.ReadAllText("/proc/self/maps"));
+
+            // With no dependency folder the API library is loaded all the same.
+            Directory.Delete(depends, true);
+            code = 0;
+            DorvovikInvoke.SetAPIPathFile(api);
+            DorvovikInvoke.DorvovikInit(QtUtils.appId, "1", "{}", null, finished);
+            Assert.Equal(1000, code);
         }
 
         [Fact]

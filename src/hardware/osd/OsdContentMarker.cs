@@ -243,7 +243,7 @@ namespace weltator.hardware.osd
             StringBuilder sb = new StringBuilder();
             string cash = manual ? "手动开钱箱" : "开钱箱";
             string content = cash + " 收银员:" + Staff()
-                                 .no;
+                                 ?.no;
             EndLine(sb, content, TextFormatUtil);
             return sb.ToString();
         }
@@ -305,9 +305,7 @@ namespace weltator.hardware.osd
                 lineList.Add(lineTxt);
             }
 
-            // Line() is called without sb. The separator therefore appears only when the output is
-            // rebuilt from lineList below.
-            lineList.Add(Line());
+            lineList.Add(Line(sb));
             float amount = 0;
             float discount = 0;
             string pays = "支付项:";
