@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using weltator.module.member.model;
 using weltator.module.order;
 using weltator.module.promotion.promotionactivity;
+using weltator.module.promotion.promotionactivity.handler;
 using weltator.module.promotion.promotionplan;
 using weltator.util;
 using Xunit;
@@ -232,6 +234,21 @@ namespace weltator.Tests
             Assert.Equal(new[] { 1f, 1f, 1f }, manager.GetPros().Select(pro => pro.Num));
             Assert.Equal(5, CartEnv.Pay("组合优惠"), 2);
             Assert.Equal(25, Unpaid(), 2);
+        }
+
+        [Fact]
+        public void ComboFillsTheOtherSlotsFirstWhenTheFixedProductIsOnTwoLines()
+        {
+            // Any 3 of A (10) and B (20) for 30, B always in it: A, A and B, not B, B and A.
+            var activity = Combo(true);
+            activity.combinate_list[0].combination_count = "3";
+            activity.combinate_list[0].combination_price = "30";
+            Open(activity);
+            CartEnv.Scan("69A", 2);
+            CartEnv.Scan("69B").Remark = "少冰";
+            CartEnv.Scan("69B", 2);
+            Assert.Equal(10, CartEnv.Pay("组合优惠"), 2);
+            Assert.Equal(70, Unpaid(), 2);
         }
 
         [Fact]

@@ -100,9 +100,9 @@ namespace weltator.module.promotion.promotionactivity.handler
 
                 if (fixMode)
                 {
-                    for (int idx = 0; idx < comboPros.Count; idx++)
+                    for (int idx = 0; idx < pros.Count; idx++)
                     {
-                        OrderPro pro = comboPros[idx];
+                        OrderPro pro = pros[idx];
                         string itemKey = pro.ProId + pro.StyleId;
                         if (fixedProId.Equals(itemKey))
                         {
