@@ -346,7 +346,7 @@ namespace weltator.module.promotion.promotionactivity.handler
                 }
                 else
                 {
-                    pros.Insert(adjustHitPosition, pro);
+                    pros.Insert(adjustHitPosition++, pro);
 
                 }
             }
