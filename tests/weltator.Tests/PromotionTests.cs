@@ -46,6 +46,20 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void DiscountPreviewGivesTheUnitPriceTheRoundingRuleSets()
+        {
+            var activity = CartEnv.Activity("打折促销");
+            activity.active_price_set = "去掉分";
+            activity.pro_result = new List<PromotionPro> { new PromotionPro { proid = "A", discount = "0.8" } };
+            CartEnv.Open(CartEnv.Pro("A", "12.35"));
+            CartEnv.Promote(activity);
+            var a = CartEnv.Scan("69A", 2);
+            // 9.88 rounded up to 9.90, as the line itself is priced.
+            Assert.Equal(9.9, new DiscountPromotionHandler(activity).TrialDiscount(a), 2);
+            Assert.Equal(19.8, a.GetRealPrice(), 2);
+        }
+
+        [Fact]
         public void SpecialPriceUpToItsLimitSplitsTheLineAndTheLimitIsSharedByTheProductsLines()
         {
             var activity = CartEnv.Activity("特价活动");

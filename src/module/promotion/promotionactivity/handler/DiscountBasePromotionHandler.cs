@@ -372,7 +372,7 @@ namespace weltator.module.promotion.promotionactivity.handler
             if (!string.IsNullOrEmpty(active_price_set))
             {
                 float old_price = pro.Price;
-                float new_price = DecimalUtils.Trim(old_price * discount * 0.1f, 2);//优化打折后的价格精度
+                float new_price = DecimalUtils.Trim(old_price * discount, 2);//优化打折后的价格精度
                 float current_price = new_price;
                 //根据活动设置重新定价，更新折扣
                 if (active_price_set.Equals("去掉角和分"))
@@ -391,14 +391,14 @@ namespace weltator.module.promotion.promotionactivity.handler
                 }
                 if (DecimalUtils.Diff(current_price, new_price, 2) > decimal.Zero)
                 {
-                    discount = DecimalUtils.Trim(current_price / old_price * 10, 4);
+                    discount = DecimalUtils.Trim(current_price / old_price, 4);
                 }
             }
             if (discount >= 1 || discount < 0)
             {
                 return pro.Price;
             }
-            return pro.Num * discount;
+            return DecimalUtils.Trim(pro.Price * discount, 2);
         }
 
         /// <summary>
