@@ -60,6 +60,25 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void APastParticipationBarsAMemberOnlyWithinTheActivitysWindow()
+        {
+            var activity = CartEnv.Activity("打折促销");
+            activity.set_activity_join_count = "week";
+            activity.pro_result = new List<PromotionPro> { new PromotionPro { proid = "A", discount = "0.8" } };
+            var order = Open(activity).GetOrder();
+            CartEnv.Scan("69A");
+            // A record from months ago and one with no date leave the member free to join.
+            order.loginMember(new Member { name = "张三", join_activity_data = new List<JoinActivityData> {
+                new JoinActivityData { activity_id = activity.id, finish_time = DateTime.Now.AddMonths(-3).ToString("yyyy-MM-dd HH:mm:ss") },
+                new JoinActivityData { activity_id = activity.id, finish_time = "" } } });
+            Assert.Equal(2, CartEnv.Pay("打折"), 2);
+
+            order.loginMember(new Member { name = "李四", join_activity_data = new List<JoinActivityData> {
+                new JoinActivityData { activity_id = activity.id, finish_time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") } } });
+            Assert.Equal(0, CartEnv.Pay("打折"), 2);
+        }
+
+        [Fact]
         public void SpecialPriceUpToItsLimitSplitsTheLineAndTheLimitIsSharedByTheProductsLines()
         {
             var activity = CartEnv.Activity("特价活动");

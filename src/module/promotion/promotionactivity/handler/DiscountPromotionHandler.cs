@@ -80,6 +80,7 @@ namespace weltator.module.promotion.promotionactivity.handler
                 {
                     // Only the first 10 characters are parsed, as yyyy-MM-dd. A record that does
                     // not parse never blocks the member.
+                    if (activityData.finish_time == null || activityData.finish_time.Length < 10) continue;
                     string finishTime = activityData.finish_time.Substring(0, 10);
                     DateTime expir_ate;
                     if (DateTime.TryParseExact(finishTime, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out expir_ate))
@@ -87,16 +88,15 @@ namespace weltator.module.promotion.promotionactivity.handler
                         switch (set_activity_join_count)
                         {
                             case "one":
-                                expir_ate = DateTime.Today.AddDays(10000);
+                                expir_ate = expir_ate.AddDays(10000);
                                 break;
                             case "day":
-                                expir_ate = DateTime.Today;
                                 break;
                             case "week":
-                                expir_ate = DateTime.Today.AddDays(7);
+                                expir_ate = expir_ate.AddDays(7);
                                 break;
                             case "month":
-                                expir_ate = DateTime.Today.AddDays(30);
+                                expir_ate = expir_ate.AddDays(30);
                                 break;
                         }
                         if (expir_ate >= current_date)
