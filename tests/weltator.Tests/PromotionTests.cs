@@ -79,6 +79,25 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void AProductsPromotionIsFoundPastActivitiesItCannotMatch()
+        {
+            // First in the index: a supplier activity (this item has no supplier) and one with no template.
+            var supplier = CartEnv.Activity("打折促销", "supplier");
+            supplier.id = "S";
+            supplier.condition_list = new List<PromotionCondition> { new PromotionCondition { id = "S9", discount_rate = "0.5" } };
+            var untyped = CartEnv.Activity(null);
+            untyped.id = "X";
+            var discount = CartEnv.Activity("打折促销");
+            discount.pro_result = new List<PromotionPro> { new PromotionPro { proid = "A", discount = "0.8" } };
+            var a = CartEnv.Pro("A", "10");
+            a.supplier_id = "";
+            CartEnv.Open(a);
+            CartEnv.Promote(supplier, untyped, discount);
+            CartEnv.Scan("69A");
+            Assert.Equal(2, CartEnv.Pay("打折"), 2);
+        }
+
+        [Fact]
         public void SpecialPriceUpToItsLimitSplitsTheLineAndTheLimitIsSharedByTheProductsLines()
         {
             var activity = CartEnv.Activity("特价活动");

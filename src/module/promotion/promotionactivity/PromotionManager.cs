@@ -65,7 +65,7 @@ namespace weltator.module.promotion.promotionactivity
             int currMonthDay = DateTime.Now.Day;
             foreach (PromotionActivity activity in activities)
             {
-                if (coupon != (activity.template_type.Equals("满额返券"))) continue;
+                if (coupon != ((activity.template_type ?? "").Equals("满额返券"))) continue;
                 TimeLimit timeLimit = activity.getTimeLimit();
                 if (timeLimit == null)
                 {
@@ -366,7 +366,7 @@ namespace weltator.module.promotion.promotionactivity
                     default: targetId = ""; break;
                 }
                 // 商品信息未知
-                if (string.IsNullOrEmpty(targetId)) return false;
+                if (string.IsNullOrEmpty(targetId)) continue;
                 string value = pair.Value;
                 if (value.Contains("," + targetId + ","))
                 {
