@@ -152,6 +152,22 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void CountDiscountOverSeveralSkusOfOneProductCountsEachLineOnce()
+        {
+            var activity = CartEnv.Activity("满折促销");
+            activity.combination = "1";
+            activity.pro_condition = new List<PromotionPro> { CartEnv.Entry("A") };
+            activity.pro_result = new List<PromotionPro> { CartEnv.Entry("A"), new PromotionPro { proid = "A", sku_no = "1" } };
+            activity.full_fold = new List<FullFold> { new FullFold { count = 3, rate = 0.8f } };
+            var manager = Open(activity);
+            var a = CartEnv.Scan("69A", 2);
+            Assert.Equal(0, CartEnv.Pay("打折"), 2);
+
+            manager.SetNum(a, 3);
+            Assert.Equal(6, CartEnv.Pay("打折"), 2);
+        }
+
+        [Fact]
         public void CountPriceOnWholeMultiplesOnly()
         {
             var activity = CartEnv.Activity("满件活动");

@@ -233,7 +233,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 			var allPrice = 0f; // 满X格
 			var arrays = new List<OrderPro> ();
 			// Order lines are matched to promotion products by ProId only, so all styles of a
-			// listed product are pooled.
+			// listed product are pooled, each line once.
 			foreach(var comb in proList.SelectMany(promotionPro => pros, (promotionPro, pro) => new{promotionPro, pro})
 				.Where(c => isOnSale(c.pro))
 				.Where(c => string.IsNullOrEmpty(c.pro.PromotionId) && !c.pro.IsGift && !c.pro.IsDiscounted() && !c.pro.isMarkdownOfPromotion() && !c.pro.IsUnDiscount())
@@ -241,6 +241,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				.Where(c => c.pair.promotionPro.proid.Equals(c.pair.pro.ProId))
 				.Select(c => c.pair.pro))
 			{
+				if(arrays.Any(line => ReferenceEquals(line, comb))) continue;
 				arrays.Add(comb);
 				allPrice += (float)DecimalUtils.Trim ((double)comb.GetTotalOriginalPrice (), 2);
 				count += comb.Num;
