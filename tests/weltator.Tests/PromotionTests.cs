@@ -231,6 +231,20 @@ namespace weltator.Tests
             Assert.Equal(42, Unpaid(), 2);
         }
 
+        [Fact]
+        public void BonusTradeOnAllProductsCostsItsPointsPerYuanTakenOff()
+        {
+            var activity = CartEnv.Activity("积分换购", "all");
+            activity.only_vip = "Y";
+            activity.discount_rate = 0.2f;
+            activity.per_yuan_need_bonus = 10;
+            var manager = Open(activity);
+            CartEnv.Scan("69A", 2);
+            manager.GetOrder().loginMember(new Member { name = "张三", bonus = 1000 });
+            Assert.Equal(4, CartEnv.Pay("积分换购"), 2);
+            Assert.Equal(40, manager.GetOrder().getBonusTrade(), 2);
+        }
+
         private static PromotionActivity BonusTrade()
         {
             var activity = CartEnv.Activity("积分换购");

@@ -63,7 +63,7 @@ namespace weltator.module.promotion.promotionactivity.handler
             Map<string, PromotionCondition> conditionMap = getConditionMap();
             Map<string, decimal> limits = new Map<string, decimal>();
             string activePriceSet = mPromotion.active_price_set;
-            float bonus = mPromotion.per_order_limit;
+            float bonus = mPromotion.per_yuan_need_bonus;
             float discountRate = DecimalUtils.Trim(mPromotion.discount_rate, 4);
 
             for (int i = 0; i < pros.Count; i++)
@@ -155,7 +155,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 
                 // discount_rate is the fraction taken off. Example: price 10.00 at rate 0.15 pays
                 // 8.50 and reduces 1.50. trade_bonus is bonus × 1.50, and bonus comes from
-                // per_order_limit, the same field that sets the all-mode quantity limit.
+                // per_yuan_need_bonus, the points asked per yuan taken off.
                 if (isAll)
                 {
                     float newRate = DecimalUtils.Trim(1 - discountRate, 4);
