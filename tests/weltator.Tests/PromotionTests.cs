@@ -232,6 +232,21 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void BonusTradeThatThePointsCoverExactlyKeepsItsLineWhole()
+        {
+            var activity = BonusTrade();
+            activity.pro_result.Add(new PromotionPro { proid = "B", price = "12", bonus = "300" });
+            var manager = Open(activity);
+            CartEnv.Scan("69A", 2);
+            CartEnv.Scan("69B");
+            // B's 300 points don't fit; the 200 left cover both units of A.
+            manager.GetOrder().loginMember(new Member { name = "张三", bonus = 200 });
+            Assert.Equal(new[] { 2f, 1f }, manager.GetPros().Select(pro => pro.Num));
+            Assert.Equal(8, CartEnv.Pay("积分换购"), 2);
+            Assert.Equal(200, manager.GetOrder().getBonusTrade(), 2);
+        }
+
+        [Fact]
         public void BonusTradeOnAllProductsCostsItsPointsPerYuanTakenOff()
         {
             var activity = CartEnv.Activity("积分换购", "all");

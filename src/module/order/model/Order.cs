@@ -593,7 +593,8 @@ namespace weltator.module.order.model
                         // the units the balance covers stay redeemed. For example, balance 250,
                         // trade_bonus 100 and Num 5 give num = 2. That counts 200 points and 2 ×
                         // trade_price, leaves 50 points, and adds a copied line of 3 units with
-                        // its redemption cancelled.
+                        // its redemption cancelled. A balance that covers the whole line adds no
+                        // copy.
                         while (flag)
                         {
                             OrderPro pMax = GetMinBonus(lessPro);
@@ -607,7 +608,7 @@ namespace weltator.module.order.model
                                 newPro.Num = pMax.Num - num;
                                 pMax.Num = num;
                                 CancelBonus(newPro);
-                                pro_list.Insert(pro_list.IndexOf(pMax) + 1, newPro);
+                                if (newPro.Num > 0) pro_list.Insert(pro_list.IndexOf(pMax) + 1, newPro);
                                 lessPro.Remove(pMax);
                             }
                             else
