@@ -476,7 +476,7 @@ namespace weltator.module.order.model
 
                     // When the member's balance is too small, the existing entry is left untouched
                     // and isBonusTrade stays false. The partial redemption below then runs and
-                    // overwrites this entry's amounts.
+                    // overwrites this entry's amounts, or removes it when nothing fits.
                     if (trade_pro_price > 0)
                     {
                         // 如果用户积分不够积分换购时 步骤-1、积分换购中匹配的积分换购商品价格与积分换购相差的价格相同, 
@@ -623,7 +623,7 @@ namespace weltator.module.order.model
                         }
                     }
                     // The fitted totals overwrite an existing bonus trade entry; a new one is
-                    // added only when none exists.
+                    // added only when none exists, and an existing one goes when nothing fits.
                     if (total_price > 0)
                     {
                         bool IsSet = false;
@@ -638,6 +638,7 @@ namespace weltator.module.order.model
                         }
                         if (!IsSet) pay_list.Add(PayMethod.newBonusTradePayMethod(DecimalUtils.Trim(total_price, 2), DecimalUtils.Trim(total_bonus, 2), getNo()));
                     }
+                    else pay_list.RemoveAll(pay => pay.isBonusTrade());
 
                 }
             }
