@@ -232,6 +232,27 @@ namespace weltator.Tests
         }
 
         [Fact]
+        public void BonusTradeEntryGoesWhenTheMembersPointsCoverNothingOrTheMemberLogsOut()
+        {
+            var activity = BonusTrade();
+            activity.only_vip = "N";
+            var manager = Open(activity);
+            var order = manager.GetOrder();
+            CartEnv.Scan("69A", 2);
+            order.loginMember(new Member { name = "张三", bonus = 1000 });
+            Assert.Equal(8, CartEnv.Pay("积分换购"), 2);
+
+            order.loginMember(new Member { name = "李四", bonus = 50 });
+            Assert.Equal(0, CartEnv.Pay("积分换购"), 2);
+            Assert.Equal(20, Unpaid(), 2);
+
+            order.loginMember(new Member { name = "张三", bonus = 1000 });
+            order.LogoutMenber();
+            Assert.Equal(0, CartEnv.Pay("积分换购"), 2);
+            Assert.Equal(20, Unpaid(), 2);
+        }
+
+        [Fact]
         public void BonusTradeThatThePointsCoverExactlyKeepsItsLineWhole()
         {
             var activity = BonusTrade();

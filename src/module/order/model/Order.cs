@@ -476,8 +476,9 @@ namespace weltator.module.order.model
 
                     // When the member's balance is too small, the existing entry is left untouched
                     // and isBonusTrade stays false. The partial redemption below then runs and
-                    // overwrites this entry's amounts, or removes it when nothing fits.
-                    if (trade_pro_price > 0)
+                    // overwrites this entry's amounts, or removes it when nothing fits. With no
+                    // member logged in the entry is removed.
+                    if (trade_pro_price > 0 && isLogined())
                     {
                         // 如果用户积分不够积分换购时 步骤-1、积分换购中匹配的积分换购商品价格与积分换购相差的价格相同, 
                         // 例如: 只有一个积分换购商品(直接移除积分换购), 若有其它组合促销优惠或者促销方案优惠运行
