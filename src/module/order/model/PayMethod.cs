@@ -125,7 +125,7 @@ namespace weltator.module.order.model
             paymethod.type = "优惠";
             paymethod.create_time = DateTime.Now.ToString();
             paymethod.price = price;
-            paymethod.is_auto = true;
+            paymethod.is_auto = isAuto;
             return paymethod;
         }
 
