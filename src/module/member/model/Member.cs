@@ -115,7 +115,7 @@ namespace weltator.module.member.model
         /// <returns></returns>
         public int getLoginTimes()
         {
-            return DecimalUtils.parse2fen(login_times);
+            return DecimalUtils.ParseInt(login_times);
         }
 
         /// <summary>
