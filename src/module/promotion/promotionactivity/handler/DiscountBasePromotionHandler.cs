@@ -117,9 +117,9 @@ namespace weltator.module.promotion.promotionactivity.handler
                                 barcode = barcode.Substring(2, 5);
                         }
                         string finalBarcode = barcode;
-                        // If several records match, the last one wins. With no match the limit
-                        // stays 0, so in day mode the line is skipped.
-                        foreach (LimitSurplus limitSurplus in limit_surplus_array.Where(surplus => surplus.activity_id.Equals(mPromotion.id) && surplus.bar_code.Equals(finalBarcode)))
+                        // If several records match, the last one wins. With no match, or no
+                        // member or list, the limit stays 0, so in day mode the line is skipped.
+                        foreach (LimitSurplus limitSurplus in (limit_surplus_array ?? new List<LimitSurplus>()).Where(surplus => surplus.activity_id.Equals(mPromotion.id) && surplus.bar_code.Equals(finalBarcode)))
                         {
                             per_order_day_limit = limitSurplus.left_num;
                         }
