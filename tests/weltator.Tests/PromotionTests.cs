@@ -253,18 +253,22 @@ namespace weltator.Tests
         }
 
         [Fact]
-        public void BonusTradeThatThePointsCoverExactlyKeepsItsLineWhole()
+        public void BonusTradeThatThePointsCoverExactlyIsRedeemed()
         {
             var activity = BonusTrade();
             activity.pro_result.Add(new PromotionPro { proid = "B", price = "12", bonus = "300" });
             var manager = Open(activity);
             CartEnv.Scan("69A", 2);
             CartEnv.Scan("69B");
-            // B's 300 points don't fit; the 200 left cover both units of A.
+            // B's 300 points don't fit; 200 cover both units of A, 100 one of them.
             manager.GetOrder().loginMember(new Member { name = "张三", bonus = 200 });
             Assert.Equal(new[] { 2f, 1f }, manager.GetPros().Select(pro => pro.Num));
             Assert.Equal(8, CartEnv.Pay("积分换购"), 2);
             Assert.Equal(200, manager.GetOrder().getBonusTrade(), 2);
+
+            manager.GetOrder().loginMember(new Member { name = "李四", bonus = 100 });
+            Assert.Equal(new[] { 1f, 1f, 1f }, manager.GetPros().Select(pro => pro.Num));
+            Assert.Equal(4, CartEnv.Pay("积分换购"), 2);
         }
 
         [Fact]

@@ -544,14 +544,14 @@ namespace weltator.module.order.model
                     {
                         bool flag = true;
                         // Greedy pass, largest Trade_bonus first. A product is fully redeemed only
-                        // while the remaining balance is strictly greater than its Trade_bonus. A
+                        // while the remaining balance is at least its Trade_bonus. A
                         // product that does not fit is kept for a partial split when Num is above
                         // 1; otherwise its redemption is cancelled. Each pass removes one product,
                         // so the loop ends.
                         while (flag)
                         {
                             OrderPro pMax = GetMaxBonus(bonusTradePro);
-                            if (user_bouns > pMax.Trade_bonus)
+                            if (user_bouns >= pMax.Trade_bonus)
                             {
                                 greatPro.Add(pMax);
                                 bonusTradePro.Remove(pMax);
@@ -594,12 +594,11 @@ namespace weltator.module.order.model
                         // the units the balance covers stay redeemed. For example, balance 250,
                         // trade_bonus 100 and Num 5 give num = 2. That counts 200 points and 2 ×
                         // trade_price, leaves 50 points, and adds a copied line of 3 units with
-                        // its redemption cancelled. A balance that covers the whole line adds no
-                        // copy.
+                        // its redemption cancelled.
                         while (flag)
                         {
                             OrderPro pMax = GetMinBonus(lessPro);
-                            if (user_bouns > pMax.trade_bonus)
+                            if (user_bouns >= pMax.trade_bonus)
                             {
                                 int num = (int)Math.Floor(user_bouns / pMax.trade_bonus);
                                 total_bonus += pMax.trade_bonus * num;
@@ -609,7 +608,7 @@ namespace weltator.module.order.model
                                 newPro.Num = pMax.Num - num;
                                 pMax.Num = num;
                                 CancelBonus(newPro);
-                                if (newPro.Num > 0) pro_list.Insert(pro_list.IndexOf(pMax) + 1, newPro);
+                                pro_list.Insert(pro_list.IndexOf(pMax) + 1, newPro);
                                 lessPro.Remove(pMax);
                             }
                             else
