@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using weltator.module.member.model;
 using weltator.module.order;
 using weltator.module.promotion.promotionactivity;
+using weltator.module.promotion.promotionactivity.handler;
 using weltator.module.promotion.promotionplan;
 using weltator.util;
 using Xunit;
@@ -41,6 +43,58 @@ namespace weltator.Tests
             manager.DelPro(a);
             Assert.Equal(0, CartEnv.Pay("打折"), 2);
             Assert.Equal(20, Unpaid(), 2);
+        }
+
+        [Fact]
+        public void DiscountPreviewGivesTheUnitPriceTheRoundingRuleSets()
+        {
+            var activity = CartEnv.Activity("打折促销");
+            activity.active_price_set = "去掉分";
+            activity.pro_result = new List<PromotionPro> { new PromotionPro { proid = "A", discount = "0.8" } };
+            CartEnv.Open(CartEnv.Pro("A", "12.35"));
+            CartEnv.Promote(activity);
+            var a = CartEnv.Scan("69A", 2);
+            // 9.88 rounded up to 9.90, as the line itself is priced.
+            Assert.Equal(9.9, new DiscountPromotionHandler(activity).TrialDiscount(a), 2);
+            Assert.Equal(19.8, a.GetRealPrice(), 2);
+        }
+
+        [Fact]
+        public void APastParticipationBarsAMemberOnlyWithinTheActivitysWindow()
+        {
+            var activity = CartEnv.Activity("打折促销");
+            activity.set_activity_join_count = "week";
+            activity.pro_result = new List<PromotionPro> { new PromotionPro { proid = "A", discount = "0.8" } };
+            var order = Open(activity).GetOrder();
+            CartEnv.Scan("69A");
+            // A record from months ago and one with no date leave the member free to join.
+            order.loginMember(new Member { name = "张三", join_activity_data = new List<JoinActivityData> {
+                new JoinActivityData { activity_id = activity.id, finish_time = DateTime.Now.AddMonths(-3).ToString("yyyy-MM-dd HH:mm:ss") },
+                new JoinActivityData { activity_id = activity.id, finish_time = "" } } });
+            Assert.Equal(2, CartEnv.Pay("打折"), 2);
+
+            order.loginMember(new Member { name = "李四", join_activity_data = new List<JoinActivityData> {
+                new JoinActivityData { activity_id = activity.id, finish_time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") } } });
+            Assert.Equal(0, CartEnv.Pay("打折"), 2);
+        }
+
+        [Fact]
+        public void AProductsPromotionIsFoundPastActivitiesItCannotMatch()
+        {
+            // First in the index: a supplier activity (this item has no supplier) and one with no template.
+            var supplier = CartEnv.Activity("打折促销", "supplier");
+            supplier.id = "S";
+            supplier.condition_list = new List<PromotionCondition> { new PromotionCondition { id = "S9", discount_rate = "0.5" } };
+            var untyped = CartEnv.Activity(null);
+            untyped.id = "X";
+            var discount = CartEnv.Activity("打折促销");
+            discount.pro_result = new List<PromotionPro> { new PromotionPro { proid = "A", discount = "0.8" } };
+            var a = CartEnv.Pro("A", "10");
+            a.supplier_id = "";
+            CartEnv.Open(a);
+            CartEnv.Promote(supplier, untyped, discount);
+            CartEnv.Scan("69A");
+            Assert.Equal(2, CartEnv.Pay("打折"), 2);
         }
 
         [Fact]
@@ -95,6 +149,22 @@ namespace weltator.Tests
             manager.SetNum(a, 2);
             Assert.Equal(0, CartEnv.Pay("打折"), 2);
             Assert.Equal(20, Unpaid(), 2);
+        }
+
+        [Fact]
+        public void CountDiscountOverSeveralSkusOfOneProductCountsEachLineOnce()
+        {
+            var activity = CartEnv.Activity("满折促销");
+            activity.combination = "1";
+            activity.pro_condition = new List<PromotionPro> { CartEnv.Entry("A") };
+            activity.pro_result = new List<PromotionPro> { CartEnv.Entry("A"), new PromotionPro { proid = "A", sku_no = "1" } };
+            activity.full_fold = new List<FullFold> { new FullFold { count = 3, rate = 0.8f } };
+            var manager = Open(activity);
+            var a = CartEnv.Scan("69A", 2);
+            Assert.Equal(0, CartEnv.Pay("打折"), 2);
+
+            manager.SetNum(a, 3);
+            Assert.Equal(6, CartEnv.Pay("打折"), 2);
         }
 
         [Fact]
@@ -159,6 +229,60 @@ namespace weltator.Tests
             Assert.Equal(8, CartEnv.Pay("积分换购"), 2);
             Assert.Equal(200, manager.GetOrder().getBonusTrade(), 2);
             Assert.Equal(42, Unpaid(), 2);
+        }
+
+        [Fact]
+        public void BonusTradeEntryGoesWhenTheMembersPointsCoverNothingOrTheMemberLogsOut()
+        {
+            var activity = BonusTrade();
+            activity.only_vip = "N";
+            var manager = Open(activity);
+            var order = manager.GetOrder();
+            CartEnv.Scan("69A", 2);
+            order.loginMember(new Member { name = "张三", bonus = 1000 });
+            Assert.Equal(8, CartEnv.Pay("积分换购"), 2);
+
+            order.loginMember(new Member { name = "李四", bonus = 50 });
+            Assert.Equal(0, CartEnv.Pay("积分换购"), 2);
+            Assert.Equal(20, Unpaid(), 2);
+
+            order.loginMember(new Member { name = "张三", bonus = 1000 });
+            order.LogoutMenber();
+            Assert.Equal(0, CartEnv.Pay("积分换购"), 2);
+            Assert.Equal(20, Unpaid(), 2);
+        }
+
+        [Fact]
+        public void BonusTradeThatThePointsCoverExactlyIsRedeemed()
+        {
+            var activity = BonusTrade();
+            activity.pro_result.Add(new PromotionPro { proid = "B", price = "12", bonus = "300" });
+            var manager = Open(activity);
+            CartEnv.Scan("69A", 2);
+            CartEnv.Scan("69B");
+            // B's 300 points don't fit; 200 cover both units of A, 100 one of them.
+            manager.GetOrder().loginMember(new Member { name = "张三", bonus = 200 });
+            Assert.Equal(new[] { 2f, 1f }, manager.GetPros().Select(pro => pro.Num));
+            Assert.Equal(8, CartEnv.Pay("积分换购"), 2);
+            Assert.Equal(200, manager.GetOrder().getBonusTrade(), 2);
+
+            manager.GetOrder().loginMember(new Member { name = "李四", bonus = 100 });
+            Assert.Equal(new[] { 1f, 1f, 1f }, manager.GetPros().Select(pro => pro.Num));
+            Assert.Equal(4, CartEnv.Pay("积分换购"), 2);
+        }
+
+        [Fact]
+        public void BonusTradeOnAllProductsCostsItsPointsPerYuanTakenOff()
+        {
+            var activity = CartEnv.Activity("积分换购", "all");
+            activity.only_vip = "Y";
+            activity.discount_rate = 0.2f;
+            activity.per_yuan_need_bonus = 10;
+            var manager = Open(activity);
+            CartEnv.Scan("69A", 2);
+            manager.GetOrder().loginMember(new Member { name = "张三", bonus = 1000 });
+            Assert.Equal(4, CartEnv.Pay("积分换购"), 2);
+            Assert.Equal(40, manager.GetOrder().getBonusTrade(), 2);
         }
 
         private static PromotionActivity BonusTrade()
@@ -232,6 +356,21 @@ namespace weltator.Tests
             Assert.Equal(new[] { 1f, 1f, 1f }, manager.GetPros().Select(pro => pro.Num));
             Assert.Equal(5, CartEnv.Pay("组合优惠"), 2);
             Assert.Equal(25, Unpaid(), 2);
+        }
+
+        [Fact]
+        public void ComboFillsTheOtherSlotsFirstWhenTheFixedProductIsOnTwoLines()
+        {
+            // Any 3 of A (10) and B (20) for 30, B always in it: A, A and B, not B, B and A.
+            var activity = Combo(true);
+            activity.combinate_list[0].combination_count = "3";
+            activity.combinate_list[0].combination_price = "30";
+            Open(activity);
+            CartEnv.Scan("69A", 2);
+            CartEnv.Scan("69B").Remark = "少冰";
+            CartEnv.Scan("69B", 2);
+            Assert.Equal(10, CartEnv.Pay("组合优惠"), 2);
+            Assert.Equal(70, Unpaid(), 2);
         }
 
         [Fact]

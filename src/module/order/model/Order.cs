@@ -476,8 +476,9 @@ namespace weltator.module.order.model
 
                     // When the member's balance is too small, the existing entry is left untouched
                     // and isBonusTrade stays false. The partial redemption below then runs and
-                    // overwrites this entry's amounts.
-                    if (trade_pro_price > 0)
+                    // overwrites this entry's amounts, or removes it when nothing fits. With no
+                    // member logged in the entry is removed.
+                    if (trade_pro_price > 0 && isLogined())
                     {
                         // 如果用户积分不够积分换购时 步骤-1、积分换购中匹配的积分换购商品价格与积分换购相差的价格相同, 
                         // 例如: 只有一个积分换购商品(直接移除积分换购), 若有其它组合促销优惠或者促销方案优惠运行
@@ -543,14 +544,14 @@ namespace weltator.module.order.model
                     {
                         bool flag = true;
                         // Greedy pass, largest Trade_bonus first. A product is fully redeemed only
-                        // while the remaining balance is strictly greater than its Trade_bonus. A
+                        // while the remaining balance is at least its Trade_bonus. A
                         // product that does not fit is kept for a partial split when Num is above
                         // 1; otherwise its redemption is cancelled. Each pass removes one product,
                         // so the loop ends.
                         while (flag)
                         {
                             OrderPro pMax = GetMaxBonus(bonusTradePro);
-                            if (user_bouns > pMax.Trade_bonus)
+                            if (user_bouns >= pMax.Trade_bonus)
                             {
                                 greatPro.Add(pMax);
                                 bonusTradePro.Remove(pMax);
@@ -597,7 +598,7 @@ namespace weltator.module.order.model
                         while (flag)
                         {
                             OrderPro pMax = GetMinBonus(lessPro);
-                            if (user_bouns > pMax.trade_bonus)
+                            if (user_bouns >= pMax.trade_bonus)
                             {
                                 int num = (int)Math.Floor(user_bouns / pMax.trade_bonus);
                                 total_bonus += pMax.trade_bonus * num;
@@ -622,7 +623,7 @@ namespace weltator.module.order.model
                         }
                     }
                     // The fitted totals overwrite an existing bonus trade entry; a new one is
-                    // added only when none exists.
+                    // added only when none exists, and an existing one goes when nothing fits.
                     if (total_price > 0)
                     {
                         bool IsSet = false;
@@ -637,6 +638,7 @@ namespace weltator.module.order.model
                         }
                         if (!IsSet) pay_list.Add(PayMethod.newBonusTradePayMethod(DecimalUtils.Trim(total_price, 2), DecimalUtils.Trim(total_bonus, 2), getNo()));
                     }
+                    else pay_list.RemoveAll(pay => pay.isBonusTrade());
 
                 }
             }

@@ -117,9 +117,9 @@ namespace weltator.module.promotion.promotionactivity.handler
                                 barcode = barcode.Substring(2, 5);
                         }
                         string finalBarcode = barcode;
-                        // If several records match, the last one wins. With no match the limit
-                        // stays 0, so in day mode the line is skipped.
-                        foreach (LimitSurplus limitSurplus in limit_surplus_array.Where(surplus => surplus.activity_id.Equals(mPromotion.id) && surplus.bar_code.Equals(finalBarcode)))
+                        // If several records match, the last one wins. With no match, or no
+                        // member or list, the limit stays 0, so in day mode the line is skipped.
+                        foreach (LimitSurplus limitSurplus in (limit_surplus_array ?? new List<LimitSurplus>()).Where(surplus => surplus.activity_id.Equals(mPromotion.id) && surplus.bar_code.Equals(finalBarcode)))
                         {
                             per_order_day_limit = limitSurplus.left_num;
                         }
@@ -372,7 +372,7 @@ namespace weltator.module.promotion.promotionactivity.handler
             if (!string.IsNullOrEmpty(active_price_set))
             {
                 float old_price = pro.Price;
-                float new_price = DecimalUtils.Trim(old_price * discount * 0.1f, 2);//优化打折后的价格精度
+                float new_price = DecimalUtils.Trim(old_price * discount, 2);//优化打折后的价格精度
                 float current_price = new_price;
                 //根据活动设置重新定价，更新折扣
                 if (active_price_set.Equals("去掉角和分"))
@@ -391,14 +391,14 @@ namespace weltator.module.promotion.promotionactivity.handler
                 }
                 if (DecimalUtils.Diff(current_price, new_price, 2) > decimal.Zero)
                 {
-                    discount = DecimalUtils.Trim(current_price / old_price * 10, 4);
+                    discount = DecimalUtils.Trim(current_price / old_price, 4);
                 }
             }
             if (discount >= 1 || discount < 0)
             {
                 return pro.Price;
             }
-            return pro.Num * discount;
+            return DecimalUtils.Trim(pro.Price * discount, 2);
         }
 
         /// <summary>
