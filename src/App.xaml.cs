@@ -75,7 +75,7 @@ namespace weltator
                     {"data",exception.Data },
                     {"stackTrace",exception.StackTrace },
                 }));
-                net.RestCsharp.HttpRequester.Post<LorsaliaResult<Object>>(net.ApiClient.COMMIT_LOG, hashMap);
+                net.RestSharp.HttpRequester.Post<LorsaliaResult<Object>>(net.ApiClient.COMMIT_LOG, hashMap);
             }
             else
             {

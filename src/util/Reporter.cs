@@ -8,7 +8,7 @@ using weltator.module.runnable.task.result;
 using weltator.module.shop;
 using weltator.module.shop.model;
 using weltator.net;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.net.Result;
 using System;
 using System.Collections.Generic;

@@ -69,7 +69,7 @@ namespace weltator.Tests
         {
             var param = new ParamsMap().Put("no", no).Put("pay_price", order.getUnpaidPrice())
                 .Put("order_no", order.getNo()).Put("appid", "YOUR_APP_ID");
-            var post = typeof(ApiClient).Assembly.GetType("weltator.net.RestCsharp.HttpRequester")
+            var post = typeof(ApiClient).Assembly.GetType("weltator.net.RestSharp.HttpRequester")
                 .GetMethod("PostSync").MakeGenericMethod(typeof(QueryCouponResult));
             var data = (QueryCouponResult)post.Invoke(null, new object[] { ApiClient.QUERY_COUPON_BY_NO_CPT, param, 30 });
             Assert.True(data.IsSucceed(), data.getErrMsg());

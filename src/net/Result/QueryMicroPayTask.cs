@@ -2,7 +2,7 @@ using weltator.module.order.model;
 using weltator.module.runnable.task;
 using System;
 using weltator.util;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 
 namespace weltator.net.result
 {

@@ -9,7 +9,7 @@ using weltator.module.runnable;
 using weltator.module.runnable.task;
 using weltator.module.shop;
 using weltator.net;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.net.Result;
 using weltator.util;
 using weltator.view.control.keyboard;

@@ -7,7 +7,7 @@ using weltator.module.runnable.task;
 using weltator.net;
 using weltator.net.result;
 using weltator.net.Result;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.util;
 
 namespace weltator.module.runnable.pay

@@ -1,6 +1,6 @@
 using weltator.net;
 using weltator.net.resultt;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.module.runnable.task;
 using weltator.util;
 

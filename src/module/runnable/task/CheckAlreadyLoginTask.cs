@@ -1,7 +1,7 @@
 using System;
 using weltator.module.runnable.task.result;
 using weltator.net;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.net.result;
 using weltator.util;
 

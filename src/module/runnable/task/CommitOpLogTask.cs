@@ -6,7 +6,7 @@ using weltator.module.shop;
 using weltator.module.shop.model;
 using weltator.net;
 using weltator.net.resultt;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.util;
 
 namespace weltator.module.runnable.task

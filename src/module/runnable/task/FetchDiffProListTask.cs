@@ -4,7 +4,7 @@ using weltator.module.runnable.task.result;
 using weltator.module.shop;
 using weltator.net;
 using weltator.net.resultt;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.util;
 
 namespace weltator.module.runnable.task

@@ -18,7 +18,7 @@ using weltator.module.shop.model;
 using weltator.net;
 using weltator.net.Result;
 using weltator.net.result;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.util;
 
 namespace weltator.module.runnable.task

@@ -18,13 +18,13 @@ namespace weltator.module.runnable.task
         protected override net.Result.GetShopInfoResult Go()
         {
             if (IsEmpty(ShopId)) Error("店铺id不能为空", "1");
-            var shopResult = net.RestCsharp.HttpRequester.PostSync<net.Result.GetShopInfoResult>(net.ApiClient.GET_SHOP_INFO,
+            var shopResult = net.RestSharp.HttpRequester.PostSync<net.Result.GetShopInfoResult>(net.ApiClient.GET_SHOP_INFO,
                 Map("shop_id", ShopId), 10);
             CheckResult(shopResult);
             var proResult = new RefreshPromotionTask().Exec();
             this.CheckResult(proResult);
 
-            var catlist = net.RestCsharp.HttpRequester.PostSync<net.Result.GetCateListResult>(net.ApiClient.GET_CATELIST_V2,
+            var catlist = net.RestSharp.HttpRequester.PostSync<net.Result.GetCateListResult>(net.ApiClient.GET_CATELIST_V2,
                 null, 10);
             CheckResult(catlist);
             util.LocalData.PutObj("GET_CATELIST_V2", catlist.result);

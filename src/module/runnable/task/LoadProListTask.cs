@@ -7,7 +7,7 @@ namespace weltator.module.runnable.task {
     using System.Linq;
     using util;
     using net;
-    using net.RestCsharp;
+    using net.RestSharp;
     using net.Result;
     using product.model;
     using database.dbhelper;

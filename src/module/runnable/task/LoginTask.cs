@@ -13,7 +13,7 @@ namespace weltator.module.runnable.task {
     using util;
     using net;
     using net.Result;
-    using net.RestCsharp;
+    using net.RestSharp;
     using module.shop;
     using module.shop.model;
 

@@ -6,7 +6,7 @@ namespace weltator.module.runnable.task {
     using util;
     using net;
     using net.Result;
-    using net.RestCsharp;
+    using net.RestSharp;
     using weltator.net.result;
     using product.model;
     using database.dbhelper;

@@ -1,6 +1,6 @@
 using System;
 using weltator.net;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.net.result;
 using weltator.util;
 

@@ -3,7 +3,7 @@ using weltator.module.other;
 namespace weltator.module.runnable.task {
     using member.model;
     using net;
-    using net.RestCsharp;
+    using net.RestSharp;
     using net.Result;
 
     public class QueryMemberTask : BaseTask<Member> {

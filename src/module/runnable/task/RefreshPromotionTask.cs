@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using weltator.net;
 using weltator.net.Result;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.module.order.model;
 using weltator.module.promotion.promotionactivity;
 using weltator.module.promotion.promotionplan;

@@ -1,7 +1,7 @@
 using System;
 
 using weltator.net;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.module.order.model;
 using weltator.module.runnable.task.result;
 using weltator.util;

@@ -2,7 +2,7 @@ using System;
 using weltator.dorvovik;
 using weltator.net;
 using weltator.net.Result;
-using weltator.net.RestCsharp;
+using weltator.net.RestSharp;
 using weltator.module.order.model;
 using weltator.module.runnable.task.result;
 using weltator.view;

@@ -7,7 +7,7 @@ using weltator.module.shop;
 using weltator.net.util;
 using weltator.util;
 
-namespace weltator.net.RestCsharp
+namespace weltator.net.RestSharp
 {
     /// <summary>
     /// Form POSTs to the backend. A reply that parses is returned whatever its errcode; no reply,

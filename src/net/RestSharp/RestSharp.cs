@@ -5,7 +5,7 @@ using RestSharp.Deserializers;
 using RestSharp.Serializers;
 using weltator.module.runnable;
 using weltator.module.runnable.task;
-namespace weltator.net.RestCsharp
+namespace weltator.net.RestSharp
 {
     /// <summary>
     /// T is contravariant, so a Success&lt;object&gt; can be passed where a Success&lt;string&gt;
