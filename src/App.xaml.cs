@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using weltator.util;
-using weltator.net.resultt;
+using weltator.net.Result;
 
 namespace weltator
 {

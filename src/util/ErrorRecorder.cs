@@ -1,7 +1,7 @@
 using System;
 using weltator.net;
 using weltator.net.RestSharp;
-using weltator.net.resultt;
+using weltator.net.Result;
 
 namespace weltator.util
 {

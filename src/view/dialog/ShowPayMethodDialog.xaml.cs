@@ -7,7 +7,7 @@ using weltator.module.runnable.pay;
 using weltator.module.runnable.task;
 using weltator.module.runnable.task.result;
 using weltator.dorvovik;
-using weltator.net.resultt;
+using weltator.net.Result;
 using weltator.util;
 using weltator.view.window;
 using System;

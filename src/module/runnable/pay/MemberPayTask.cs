@@ -1,5 +1,5 @@
 using weltator.net;
-using weltator.net.resultt;
+using weltator.net.Result;
 using weltator.net.RestSharp;
 using weltator.module.runnable.task;
 using weltator.util;

@@ -5,7 +5,7 @@ using weltator.module.database.dbhelper;
 using weltator.module.shop;
 using weltator.module.shop.model;
 using weltator.net;
-using weltator.net.resultt;
+using weltator.net.Result;
 using weltator.net.RestSharp;
 using weltator.util;
 

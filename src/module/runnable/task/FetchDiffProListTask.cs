@@ -3,7 +3,7 @@ using weltator.module.product.model;
 using weltator.module.runnable.task.result;
 using weltator.module.shop;
 using weltator.net;
-using weltator.net.resultt;
+using weltator.net.Result;
 using weltator.net.RestSharp;
 using weltator.util;
 

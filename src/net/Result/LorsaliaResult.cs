@@ -1,6 +1,4 @@
-using weltator.net.Result;
-
-namespace weltator.net.resultt
+namespace weltator.net.Result
 {
     /// <summary>
     /// The envelope whose payload comes under data rather than result.
