@@ -42,7 +42,7 @@ namespace weltator.module.setting
 
         public void Save2Local()
         {
-            LocalData.PutObj(LocalDataKey(), (Object)GetModel());
+            LocalData.PutObj(LocalDataKey(), GetModel());
         }
     }
 }

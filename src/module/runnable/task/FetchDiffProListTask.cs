@@ -35,7 +35,7 @@ namespace weltator.module.runnable.task
             }
 
             var param = this.Map("shop_id", ShopConfigUtils.get().GetShop().id)
-                .Put("version_begin", (float)mVerBegin).Put("version_end", (float)mVerEnd);
+                .Put("version_begin", mVerBegin).Put("version_end", mVerEnd);
             var data = HttpRequester.PostSync<LorsaliaResult<List<Product>>>(ApiClient.FETCH_DIFF_PRO_LIST, param, 10);
             this.CheckResult(data);
             return new FetchDiffProListResult(data.data);

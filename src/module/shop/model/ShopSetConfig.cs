@@ -33,7 +33,7 @@ namespace weltator.module.shop.model
             {
                 return 0;
             }
-            return DecimalUtils.Trim((double)(dikouVal / 100), 2);
+            return DecimalUtils.Trim(dikouVal / 100, 2);
         }
 
         bool em(string text)

@@ -77,7 +77,7 @@ namespace weltator.module.runnable.task.pay
                         {
                             // total_fee is the order total in fen, for example 12.34 becomes 1234.
                             paramCoupon.Put("no", payMethod.card_no)
-                                .Put("total_fee", (float)DecimalUtils.parse2fen(mOrder.getTotalPrice())) //不同步后台会员卡降级
+                                .Put("total_fee", DecimalUtils.parse2fen(mOrder.getTotalPrice())) //不同步后台会员卡降级
                                 .Put("pay_method", "支付宝支付")
                                 .Put("trade_no", orderNo)
                                 ;
