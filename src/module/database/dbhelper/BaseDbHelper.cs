@@ -128,8 +128,7 @@ namespace weltator.module.database.dbhelper
                 {
                     while (reader.Read())
                     {
-                        var ret = reader.GetInt32(0);
-                        return ret;
+                        return reader.GetInt32(0);
                     }
                 }
             }
@@ -167,8 +166,7 @@ namespace weltator.module.database.dbhelper
                 using (SQLiteCommand command = new SQLiteCommand(sql, connection))
                 using (SQLiteDataReader reader = command.ExecuteReader())
                 {
-                    bool exis = reader.HasRows;
-                    return exis;
+                    return reader.HasRows;
                 }
             }
         }

@@ -63,8 +63,7 @@ namespace weltator.module.runnable.task
                     var payTypePrice = mOrder.getPayTypePrice();
                     var price = DecimalUtils.parse2fen(payTypePrice).ToString().PadLeft(5, '0');
                     var n = shappeCode + price;
-                    var ean13CheckCode = n + EncryptUtils.GetEAN13CheckCode(n);
-                    mOrder.shoppe_code = ean13CheckCode;
+                    mOrder.shoppe_code = n + EncryptUtils.GetEAN13CheckCode(n);
                 }
             }
             catch (System.Exception e)

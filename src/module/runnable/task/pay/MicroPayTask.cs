@@ -94,11 +94,10 @@ namespace weltator.module.runnable.task.pay
                     if (payResult.NeedQuery())
                     {
                         mActionQuery?.Invoke(mTryCount, "用户正在支付...");
-                        int m = mTryCount;
                         // Attempts 2 to 5 wait 400 ms before querying, all others 1000 ms. For
                         // example, after three network failures mTryCount is 3, so the wait is 400
                         // ms.
-                        Sleep(m > 1 && m < 6 ? 400 : 1000);
+                        Sleep(mTryCount > 1 && mTryCount < 6 ? 400 : 1000);
                         // Polling continues under the server's pay_no, and its result becomes this
                         // task's result.
                         return LoopQuery(payResult.pay_no);
