@@ -241,9 +241,9 @@ namespace weltator.module.shop
         {
             return GetShopConfig().memberHandselReduceRate();
         }
-        public float getMemberBounsPayReduceRate()
+        public float getMemberBonusPayReduceRate()
         {
-            return GetShopConfig().memberBounsPayReduceRate();
+            return GetShopConfig().memberBonusPayReduceRate();
         }
         public bool handselAllPro()
         {
@@ -407,17 +407,17 @@ namespace weltator.module.shop
         {
             return GetShopConfigList().getIsPrintHandTrick();
         }
-        public bool GetIsOnlyMemberPayApplyVipPirce()
+        public bool GetIsOnlyMemberPayApplyVipPrice()
         {
-            return GetShopConfigList().getIsOnlyMemberPayApplyVipPirce();
+            return GetShopConfigList().getIsOnlyMemberPayApplyVipPrice();
         }
         public bool GetHideTicketRealPrice()
         {
             return GetShopConfigList().isHideTicketRealPrice();
         }
-        public bool GetCheckVipSmacode()
+        public bool GetCheckVipSmscode()
         {
-            return GetShopConfig().getCheckVipSmacode();
+            return GetShopConfig().getCheckVipSmscode();
         }
         /// <summary>
         /// 优惠价格优先

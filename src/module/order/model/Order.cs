@@ -768,7 +768,7 @@ namespace weltator.module.order.model
             OrderEventBus.Get().NotifyForMemberLogin(m);
 
             // 会员到门店支付时的优惠活动修改为会员价格
-            if (ShopConfigUtils.@get().GetIsOnlyMemberPayApplyVipPirce() && !IsMemberPay) return;
+            if (ShopConfigUtils.@get().GetIsOnlyMemberPayApplyVipPrice() && !IsMemberPay) return;
 
             // 避免会员的会员折扣影响到单价优惠的计算
             // 主要操作是先取消会员折扣应用到商品上，再设置到商品上，避免重复计算

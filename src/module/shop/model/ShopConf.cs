@@ -45,7 +45,7 @@ namespace weltator.module.shop.model
         /// </summary>
         public float deductible_limit { get; set; }
         //积分抵扣比例上限
-        public float memberBounsPayReduceRate()
+        public float memberBonusPayReduceRate()
         {
             // Same rule for deductible_limit: 30 gives 0.3, and 0 or 150 give 1.
             var proportion = DecimalUtils.Trim(deductible_limit, 2);
@@ -79,7 +79,7 @@ namespace weltator.module.shop.model
         {
             return !string.IsNullOrEmpty(is_union_channel) && is_union_channel.Equals("是");
         }
-        public bool getCheckVipSmacode()
+        public bool getCheckVipSmscode()
         {
             // Only the exact value "Y" requires the SMS code. Empty means not required.
             return !string.IsNullOrEmpty(check_vip_smscode) && check_vip_smscode.Equals("Y");

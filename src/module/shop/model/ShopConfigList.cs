@@ -310,7 +310,7 @@ namespace weltator.module.shop.model
             return Is(this.discount_requires_password_card);
         }
 
-        public bool getIsOnlyMemberPayApplyVipPirce()
+        public bool getIsOnlyMemberPayApplyVipPrice()
         {
             if (StringExtensions.IsEmpty(is_only_balance_payment_vip_price)) is_only_balance_payment_vip_price = "否";
             return Is(is_only_balance_payment_vip_price);
