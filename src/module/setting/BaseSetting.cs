@@ -11,8 +11,8 @@ namespace weltator.module.setting
 
         public Model Load4Local()
         {
-            Model mModel = JsonUtils.fromJson<Model>(LocalData.Get(LocalDataKey()));
-            return mModel !=null ? mModel : new Model();
+            Model model = JsonUtils.fromJson<Model>(LocalData.Get(LocalDataKey()));
+            return model !=null ? model : new Model();
         }
         /** 获取 内存数据*/
         protected Model GetModel()

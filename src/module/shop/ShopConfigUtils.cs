@@ -194,8 +194,8 @@ namespace weltator.module.shop
         {
             // The key includes the date, so numbering restarts at 1 each day.
             string date = DateTime.Now.ToString("yyyy-MM-dd");
-            string deviceId = Config.Get("SHOP_ID");
-            string key = date + deviceId;
+            string shopId = Config.Get("SHOP_ID");
+            string key = date + shopId;
             string cur_hangup_no = Config.Get(key, "", "auto_shopping");
             if (!string.IsNullOrEmpty(cur_hangup_no))
             {
@@ -210,12 +210,12 @@ namespace weltator.module.shop
         public int createSerialNo()
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd");
-            string deviceId = Config.Get("SHOP_ID");
-            string key = date + deviceId;
-            string cur_hangup_no = Config.Get("SERIAL_NO" + key, "", "auto_shopping");
-            if (!string.IsNullOrEmpty(cur_hangup_no))
+            string shopId = Config.Get("SHOP_ID");
+            string key = date + shopId;
+            string cur_serial_no = Config.Get("SERIAL_NO" + key, "", "auto_shopping");
+            if (!string.IsNullOrEmpty(cur_serial_no))
             {
-                return cur_hangup_no.ParseInt() + 1;
+                return cur_serial_no.ParseInt() + 1;
             }
             else
                 return 1;

@@ -295,8 +295,8 @@ namespace weltator.module.runnable.task {
             return this;
         }
 
-        public LoadProListTask setForceOnlineLoad(bool incr) {
-            mForceOnlineLoad = incr;
+        public LoadProListTask setForceOnlineLoad(bool force) {
+            mForceOnlineLoad = force;
             return this;
         }
 
