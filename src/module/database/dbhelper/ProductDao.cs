@@ -23,9 +23,9 @@ namespace weltator.module.database.dbhelper
         {
             SQLiteConnection conn = GetConn();
 
-            String x =
+            String createSql =
                 "CREATE TABLE IF NOT EXISTS " + TableName() + "(id integer  primary key autoincrement, content text);";
-            var command = new SQLiteCommand(x, conn);
+            var command = new SQLiteCommand(createSql, conn);
             command.ExecuteNonQuery();
         }
 

@@ -47,14 +47,14 @@ namespace weltator.module.runnable.task
             Config.Set("SERIAL_NO" + DateTime.Now.ToString("yyyy-MM-dd") + Config.Get("SHOP_ID"), mOrder.getSerialNoInt().ToString());
             try
             {
-                var shappeCode = ShopConfigUtils.get().getShoppeCode();
+                var shoppeCode = ShopConfigUtils.get().getShoppeCode();
                 // Builds 7 code digits, plus the amount in fen padded to 5, plus an EAN-13 check
                 // digit. For example, 12.34 gives "01234", for 13 digits in all. A wrong code
                 // length is caught below and only logged, so the order continues without
                 // shoppe_code.
-                if (shappeCode.NotEmpty())
+                if (shoppeCode.NotEmpty())
                 {
-                    var codeLen = shappeCode.Length;
+                    var codeLen = shoppeCode.Length;
                     if (codeLen != 7)
                     {
                         Error("专柜码长度异常:" + codeLen);
@@ -62,8 +62,8 @@ namespace weltator.module.runnable.task
 
                     var payTypePrice = mOrder.getPayTypePrice();
                     var price = DecimalUtils.parse2fen(payTypePrice).ToString().PadLeft(5, '0');
-                    var n = shappeCode + price;
-                    mOrder.shoppe_code = n + EncryptUtils.GetEAN13CheckCode(n);
+                    var code = shoppeCode + price;
+                    mOrder.shoppe_code = code + EncryptUtils.GetEAN13CheckCode(code);
                 }
             }
             catch (System.Exception e)
@@ -283,15 +283,15 @@ namespace weltator.module.runnable.task
                 paramsMap.Put("vip_no", copy.member.vip_no);
             }
 
-            ReportCouponResultV2 reportCoupinNew =
+            ReportCouponResultV2 reportCouponNew =
                 HttpRequester.PostSync<ReportCouponResultV2>(ApiClient.REGISTER_COUPON_V2, paramsMap, 10);
-            if (reportCoupinNew is null || reportCoupinNew.result is null || !reportCoupinNew.IsSucceed())
+            if (reportCouponNew is null || reportCouponNew.result is null || !reportCouponNew.IsSucceed())
             {
                 coupon_bundle = null;
             }
-            else if (reportCoupinNew.IsSucceed())
+            else if (reportCouponNew.IsSucceed())
             {
-                var coupon_new_list = reportCoupinNew.result.couponList;
+                var coupon_new_list = reportCouponNew.result.couponList;
                 if (coupon_new_list != null)
                 {
                     // The bundle is built from the server's coupon list, not from the locally

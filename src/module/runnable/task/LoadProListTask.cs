@@ -274,13 +274,13 @@ namespace weltator.module.runnable.task {
             {
                 foreach (var item in list)
                 {
-                    var mutiBarCode = item.multi_bar_code;
-                    if (!resultMap.ContainsKey(mutiBarCode))
+                    var multiBarCode = item.multi_bar_code;
+                    if (!resultMap.ContainsKey(multiBarCode))
                     {
-                        resultMap.Put(mutiBarCode, new List<string>(), KeyAlreadyExistAction.REPLACE);
+                        resultMap.Put(multiBarCode, new List<string>(), KeyAlreadyExistAction.REPLACE);
                     }
 
-                    resultMap.Get(mutiBarCode).Add(item.bar_code);
+                    resultMap.Get(multiBarCode).Add(item.bar_code);
                 }
             }
 
