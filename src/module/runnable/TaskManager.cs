@@ -124,13 +124,13 @@ namespace weltator.module.runnable
             timer.Start();
         }
 
-        public static void Countdown(Func<int, bool> actionEverTime,int count, int step = 1, int delaySecond = 1)
+        public static void Countdown(Func<int, bool> actionEveryTime,int count, int step = 1, int delaySecond = 1)
         {
             Timer timer = new Timer(delaySecond * 1000);
             timer.Elapsed += (o, e) =>
             {
                 count -= step;
-                bool? run = actionEverTime?.Invoke(count);
+                bool? run = actionEveryTime?.Invoke(count);
                 if (run.Value || count <= 0)
                 {
                     timer.Stop();
