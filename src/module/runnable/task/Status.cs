@@ -7,19 +7,19 @@ namespace weltator.module.runnable.task
     /// </summary>
     public enum Status
     {
-        //| <summary>
-        //| Default task status.
-        //| </summary>
+        /// <summary>
+        /// Default task status.
+        /// </summary>
         PRE,
 
-        //| <summary>
-        //| Task is currently running. 
-        //| </summary>
+        /// <summary>
+        /// Task is currently running. 
+        /// </summary>
         DOWNLOADING,
 
-        //| <summary>
-        //| Task completed execution successfully.
-        //| </summary>
+        /// <summary>
+        /// Task completed execution successfully.
+        /// </summary>
         COMPLETED
     }
 }
