@@ -107,7 +107,7 @@ namespace weltator.view.window
         private void OnlineLogin(string shopId, string staffNo, string psw)
         {
             var task = new LoginTask(shopId, staffNo, psw);
-            task.SetListing(hint => RunOnUiThread(() => tvStatus.Text = hint));
+            task.SetListener(hint => RunOnUiThread(() => tvStatus.Text = hint));
             TaskManager.Get().Enqueue(task, result =>
             {
                 if (!result.IsSucceed)

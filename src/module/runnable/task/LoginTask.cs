@@ -149,7 +149,7 @@ namespace weltator.module.runnable.task {
             OrderEventBus.Get().Init();
         }
 
-        public void SetListing(Action<String> action) {
+        public void SetListener(Action<String> action) {
             LoadingHint = action;
         }
     }
