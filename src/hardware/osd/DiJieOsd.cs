@@ -4,6 +4,7 @@ using System;
 using System.Text;
 using Newtonsoft.Json;
 using TextUtils = weltator.util.TextUtils;
+using Task = weltator.module.runnable.task.Task;
 using weltator.module.runnable;
 
 namespace weltator.hardware.osd
