@@ -377,7 +377,7 @@ namespace weltator.module.order.model
             bool isComboPromotion = false;
             bool isSpecialComboPromotion = false;
             bool isBonusTrade = false;
-            bool isProVipDiacountDate = false;
+            bool isProVipDiscountDate = false;
 
             // The friend price entry is dropped first and re-added after the loop when its total
             // is positive, so it never keeps an amount from an earlier recount.
@@ -501,12 +501,12 @@ namespace weltator.module.order.model
                     // them back.
                     pay_list.RemoveAt(i--);
                 }
-                else if (item.isProVipDiacountDatePay())
+                else if (item.isProVipDiscountDatePay())
                 {
                     if (pro_vip_discount_date_price > 0)
                     {
                         item.price = DecimalUtils.Trim(pro_vip_discount_date_price, 2);
-                        isProVipDiacountDate = true;
+                        isProVipDiscountDate = true;
                     }
                     else
                     {
@@ -646,7 +646,7 @@ namespace weltator.module.order.model
             if (!isMeetCountPromotion && pro_promotion_step_diff_price > 0) pay_list.Add(PayMethod.newMeetCountReducePayMethod(DecimalUtils.Trim(pro_promotion_step_diff_price, 2)));
             if (!isComboPromotion && pro_promotion_combo_diff_price > 0) pay_list.Add(PayMethod.newComboReducePayMethod(DecimalUtils.Trim(pro_promotion_combo_diff_price, 2)));
             if (!isSpecialComboPromotion && pro_promotion_special_combo_diff_price > 0) pay_list.Add(PayMethod.newSpecialComboReducePayMethod(DecimalUtils.Trim(pro_promotion_special_combo_diff_price, 2)));
-            if (!isProVipDiacountDate && pro_vip_discount_date_price > 0) pay_list.Add(PayMethod.NewProVipDiacountDatePayMethodrice(DecimalUtils.Trim(pro_vip_discount_date_price, 2)));
+            if (!isProVipDiscountDate && pro_vip_discount_date_price > 0) pay_list.Add(PayMethod.NewProVipDiscountDatePayMethod(DecimalUtils.Trim(pro_vip_discount_date_price, 2)));
         }
         //获取当前订单商品的最大bonus积分
         private OrderPro GetMaxBonus(List<OrderPro> list)

@@ -316,7 +316,7 @@ namespace weltator.module.order.model
         /// </summary>
         /// <param name="price"></param>
         /// <returns></returns>
-        public static PayMethod NewProVipDiacountDatePayMethodrice(float price)
+        public static PayMethod NewProVipDiscountDatePayMethod(float price)
         {
             return newDiscountPayMethod("会员折扣优惠", price);
         }
@@ -502,7 +502,7 @@ namespace weltator.module.order.model
                 && type.Equals("优惠");
         }
 
-        public bool isProVipDiacountDatePay()
+        public bool isProVipDiscountDatePay()
         {
             return !TextUtils.isEmpty(name)
                 && name.Equals("会员折扣优惠")
