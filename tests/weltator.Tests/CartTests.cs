@@ -108,7 +108,7 @@ namespace weltator.Tests
             Assert.Equal(4, CartEnv.Pay("会员价优惠"), 2);
             Assert.Equal(32.4, order.getUnpaidPrice(), 2);
 
-            order.LogoutMenber();
+            order.LogoutMember();
             Assert.Empty(order.pay_list);
             Assert.Equal(40, order.getUnpaidPrice(), 2);
         }

@@ -213,7 +213,7 @@ namespace weltator.Tests
             Assert.Equal(200, order.getBonusTrade(), 2);
             Assert.Equal(12, Unpaid(), 2);
 
-            order.LogoutMenber();
+            order.LogoutMember();
             Assert.Equal(0, CartEnv.Pay("积分换购"), 2);
             Assert.Equal(20, Unpaid(), 2);
         }
@@ -247,7 +247,7 @@ namespace weltator.Tests
             Assert.Equal(20, Unpaid(), 2);
 
             order.loginMember(new Member { name = "张三", bonus = 1000 });
-            order.LogoutMenber();
+            order.LogoutMember();
             Assert.Equal(0, CartEnv.Pay("积分换购"), 2);
             Assert.Equal(20, Unpaid(), 2);
         }

@@ -300,7 +300,7 @@ namespace weltator.view.window
         {
             Order order = OrderManager.Get().GetOrder();
             if (!order.isLogined()) return;
-            order.LogoutMenber();
+            order.LogoutMember();
             RefreshList();
         }
 

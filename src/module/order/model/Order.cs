@@ -902,7 +902,7 @@ namespace weltator.module.order.model
         }
 
         // 取消会员登录设置
-        public void LogoutMenber()
+        public void LogoutMember()
         {
             // 通知成功登出会员
             OrderEventBus.Get().NotifyForMemberLogout(member);
