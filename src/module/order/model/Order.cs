@@ -342,11 +342,11 @@ namespace weltator.module.order.model
                             pro_promotion_special_combo_diff_price += DecimalUtils.Trim(promotion_special_combo_price * num, 2);
                         }
                         // 使用积分换购价
-                        float tb = pro.trade_price;
-                        if (tb > 0 && pro.UseBonus())
+                        float trade_price = pro.trade_price;
+                        if (trade_price > 0 && pro.UseBonus())
                         {
                             trade_bonus_diff_price += DecimalUtils.Trim(pro.trade_bonus * num, 2);
-                            trade_pro_price += DecimalUtils.Trim(tb * num, 2);
+                            trade_pro_price += DecimalUtils.Trim(trade_price * num, 2);
                         }
 
                         // 优惠会员日商品快捷设置折扣
@@ -524,8 +524,8 @@ namespace weltator.module.order.model
             // trade applies; otherwise the products are fitted into the balance below.
             if (!isBonusTrade && trade_pro_price > 0 && isLogined())
             {
-                float user_bouns = member.bonus;
-                if (user_bouns >= trade_bonus_diff_price)
+                float user_bonus = member.bonus;
+                if (user_bonus >= trade_bonus_diff_price)
                 {
                     pay_list.Add(PayMethod.newBonusTradePayMethod(DecimalUtils.Trim(trade_pro_price, 2), DecimalUtils.Trim(trade_bonus_diff_price, 2), getNo()));
                 }
@@ -551,11 +551,11 @@ namespace weltator.module.order.model
                         while (flag)
                         {
                             OrderPro pMax = GetMaxBonus(bonusTradePro);
-                            if (user_bouns >= pMax.Trade_bonus)
+                            if (user_bonus >= pMax.Trade_bonus)
                             {
                                 greatPro.Add(pMax);
                                 bonusTradePro.Remove(pMax);
-                                user_bouns -= pMax.Trade_bonus;
+                                user_bonus -= pMax.Trade_bonus;
                             }
                             else
                             {
@@ -597,24 +597,24 @@ namespace weltator.module.order.model
                         // its redemption cancelled.
                         while (flag)
                         {
-                            OrderPro pMax = GetMinBonus(lessPro);
-                            if (user_bouns >= pMax.trade_bonus)
+                            OrderPro pMin = GetMinBonus(lessPro);
+                            if (user_bonus >= pMin.trade_bonus)
                             {
-                                int num = (int)Math.Floor(user_bouns / pMax.trade_bonus);
-                                total_bonus += pMax.trade_bonus * num;
-                                total_price += pMax.trade_price * num;
-                                user_bouns -= pMax.trade_bonus * num;
-                                OrderPro newPro = pMax.Copy();
-                                newPro.Num = pMax.Num - num;
-                                pMax.Num = num;
+                                int num = (int)Math.Floor(user_bonus / pMin.trade_bonus);
+                                total_bonus += pMin.trade_bonus * num;
+                                total_price += pMin.trade_price * num;
+                                user_bonus -= pMin.trade_bonus * num;
+                                OrderPro newPro = pMin.Copy();
+                                newPro.Num = pMin.Num - num;
+                                pMin.Num = num;
                                 CancelBonus(newPro);
-                                pro_list.Insert(pro_list.IndexOf(pMax) + 1, newPro);
-                                lessPro.Remove(pMax);
+                                pro_list.Insert(pro_list.IndexOf(pMin) + 1, newPro);
+                                lessPro.Remove(pMin);
                             }
                             else
                             {
-                                lessPro.Remove(pMax);
-                                CancelBonus(pMax);
+                                lessPro.Remove(pMin);
+                                CancelBonus(pMin);
                             }
                             if (lessPro.Count < 1)
                             {
@@ -665,15 +665,15 @@ namespace weltator.module.order.model
         //获取当前订单商品的最小bonus积分
         private OrderPro GetMinBonus(List<OrderPro> list)
         {
-            OrderPro pMax = list[0];
+            OrderPro pMin = list[0];
             for (int i = 0; i < list.Count; i++)
             {
-                if (pMax.trade_bonus > list[i].trade_bonus)
+                if (pMin.trade_bonus > list[i].trade_bonus)
                 {
-                    pMax = list[i];
+                    pMin = list[i];
                 }
             }
-            return pMax;
+            return pMin;
         }
 
         //取消某个商品的bonus兑换
@@ -786,7 +786,7 @@ namespace weltator.module.order.model
                     PromotionManager.@get().cancelAllPromotion();
                 }
 
-                float IntervalDiscount = m.getDiscountRate();
+                float memberDiscountRate = m.getDiscountRate();
 
                 // 特价处理的时候要加上会员折扣以后在计算
                 // 如果 会员没有设置折扣或者设置折扣不正确的时候，
@@ -795,11 +795,11 @@ namespace weltator.module.order.model
 
                 // Only a rate strictly between 0 and 1 counts as a member discount; 0, 1 or more
                 // leave prices as they are.
-                bool IsEnableDiscount = IntervalDiscount > 0 && IntervalDiscount < 1 && ShopConfigUtils.@get().IsEnableDiscount();
+                bool IsEnableDiscount = memberDiscountRate > 0 && memberDiscountRate < 1 && ShopConfigUtils.@get().IsEnableDiscount();
 
                 // When member price and member discount are both enabled, products that are
                 // already discounted still get the member price.
-                bool shouldRefeshVipPrice = isEnableVipPrice && IsEnableDiscount;
+                bool shouldRefreshVipPrice = isEnableVipPrice && IsEnableDiscount;
 
                 // 如果会员有设置折扣，设置会员信息的时候
                 if (IsEnableDiscount)
@@ -808,7 +808,7 @@ namespace weltator.module.order.model
                     foreach (OrderPro pro in pro_list)
                     {
                         // 排除参与特价优惠的情况, 赠送商品不参与折扣, 但是重设折扣适用, 不参与会员折扣的不参与, 已有更低折扣的不参与
-                        if (pro.IsGift || pro.IsUnDiscount() || (pro.IsDiscounted() && !pro.DiscountFrom.Equals("会员折扣")) || pro.getDiscountRate() < IntervalDiscount)
+                        if (pro.IsGift || pro.IsUnDiscount() || (pro.IsDiscounted() && !pro.DiscountFrom.Equals("会员折扣")) || pro.getDiscountRate() < memberDiscountRate)
                         {
                             // A product with a lower rate already keeps it, e.g. 0.8 stays when
                             // the member rate is 0.9.
@@ -824,7 +824,7 @@ namespace weltator.module.order.model
                                 continue;
                             }
                         }
-                        pro.SetDiscountRate(IntervalDiscount, "会员折扣");
+                        pro.SetDiscountRate(memberDiscountRate, "会员折扣");
                     }
                 }
 
@@ -847,7 +847,7 @@ namespace weltator.module.order.model
                                     continue;
                                 }
                             }
-                            if (pro.IsDiscounted() && !shouldRefeshVipPrice)
+                            if (pro.IsDiscounted() && !shouldRefreshVipPrice)
                             {
                                 continue;
                             }
