@@ -153,12 +153,12 @@ namespace weltator.module.order
                 {
                     // Only the first equal line with a barcode is increased, both Num and
                     // OriginalNum. The method returns without adding orderPro.
-                    foreach (var by in pros.Where(pro => !pro.Barcode.IsEmpty()).Where(pro => pro.Equals(orderPro)))
+                    foreach (var line in pros.Where(pro => !pro.Barcode.IsEmpty()).Where(pro => pro.Equals(orderPro)))
                     {
-                        by.addNum(orderPro.Num);
-                        by.OriginalNum += orderPro.Num;
-                        var ch = PromotionManager.get().setup(orderPro);
-                        if (isDiscount || ch) mOrder.recountDiscountPrice();
+                        line.addNum(orderPro.Num);
+                        line.OriginalNum += orderPro.Num;
+                        var hasPromotion = PromotionManager.get().setup(orderPro);
+                        if (isDiscount || hasPromotion) mOrder.recountDiscountPrice();
 
                         MergeAndResortPros();
                         OnProEdited(orderPro);
@@ -183,13 +183,13 @@ namespace weltator.module.order
         private void AddPro(IList<OrderPro> pros, bool split = true)
         {
             // Taken from the incoming items before any merging.
-            bool b = pros.Any(pro => pro.HasDiscounts());
+            bool isDiscount = pros.Any(pro => pro.HasDiscounts());
 
             var list = GetPros();
             if (split)
             {
                 list.AddRange(pros);
-                if (b) mOrder.recountDiscountPrice();
+                if (isDiscount) mOrder.recountDiscountPrice();
                 OnProEdited();
             }
             else
@@ -221,7 +221,7 @@ namespace weltator.module.order
                     }
                     list.AddRange(pros);
                 }
-                if (b) mOrder.recountDiscountPrice();
+                if (isDiscount) mOrder.recountDiscountPrice();
 
                 MergeAndResortPros();
                 OnProEdited();
@@ -243,13 +243,13 @@ namespace weltator.module.order
                     OrderEventBus.Get().NotifyForDelPro(pro);
                     // An emptied cart is cleared, which notifies the watchers and saves.
                     if (pros.Count == 0) clear();
-                    bool b1 = false;
+                    bool isPromotion = false;
                     if (PromotionManager.get().promotional(orderPro))
                     {
-                        b1 = PromotionManager.get().setup(orderPro);
+                        isPromotion = PromotionManager.get().setup(orderPro);
                     }
 
-                    if (b1 || orderPro.HasDiscounts() || PromotionManager.get().promotional(orderPro))
+                    if (isPromotion || orderPro.HasDiscounts() || PromotionManager.get().promotional(orderPro))
                     {
                         mOrder.recountDiscountPrice();
                     }
