@@ -447,9 +447,9 @@ namespace weltator.module.promotion.promotionactivity
                 bool combinate_flag = (act.template_type ?? "").Equals("组合活动");
                 if (conditionType.Equals("category") || conditionType.Equals("supplier"))
                 {
-                    foreach (PromotionCondition sp in condition_list)
+                    foreach (PromotionCondition condition in condition_list)
                     {
-                        targetIds = targetIds + sp.id + ",";
+                        targetIds = targetIds + condition.id + ",";
                     }
                 }
                 else if (conditionType.Equals("all"))

@@ -115,8 +115,8 @@ namespace weltator.module.promotion.promotionactivity
         /// </summary>
         public bool equals(OrderPro pro)
         {
-            string sku1 = this.getSkuNo();
-            return this.proid.Equals(pro.ProId) && sku1.Equals(pro.StyleId);
+            string skuNo = this.getSkuNo();
+            return this.proid.Equals(pro.ProId) && skuNo.Equals(pro.StyleId);
         }
 
         /// <summary>

@@ -67,7 +67,7 @@ namespace weltator.module.promotion.promotionplan
         public float ZeroPriceCasualGood(Product pro)
         {
             // Plan times are compared in seconds.
-            long currentTimeMillis = DateUtils.getTimeStampSeconds();
+            long currentTimeSeconds = DateUtils.getTimeStampSeconds();
             List<PromotionPlan> promotionPlanList = getPromotionList();
             if (promotionPlanList == null || promotionPlanList.Count == 0)
             {
@@ -79,7 +79,7 @@ namespace weltator.module.promotion.promotionplan
                 List<PromotionPlanPro> productList = promotionPlan.product_list;
                 // Bounds are exclusive: a plan with start_time 1000 applies from 1001 up to
                 // end_time - 1.
-                if (promotionPlan.start_time < currentTimeMillis && currentTimeMillis < promotionPlan.end_time)
+                if (promotionPlan.start_time < currentTimeSeconds && currentTimeSeconds < promotionPlan.end_time)
                 {
                     
                     foreach (PromotionPlanPro proTmp in productList)
@@ -111,7 +111,7 @@ namespace weltator.module.promotion.promotionplan
         /// </summary>
         public float onSale(Product pro)
         {
-            long currentTimeMillis = DateUtils.getTimeStampSeconds();
+            long currentTimeSeconds = DateUtils.getTimeStampSeconds();
             List<PromotionPlan> promotionPlanList = getPromotionList();
             if (promotionPlanList == null || promotionPlanList.Count == 0)
             {
@@ -120,7 +120,7 @@ namespace weltator.module.promotion.promotionplan
             foreach (PromotionPlan promotionPlan in promotionPlanList)
             {
                 List<PromotionPlanPro> productList = promotionPlan.product_list;
-                if (promotionPlan.start_time < currentTimeMillis && currentTimeMillis < promotionPlan.end_time)
+                if (promotionPlan.start_time < currentTimeSeconds && currentTimeSeconds < promotionPlan.end_time)
                 {
                     foreach (PromotionPlanPro proTmp in productList)
                     {
@@ -152,7 +152,7 @@ namespace weltator.module.promotion.promotionplan
         /// </summary>
         public float onSale(OrderPro pro)
         {
-            long currentTimeMillis = DateUtils.getTimeStampSeconds();
+            long currentTimeSeconds = DateUtils.getTimeStampSeconds();
             List<PromotionPlan> promotionPlanList = getPromotionList();
             if (promotionPlanList == null || promotionPlanList.Count == 0)
                 return -1;
@@ -160,7 +160,7 @@ namespace weltator.module.promotion.promotionplan
             foreach (PromotionPlan promotionPlan in promotionPlanList)
             {
                 List<PromotionPlanPro> productList = promotionPlan.product_list;
-                if (promotionPlan.start_time < currentTimeMillis && currentTimeMillis < promotionPlan.end_time)
+                if (promotionPlan.start_time < currentTimeSeconds && currentTimeSeconds < promotionPlan.end_time)
                 {
                     foreach (PromotionPlanPro proTmp in productList)
                     {

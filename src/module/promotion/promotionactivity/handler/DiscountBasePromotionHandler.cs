@@ -64,11 +64,11 @@ namespace weltator.module.promotion.promotionactivity.handler
             List<LimitSurplus> limit_surplus_array = OrderManager.Get().GetOrder()?.member?.activity_product_left_num;
             bool is_limit_day_system = mPromotion.LimitedQuantitySystemIsDays(); //活动限购是否是按天限制 true:是按天限制  false: 按订单限制
             string skuType = getConditionType();
-            bool isCondition = skuType.Equals("all");
+            bool isAll = skuType.Equals("all");
             bool isCategory = skuType.Equals("category");
             bool isSupplier = skuType.Equals("supplier");
             bool isProduct = skuType.Equals("product");
-            Map<string, PromotionCondition> conditionMap2 = getConditionMap();
+            Map<string, PromotionCondition> conditionMap = getConditionMap();
             bool PromotionPricePriority = ShopConfigUtils.get().PromotionPricePriority(); //优先按设置最低的促销价格
             bool isSharedVip = mPromotion.SharedVipDiscount();
             // Remaining discounted quantity per ProId+StyleId. It is shared by every basket line
@@ -131,16 +131,16 @@ namespace weltator.module.promotion.promotionactivity.handler
                     if (!ProCount.ContainsKey(ProId))
                     {
                         float per_order_limit = 0;
-                        if (isCondition)
+                        if (isAll)
                         {
                             per_order_limit = mPromotion.per_order_limit;
                         }
                         else if (isCategory || isSupplier)
                         {
-                            if (conditionMap2.ContainsKey(CateId))
+                            if (conditionMap.ContainsKey(CateId))
                             {
-                                PromotionCondition promotionMap = conditionMap2.Get(CateId);
-                                per_order_limit = promotionMap.per_order_limit;
+                                PromotionCondition condition = conditionMap.Get(CateId);
+                                per_order_limit = condition.per_order_limit;
                             }
                         }
                         else if (isProduct)
@@ -171,14 +171,14 @@ namespace weltator.module.promotion.promotionactivity.handler
                 // Rate precedence: promotion-wide rate, then the category or supplier condition
                 // rate, then the subclass's per-product rate.
                 float discount = DecimalUtils.Trim(mPromotion.discount_rate, 5);
-                if (conditionMap2.Count != 0)
+                if (conditionMap.Count != 0)
                 {
                     if (!string.IsNullOrEmpty(CateId))
                     {
-                        if (conditionMap2.ContainsKey(CateId))
+                        if (conditionMap.ContainsKey(CateId))
                         {
-                            PromotionCondition promotionMap = conditionMap2.Get(CateId);
-                            float cateDiscount = DecimalUtils.Trim(promotionMap.discount_rate, 5);
+                            PromotionCondition condition = conditionMap.Get(CateId);
+                            float cateDiscount = DecimalUtils.Trim(condition.discount_rate, 5);
                             discount = DecimalUtils.Trim(cateDiscount, 5);
                         }
                     }
@@ -271,11 +271,11 @@ namespace weltator.module.promotion.promotionactivity.handler
                     // Example: Num 5 with 3 left. This line becomes 3 discounted, and a copy of 2
                     // with no PromotionId is inserted right after it. ++i skips the copy so it is
                     // not reconsidered in this pass.
-                    float num2 = DecimalUtils.Trim(left_activity_buy_count, 4);
-                    float num3 = DecimalUtils.Trim(DecimalExtensions.ToDecimal(num, 4) - left_activity_buy_count, 4);
+                    float limitNum = DecimalUtils.Trim(left_activity_buy_count, 4);
+                    float limitRemainNum = DecimalUtils.Trim(DecimalExtensions.ToDecimal(num, 4) - left_activity_buy_count, 4);
                     OrderPro newOrderPro = orderPro.Copy();
-                    orderPro.Num = num2;
-                    newOrderPro.Num = num3;
+                    orderPro.Num = limitNum;
+                    newOrderPro.Num = limitRemainNum;
                     newOrderPro.PromotionId = "";
                     setDiscount(orderPro, discount);
                     orderProList.Insert(++i, newOrderPro);
@@ -335,7 +335,7 @@ namespace weltator.module.promotion.promotionactivity.handler
                 return pro.Price;
             }
             string skuType = getConditionType();
-            bool isCondition = skuType.Equals("all");
+            bool isAll = skuType.Equals("all");
             bool isCategory = skuType.Equals("category");
             bool isSupplier = skuType.Equals("supplier");
             bool isProduct = skuType.Equals("product");
@@ -360,8 +360,8 @@ namespace weltator.module.promotion.promotionactivity.handler
                 {
                     if (conditionMap.ContainsKey(typeSkuNo))
                     {
-                        PromotionCondition promotionMap = conditionMap.Get(typeSkuNo);
-                        float cateDiscount = DecimalUtils.Trim(promotionMap.discount_rate, 5);
+                        PromotionCondition condition = conditionMap.Get(typeSkuNo);
+                        float cateDiscount = DecimalUtils.Trim(condition.discount_rate, 5);
                         discount = DecimalUtils.Trim(cateDiscount, 5);
                     }
                 }

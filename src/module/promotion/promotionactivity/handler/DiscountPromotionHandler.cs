@@ -51,10 +51,10 @@ namespace weltator.module.promotion.promotionactivity.handler
             string proNo = pro.ProId + pro.StyleId;
             if (map_result_pro.ContainsKey(proNo))
             {
-                PromotionPro promotionMap = map_result_pro.Get(proNo);
-                if (!string.IsNullOrEmpty(promotionMap.discount))
+                PromotionPro promotionPro = map_result_pro.Get(proNo);
+                if (!string.IsNullOrEmpty(promotionPro.discount))
                 {
-                    discount = DecimalUtils.Trim(DecimalUtils.Trim(promotionMap.discount, 4), 5);
+                    discount = DecimalUtils.Trim(DecimalUtils.Trim(promotionPro.discount, 4), 5);
                 }
             }
             else if (all_pro_special_price > 0 && pro.Price > 0)
@@ -82,24 +82,24 @@ namespace weltator.module.promotion.promotionactivity.handler
                     // not parse never blocks the member.
                     if (activityData.finish_time == null || activityData.finish_time.Length < 10) continue;
                     string finishTime = activityData.finish_time.Substring(0, 10);
-                    DateTime expir_ate;
-                    if (DateTime.TryParseExact(finishTime, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out expir_ate))
+                    DateTime expireDate;
+                    if (DateTime.TryParseExact(finishTime, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out expireDate))
                     {
                         switch (set_activity_join_count)
                         {
                             case "one":
-                                expir_ate = expir_ate.AddDays(10000);
+                                expireDate = expireDate.AddDays(10000);
                                 break;
                             case "day":
                                 break;
                             case "week":
-                                expir_ate = expir_ate.AddDays(7);
+                                expireDate = expireDate.AddDays(7);
                                 break;
                             case "month":
-                                expir_ate = expir_ate.AddDays(30);
+                                expireDate = expireDate.AddDays(30);
                                 break;
                         }
-                        if (expir_ate >= current_date)
+                        if (expireDate >= current_date)
                         {
                             result = false;
                         }

@@ -124,9 +124,9 @@ namespace weltator.module.promotion.promotionactivity.handler
             List<PromotionPro> list = mPromotion.pro_condition;
             if (list == null)
                 return mProMap;
-            foreach (PromotionPro promotionMap in list)
+            foreach (PromotionPro promotionPro in list)
             {
-                mProMap.Put(promotionMap.proid + promotionMap.getSkuNo(), promotionMap, KeyAlreadyExistAction.REPLACE);
+                mProMap.Put(promotionPro.proid + promotionPro.getSkuNo(), promotionPro, KeyAlreadyExistAction.REPLACE);
             }
             return mProMap;
         }

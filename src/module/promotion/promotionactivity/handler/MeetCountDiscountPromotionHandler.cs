@@ -237,7 +237,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 			foreach(var comb in proList.SelectMany(promotionPro => pros, (promotionPro, pro) => new{promotionPro, pro})
 				.Where(c => isOnSale(c.pro))
 				.Where(c => string.IsNullOrEmpty(c.pro.PromotionId) && !c.pro.IsGift && !c.pro.IsDiscounted() && !c.pro.isMarkdownOfPromotion() && !c.pro.IsUnDiscount())
-				.Select(c => new {pair = c, fh = c.pro.ProId + c.pro.StyleId})
+				.Select(c => new {pair = c, key = c.pro.ProId + c.pro.StyleId})
 				.Where(c => c.pair.promotionPro.proid.Equals(c.pair.pro.ProId))
 				.Select(c => c.pair.pro))
 			{
@@ -297,8 +297,8 @@ namespace weltator.module.promotion.promotionactivity.handler
 				return true;
 			}
 			if (conditionType.Equals ("product")) {
-				var fh = pro.ProId + pro.StyleId;
-				return getConditionProMap().ContainsKey(fh);
+				var key = pro.ProId + pro.StyleId;
+				return getConditionProMap().ContainsKey(key);
 			}
 			var condition = "";
 			if(conditionType.Equals("category"))

@@ -160,8 +160,8 @@ namespace weltator.module.promotion.promotionactivity.handler
 				return true;
 			}
 			if (conditionType.Equals ("product")) {
-				var fh = pro.ProId + pro.StyleId;
-				return getResultProMap().ContainsKey(fh);
+				var key = pro.ProId + pro.StyleId;
+				return getResultProMap().ContainsKey(key);
 			}
 			var condition = "";
 			if(conditionType.Equals("category"))
