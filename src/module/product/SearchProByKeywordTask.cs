@@ -38,8 +38,8 @@ namespace weltator.module.product
             // The keyword is matched as an ordinal, case-sensitive substring of barcode, name,
             // item no and spelling code joined together.
             foreach (var product in from c in from product in ProPool.Get().MapPro.Values.Where(product => !existId.Contains("," + product.proid + ","))
-                                        select new { product, c = product.bar_code + product.name + product.no + product.cn_py }
-                                    where c.c.Contains(code)
+                                        select new { product, text = product.bar_code + product.name + product.no + product.cn_py }
+                                    where c.text.Contains(code)
                                     select c.product) {
                 // A copy is added so changes to a result do not reach the pooled product.
                 pros.Add(product.Copy());

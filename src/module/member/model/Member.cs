@@ -191,7 +191,7 @@ namespace weltator.module.member.model
             return !string.IsNullOrEmpty(vip_no) ? vip_no : card_no;
         }
 
-        public string GetMaskCordNo()
+        public string GetMaskCardNo()
         {
             string cardNo = getCardNo();
             // Keeps the first three and the last two characters, e.g. "1234567890" becomes

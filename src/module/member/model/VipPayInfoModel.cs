@@ -45,14 +45,14 @@ namespace weltator.module.member.model
             this.pro = new List<Pro>();
             foreach (var p in order.pro_list)
             {
-                var pp = new Pro
+                var item = new Pro
                 {
                     proid = p.ProId,
                     price = p.GetSingleRealPrice(),
                     num = p.Num,
                     activity_id = p.PromotionId
                 };
-                this.pro.Add(pp);
+                this.pro.Add(item);
             }
 
             this.pay_list = new List<Pay>();
