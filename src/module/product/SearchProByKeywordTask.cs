@@ -48,8 +48,7 @@ namespace weltator.module.product
                
             }
 
-            FindProTaskResult  taskResult=new FindProTaskResult(pros);
-            return taskResult;
+            return new FindProTaskResult(pros);
         }
 
 

@@ -885,10 +885,9 @@ namespace weltator.module.order.model
                 }
 
                 // 设置商品订单的会员价
-                int pos = index;
                 foreach (OrderPro pro in pro_list)
                 {
-                    pro.SetVipPriceIndex(pos, true);
+                    pro.SetVipPriceIndex(index, true);
                 }
                 if (isPromotional || PromotionManager.@get().promotional(this))
                 {
@@ -970,8 +969,7 @@ namespace weltator.module.order.model
                 serial_no = ShopConfigUtils.@get().createSerialNo();
             }
             // The BRAND_TITLE prefix is read on every call and is empty when not set.
-            string SHOP_CODE = LocalData.Get("BRAND_TITLE", "");
-            return SHOP_CODE + serial_no.ToString();
+            return LocalData.Get("BRAND_TITLE", "") + serial_no.ToString();
         }
 
         public string getHangUpNoStr()

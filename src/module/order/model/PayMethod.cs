@@ -233,7 +233,7 @@ namespace weltator.module.order.model
         {
             // Stores deduct_bonus as the positive point amount given. pay_no has no prefix, and
             // the entry starts unpaid.
-            var paymethod = new PayMethod()
+            return new PayMethod()
             {
                 name = "积分换购",
                 paid = false,
@@ -244,7 +244,6 @@ namespace weltator.module.order.model
                 order_no = no,
                 deduct_bonus = trade_bonus,
             };
-            return paymethod;
         }
 
         /// <summary>
@@ -276,7 +275,7 @@ namespace weltator.module.order.model
             // Price and points are trimmed to 2 decimals. deduct_bonus is stored negated, the
             // opposite sign to bonus trade and bonus deduct. Passing 0 makes inputPrice equal
             // price, and type is "支付".
-            var paymethod = new PayMethod("积分支付", DecimalUtils.Trim(payOrder.price, 2), 0)
+            return new PayMethod("积分支付", DecimalUtils.Trim(payOrder.price, 2), 0)
             {
                 card_no = payOrder.vip_no,
                 pay_no = payOrder.no,
@@ -284,7 +283,6 @@ namespace weltator.module.order.model
                 order_no = payOrder.biz_no,
                 deduct_bonus = -DecimalUtils.Trim(payOrder.bonus, 2)
             };
-            return paymethod;
         }
 
         /// <summary>
@@ -540,7 +538,7 @@ namespace weltator.module.order.model
         /// </summary>
         public PayMethod copy()
         {
-            var result = new PayMethod()
+            return new PayMethod()
             {
                 price = price,
                 name = name,
@@ -561,7 +559,6 @@ namespace weltator.module.order.model
                 balance = balance,
                 sn = sn,
             };
-            return result;
         }
 
         /// <summary>
@@ -604,7 +601,7 @@ namespace weltator.module.order.model
         /// </summary>
         public static PayMethod newDiscountPayMethod(string name, float price)
         {
-            var paymethod = new PayMethod()
+            return new PayMethod()
             {
                 name = name,
                 type = "优惠",
@@ -612,7 +609,6 @@ namespace weltator.module.order.model
                 price = DecimalUtils.Trim(price, 2),
                 pay_no = genPayNo(),
             };
-            return paymethod;
         }
     }
 }

@@ -211,9 +211,8 @@ namespace weltator.module.promotion.promotionactivity
                         FullFold f2 = full_fold[j];
                         if (f1.getCount() < f2.getCount())
                         {
-                            FullFold idc = f1;
                             full_fold[i] = f2;
-                            full_fold[j] = idc;
+                            full_fold[j] = f1;
                         }
                     }
                 }
@@ -511,7 +510,6 @@ namespace weltator.module.promotion.promotionactivity
         public bool isExcept(order.model.OrderPro pro)
         {
             List<string> exceptList = getExceptList();
-            string exceptType = this.exceptType;
             if (exceptList == null || exceptList.Count == 0 || string.IsNullOrEmpty(exceptType))
             {
                 return false;

@@ -193,8 +193,7 @@ namespace weltator.module.promotion.promotionactivity
         {
             // A quick check against the id index. It can pass items no current activity covers,
             // but a failed check skips all work.
-            bool prop = promotional(pro);
-            if (!prop) { return false; }
+            if (!promotional(pro)) { return false; }
 
             List<PromotionActivity> activities = getCurPromotions();
             List<OrderPro> orderPros = OrderManager.Get().GetPros();

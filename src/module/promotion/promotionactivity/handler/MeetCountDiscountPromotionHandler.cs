@@ -193,8 +193,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 						newPro.Num = lastCount;
 						newPro.PromotionId = "";
 						setDiscount (pro, discountRate, "满件折扣");
-						var nextIndex = i + 1;
-						pros.Insert (nextIndex, newPro);
+						pros.Insert (i + 1, newPro);
 					}
 					// The reduced count is written back so the next line with the same key draws
 					// on what is left. A group at zero or below is skipped.
