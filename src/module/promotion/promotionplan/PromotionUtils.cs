@@ -134,7 +134,7 @@ namespace weltator.module.promotion.promotionplan
                             // Matches only a price below the item price rounded to 2 decimals. For
                             // example, 9.99 against 10.00 matches, while 10.00 against 10.00 does
                             // not and the search goes on.
-                            if (proTmp.price.CompareTo((double)DecimalUtils.Trim(pro.price, 2)) < 0)
+                            if (proTmp.price.CompareTo(DecimalUtils.Trim(pro.price, 2)) < 0)
                             {
                                 return (float)proTmp.price;
                             }

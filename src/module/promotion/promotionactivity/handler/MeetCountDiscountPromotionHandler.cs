@@ -99,12 +99,12 @@ namespace weltator.module.promotion.promotionactivity.handler
 							if(num * referencePrice < amountLimit)
 								break;
 							// 打折
-							var discount = DecimalUtils.Trim((double)(fold.getValue() * 10), 4);
+							var discount = DecimalUtils.Trim(fold.getValue() * 10, 4);
 							if(discount<=0 || discount>=10)
 								break;
 							var count = 1;
 							while(count <= num) {
-								var beforeMatchTotalAmount = DecimalUtils.Trim((double)(count * referencePrice), 2);
+								var beforeMatchTotalAmount = DecimalUtils.Trim(count * referencePrice, 2);
 								if(beforeMatchTotalAmount >= amountLimit) {
 									break;
 								}
@@ -121,7 +121,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 							var surplus = num - count;
 							// Leftovers are trimmed to 4 decimals so float residue does not keep
 							// the key alive.
-							if (DecimalUtils.Trim2decimal ((double)surplus, 4) <= 0) {
+							if (DecimalUtils.Trim2decimal (surplus, 4) <= 0) {
 								counter.Remove (key);
 							} else {
 								counter.Put (key, surplus, KeyAlreadyExistAction.REPLACE);
@@ -136,7 +136,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 								break;
 							}
 							// 打折
-							var discountValue = DecimalUtils.Trim((double)(fold.getValue()), 4);
+							var discountValue = DecimalUtils.Trim(fold.getValue(), 4);
 							if(discountValue<=0 || discountValue>=10) {
 								break;
 							}
@@ -149,7 +149,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 							resultFold.setDiscountRate(discountValue);
 							folds.Add(resultFold);
 							var surplus = num - countLimit;
-							if (DecimalUtils.Trim2decimal ((double)surplus, 4) <= 0) {
+							if (DecimalUtils.Trim2decimal (surplus, 4) <= 0) {
 								counter.Remove (key);
 							} else {
 								counter.Put (key, surplus, KeyAlreadyExistAction.REPLACE);
@@ -185,8 +185,8 @@ namespace weltator.module.promotion.promotionactivity.handler
 					} else {
 						// A line bigger than the group is split. A group of 3 on a line of 5 keeps
 						// 3 discounted here and inserts a copy of 2 after it.
-						var firstCount = DecimalUtils.Trim ((double)remainingCount, 4);
-						var lastCount = DecimalUtils.Trim ((double)(total - firstCount), 4);
+						var firstCount = DecimalUtils.Trim (remainingCount, 4);
+						var lastCount = DecimalUtils.Trim (total - firstCount, 4);
 						remainingCount -= firstCount;
 						var newPro = pro.Copy ();
 						pro.Num = firstCount;
@@ -242,7 +242,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 			{
 				if(arrays.Any(line => ReferenceEquals(line, comb))) continue;
 				arrays.Add(comb);
-				allPrice += (float)DecimalUtils.Trim ((double)comb.GetTotalOriginalPrice (), 2);
+				allPrice += DecimalUtils.Trim (comb.GetTotalOriginalPrice (), 2);
 				count += comb.Num;
 			}
 			// 满X格

@@ -71,7 +71,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				}
 				if(!counterLimit.ContainsKey(key))
 				{
-					counterLimit.Put(key, (float)resultPro.per_order_limit, KeyAlreadyExistAction.REPLACE);
+					counterLimit.Put(key, resultPro.per_order_limit, KeyAlreadyExistAction.REPLACE);
 				}
 				if(!counterPrice.ContainsKey(key))
 				{
@@ -124,8 +124,8 @@ namespace weltator.module.promotion.promotionactivity.handler
 					pro.PromotionStagedDiffPrice = diffPrice;
 					usedCount = total;
 				} else {
-					var firstCount = DecimalUtils.Trim ((double)remainingCount, 4);
-					var lastCount = DecimalUtils.Trim ((double)(total - remainingCount), 4);
+					var firstCount = DecimalUtils.Trim (remainingCount, 4);
+					var lastCount = DecimalUtils.Trim (total - remainingCount, 4);
 					var newPro = pro.Copy ();
 					pro.Num = firstCount;
 					newPro.Num = lastCount;
