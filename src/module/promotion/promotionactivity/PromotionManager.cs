@@ -303,7 +303,7 @@ namespace weltator.module.promotion.promotionactivity
                 }
                 // 取第一张满足门槛的优惠券，以及门槛与其相同的优惠券
                 bool canIgnore = false;
-                float tmpFull = 0;
+                float firstFull = 0;
                 // Coupons are checked in list order, not by threshold. With thresholds 100, 200,
                 // 100 and a total of 250, both 100 coupons are returned and the 200 one is not.
                 List<PromotionCoupon> activityCoupons = activity.getCoupon();
@@ -314,12 +314,12 @@ namespace weltator.module.promotion.promotionactivity
                     {
                         continue;
                     }
-                    if (tmpFull == 0)
+                    if (firstFull == 0)
                     {
                         result.Add(coupon);
-                        tmpFull = full;
+                        firstFull = full;
                     }
-                    else if (Math.Abs(full - tmpFull) < 0.001)
+                    else if (Math.Abs(full - firstFull) < 0.001)
                     {
                         result.Add(coupon);
                     }

@@ -82,7 +82,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				counter.Put(key, num, KeyAlreadyExistAction.REPLACE);
 				referenceMap.Put(key, pro, KeyAlreadyExistAction.REPLACE);
 			}
-			var matchs = new Map<string, List<FullFold>> ();
+			var matches = new Map<string, List<FullFold>> ();
 			foreach(var fold in list) {
 				// Keys are copied to an array because counter has entries removed or replaced
 				// inside the loop.
@@ -110,10 +110,10 @@ namespace weltator.module.promotion.promotionactivity.handler
 								}
 								count++;
 							}
-							if(!matchs.ContainsKey(key)) {
-								matchs.Put(key, new List<FullFold>(), KeyAlreadyExistAction.REPLACE);
+							if(!matches.ContainsKey(key)) {
+								matches.Put(key, new List<FullFold>(), KeyAlreadyExistAction.REPLACE);
 							}
-							var folds = matchs.Get(key);
+							var folds = matches.Get(key);
 							var resultFold = new FullFold();
 							resultFold.setCount(count);
 							resultFold.setDiscountRate(discount);
@@ -140,10 +140,10 @@ namespace weltator.module.promotion.promotionactivity.handler
 							if(discountValue<=0 || discountValue>=10) {
 								break;
 							}
-							if(!matchs.ContainsKey(key)) {
-								matchs.Put(key, new List<FullFold>(), KeyAlreadyExistAction.REPLACE);
+							if(!matches.ContainsKey(key)) {
+								matches.Put(key, new List<FullFold>(), KeyAlreadyExistAction.REPLACE);
 							}
-							var folds = matchs.Get(key);
+							var folds = matches.Get(key);
 							var resultFold = new FullFold();
 							resultFold.setCount(countLimit);
 							resultFold.setDiscountRate(discountValue);
@@ -158,7 +158,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 					}
 				}
 			}
-			if(matchs.Count == 0) return false;
+			if(matches.Count == 0) return false;
 			// An index loop is used because split lines are inserted into pros while iterating.
 			// The remainder inserted at i + 1 has an empty promotion id and is visited next.
 			for(var i=0; i<pros.Count; i++) {
@@ -168,9 +168,9 @@ namespace weltator.module.promotion.promotionactivity.handler
 					continue;
 				}
 				var key = pro.ProId + pro.StyleId;
-				if(!matchs.ContainsKey(key))
+				if(!matches.ContainsKey(key))
 					continue;
-				var folds = matchs.Get(key);
+				var folds = matches.Get(key);
 				// Only the first group with units left is applied to a line.
 				foreach(var fold in folds) {
 					var remainingCount = fold.getCount();

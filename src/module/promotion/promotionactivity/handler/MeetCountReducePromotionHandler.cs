@@ -80,7 +80,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				counter.Put(key, counter.Get(key) + number, KeyAlreadyExistAction.REPLACE);
 			}
 
-			var matchs = new Map<string, float> ();
+			var matches = new Map<string, float> ();
 			foreach(var item in counter)
 			{
 				var proId = item.Key;
@@ -91,7 +91,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				// Only whole multiples qualify. 23 units with a limit of 10 give 20 at the fixed
 				// price and 3 at full price.
 				var number = (int)(count / limit);
-				matchs.Put(proId, (number * limit), KeyAlreadyExistAction.REPLACE);
+				matches.Put(proId, (number * limit), KeyAlreadyExistAction.REPLACE);
 			}
 
 			for(var i=0; i<pros.Count; i++) {
@@ -103,11 +103,11 @@ namespace weltator.module.promotion.promotionactivity.handler
 					continue;
 				}
 				var key = pro.ProId + pro.StyleId;
-				if(!matchs.ContainsKey(key))
+				if(!matches.ContainsKey(key))
 					continue;
 				var limit = counterLimit.Get(key);
 				var total = pro.Num;
-				var remainingCount = matchs.Get(key);
+				var remainingCount = matches.Get(key);
 				if(remainingCount<=0)
 					continue;
 				var usedCount = remainingCount;
@@ -139,7 +139,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				}
 				// After a split, usedCount still equals the quota, so the quota drops to zero.
 				remainingCount -= usedCount;
-				matchs.Put(key, remainingCount, KeyAlreadyExistAction.REPLACE);
+				matches.Put(key, remainingCount, KeyAlreadyExistAction.REPLACE);
 				ret = true;
 			}
 			return ret;

@@ -64,10 +64,10 @@ namespace weltator.module.promotion.promotionactivity.handler
 			var ret = false;
 			var pros = OrderManager.Get().GetPros();
 			var totalPrice = 0f;
-			var satisfiePrice = 0f;
+			var satisfiedPrice = 0f;
 			var proList = new List<OrderPro>();
 			foreach (var pro in pros) {
-				// totalPrice covers every line, eligible or not. satisfiePrice covers only
+				// totalPrice covers every line, eligible or not. satisfiedPrice covers only
 				// eligible, untagged lines.
 				totalPrice += pro.GetTotalOriginalPrice ();
 				if(!isOnSale(pro))
@@ -78,7 +78,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				{
 					continue;
 				}
-				satisfiePrice += pro.GetTotalOriginalPrice ();
+				satisfiedPrice += pro.GetTotalOriginalPrice ();
 				proList.Add (pro);
 			}
 			var folds = getFullFold();
@@ -91,7 +91,7 @@ namespace weltator.module.promotion.promotionactivity.handler
 				// value.
 				var limitPrice = fold.getCount();
 				// 当满足范围才可以使用
-				if(satisfiePrice >= limitPrice) {
+				if(satisfiedPrice >= limitPrice) {
 					var reducePrice = fold.getValue ();
 					// 减少金额不能低于总金额
 					if (totalPrice <= reducePrice || reducePrice <= 0) {
