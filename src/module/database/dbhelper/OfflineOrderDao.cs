@@ -60,12 +60,12 @@ namespace weltator.module.database.dbhelper
                 foreach (var c in content)
                 {
                     // Content is encoded here and decoded in QueryAll. The two must stay paired.
-                    var element = Base64Utils.encode(c.content);
+                    var encodedContent = Base64Utils.encode(c.content);
                     command.CommandText = "INSERT INTO  " + TableName()
                                                           + " (no,content)  VALUES(@no,@content)";
                     command.Parameters.Clear();
                     command.Parameters.AddWithValue("@no", c.no ?? "");
-                    command.Parameters.AddWithValue("@content", element ?? "");
+                    command.Parameters.AddWithValue("@content", encodedContent ?? "");
                     command.ExecuteNonQuery();
                 }
             }
