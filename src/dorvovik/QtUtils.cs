@@ -127,7 +127,7 @@ namespace weltator.dorvovik
                             {
                                 TaskManager.RunOnUiThread(() =>
                                 {
-                                    Toast.WaringGlobal("蜻蜓sdk初始化成功", 2);
+                                    Toast.WarningGlobal("蜻蜓sdk初始化成功", 2);
                                 });
 
                             }
@@ -147,7 +147,7 @@ namespace weltator.dorvovik
                                 {
                                     TaskManager.RunOnUiThread(() =>
                                     {
-                                        Toast.WaringGlobal($"蜻蜓sdk初始化失败，可能影响副屏功能使用：{msg}", 2
+                                        Toast.WarningGlobal($"蜻蜓sdk初始化失败，可能影响副屏功能使用：{msg}", 2
                                         );
                                     });
                                 }
@@ -162,7 +162,7 @@ namespace weltator.dorvovik
                     // through the retry path.
                     TaskManager.RunOnUiThread(() =>
                     {
-                        Toast.WaringGlobal($"蜻蜓副屏初始化失败，可能影响副屏功能使用：{e.Message}", 2
+                        Toast.WarningGlobal($"蜻蜓副屏初始化失败，可能影响副屏功能使用：{e.Message}", 2
                         );
                     });
                     LogHelper.Error(e, "蜻蜓初始化异常");

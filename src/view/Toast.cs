@@ -14,12 +14,12 @@ namespace weltator.view
             Growl.Success(new GrowlInfo { Message = msg, WaitTime = seconds });
         }
 
-        public static void Waring(string msg, int seconds = 2)
+        public static void Warning(string msg, int seconds = 2)
         {
             Growl.Warning(new GrowlInfo { Message = msg, WaitTime = seconds });
         }
 
-        public static void WaringGlobal(string msg, int seconds = 2)
+        public static void WarningGlobal(string msg, int seconds = 2)
         {
             Growl.WarningGlobal(new GrowlInfo { Message = msg, WaitTime = seconds });
         }

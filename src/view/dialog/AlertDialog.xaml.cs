@@ -35,7 +35,7 @@ namespace weltator.view.dialog
                 if (currentTime - 400 < mLastInputTimeStamp)
                 {
                     //操作过快，缺少停留时间，请停留一会儿
-                    ToastWaring("请勿操作过快", 2);
+                    ToastWarning("请勿操作过快", 2);
                     return;
                 }
                 // The Enter hotkey uses the action stored by SetClickListener; if that was never
@@ -71,7 +71,7 @@ namespace weltator.view.dialog
                 var currentTime = DateUtils.getTimeStamp();
                 if (currentTime - 200 < mLastInputTimeStamp)
                 {
-                    ToastWaring("请勿操作过快", 2);
+                    ToastWarning("请勿操作过快", 2);
 
                     return;
                 }

@@ -134,7 +134,7 @@ namespace weltator.view.dialog
             // An empty input never reaches a lookup.
             if (input.IsEmpty())
             {
-                ToastWaring("输入不能为空", 2);
+                ToastWarning("输入不能为空", 2);
                 return;
             }
             switch (Type)
@@ -174,7 +174,7 @@ namespace weltator.view.dialog
                     // On failure the box is cleared so the next scan or entry starts fresh, and
                     // the dialog stays open.
                     tvInput.Clear();
-                    ToastWaring(result.ErrMsg, 2);
+                    ToastWarning(result.ErrMsg, 2);
                 }
             });
         }
@@ -191,7 +191,7 @@ namespace weltator.view.dialog
             } else
             {
                 tvInput.Clear();
-                ToastWaring("未找到条码" + input + "的商品", 2);
+                ToastWarning("未找到条码" + input + "的商品", 2);
             }
         }
 
@@ -205,7 +205,7 @@ namespace weltator.view.dialog
             } else
             {
                 tvInput.Clear();
-                ToastWaring("密码错误，请重新输入", 2);
+                ToastWarning("密码错误，请重新输入", 2);
             }
         }
 
@@ -238,7 +238,7 @@ namespace weltator.view.dialog
                 }
                 catch (Exception e)
                 {
-                    Toast.WaringGlobal(e.Message, 2);
+                    Toast.WarningGlobal(e.Message, 2);
                     return;
                 }
                 UsedCoupon(v, mOrder);
@@ -247,7 +247,7 @@ namespace weltator.view.dialog
             {
                 // A request error clears the input, which the result-error path above does not.
                 tvInput.Clear();
-                ToastWaring(err, 2);
+                ToastWarning(err, 2);
             });
         }
 
@@ -305,7 +305,7 @@ namespace weltator.view.dialog
                 // refused, and the dialog stays open.
                 foreach (PayMethod item in mOrder.pay_list.Where(method => method.is_coupon && method.card_no.Equals(card_no)))
                 {
-                    ToastWaring("不能使用相同优惠券：" + item.name, 2);
+                    ToastWarning("不能使用相同优惠券：" + item.name, 2);
                     return;
                 }
 
@@ -314,7 +314,7 @@ namespace weltator.view.dialog
             }
             catch (Exception e)
             {
-                Toast.WaringGlobal(e.Message, 2);
+                Toast.WarningGlobal(e.Message, 2);
             }
         }
 

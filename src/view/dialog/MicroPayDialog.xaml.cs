@@ -135,7 +135,7 @@ namespace weltator.view.dialog
 
             if (mIsPaying)
             {
-                ToastWaring("请先等待上一笔支付完成");
+                ToastWarning("请先等待上一笔支付完成");
                 return;
             }
             // A code that fails the check only shows a message and starts no payment.

@@ -137,7 +137,7 @@ namespace weltator.view.dialog
             }
             if (mIsPaying)
             {
-                ToastWaring("请先等待上一笔支付完成");
+                ToastWarning("请先等待上一笔支付完成");
                 return;
             }
             Member member  = mOrder.member;
@@ -147,7 +147,7 @@ namespace weltator.view.dialog
             float unpaidPrice = mOrder.getUnpaidPrice().Trim(2);
             if (walletfloat < unpaidPrice)
             {
-                ToastWaring("会员余额不足，请选择其它支付方式");
+                ToastWarning("会员余额不足，请选择其它支付方式");
                 this.AlertDialog("会员余额不足，请选择其它支付方式");
                 return;
             }
@@ -173,7 +173,7 @@ namespace weltator.view.dialog
                 else
                 {
                     TaskManager.Get().Add2Stack(new VoiceBroadcastTask("支付失败，请重新支付"), "DEF_QUEUE_TAG", 50);
-                    ToastWaring(result.ErrMsg);
+                    ToastWarning(result.ErrMsg);
                 }
             });
 
@@ -265,7 +265,7 @@ namespace weltator.view.dialog
                 {
                     LogHelper.Warn("finalPayTask失败", res.Exception);
                     this.HintDialog(res.ErrMsg, true);
-                    ToastWaring(res.ErrMsg);
+                    ToastWarning(res.ErrMsg);
                     mIsPaying = false;
                 }
 
@@ -275,7 +275,7 @@ namespace weltator.view.dialog
         {
             if (!result.IsSucceed)
             {
-                ToastWaring(result.ErrMsg);
+                ToastWarning(result.ErrMsg);
                 LogHelper.Error(result.Exception, "OnOrderFinish异常");
                 mIsPaying = false;
                 return;

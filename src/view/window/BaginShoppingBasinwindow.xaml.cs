@@ -159,7 +159,7 @@ namespace weltator.view.window
                     AddProduct(result.Data.ProList[0]);
                     return;
                 }
-                ToastWaring(result.ErrMsg);
+                ToastWarning(result.ErrMsg);
                 TaskManager.Get().Add2Stack(new VoiceBroadcastTask("未找到商品"), "DEF_QUEUE_TAG", 50);
                 OpDetailUtils.Get().SearchProByBarCode(code, true);
             });
@@ -229,7 +229,7 @@ namespace weltator.view.window
         private OrderPro SelectedPro()
         {
             var pro = lvPros.SelectedItem as OrderPro;
-            if (pro == null) ToastWaring("请先选择商品");
+            if (pro == null) ToastWarning("请先选择商品");
             return pro;
         }
 
@@ -239,7 +239,7 @@ namespace weltator.view.window
             if (pro == null) return;
             if (pro.Num + step < 1)
             {
-                ToastWaring("数量不能小于1");
+                ToastWarning("数量不能小于1");
                 return;
             }
             Authorize(() =>
@@ -311,7 +311,7 @@ namespace weltator.view.window
         {
             if (!HangupOrderManager.Get().Hangup())
             {
-                ToastWaring("购物车为空或挂单已满");
+                ToastWarning("购物车为空或挂单已满");
                 return;
             }
             ToastSuccess("已挂单");
@@ -325,13 +325,13 @@ namespace weltator.view.window
         {
             if (OrderManager.Get().GetPros().Count > 0)
             {
-                ToastWaring("请先结算或挂起当前订单");
+                ToastWarning("请先结算或挂起当前订单");
                 return;
             }
             var held = HangupOrderManager.Get().GetList().LastOrDefault();
             if (held == null)
             {
-                ToastWaring("没有挂单");
+                ToastWarning("没有挂单");
                 return;
             }
             HangupOrderManager.Get().Restore(held.hang_up_id);
@@ -343,7 +343,7 @@ namespace weltator.view.window
         {
             if (OrderManager.Get().GetPros().Count == 0)
             {
-                ToastWaring("购物车为空");
+                ToastWarning("购物车为空");
                 return;
             }
             OpEventBus.Get().NotifyOpenPayDialog();

@@ -84,9 +84,9 @@ namespace weltator.view.window
             Dispatcher.Invoke(action);
         }
 
-        protected void ToastWaring(string msg, int seconds = 2)
+        protected void ToastWarning(string msg, int seconds = 2)
         {
-            Toast.Waring(msg, seconds);
+            Toast.Warning(msg, seconds);
         }
 
         protected void ToastSuccess(string msg, int seconds = 2)

@@ -134,14 +134,14 @@ namespace weltator.view.window
             string input = tbInputPsw.Text;
             if (input.IsEmpty())
             {
-                ToastWaring("密码不能为空");
+                ToastWarning("密码不能为空");
                 return;
             }
 
             // The staff password is kept as its MD5, as the login sends it; string.Equals is ordinal.
             if (!(EncryptUtils.Md5(input).Equals(Psw)))
             {
-                ToastWaring("密码错误,请重新输入");
+                ToastWarning("密码错误,请重新输入");
                 return;
             }
             Action(true);

@@ -182,7 +182,7 @@ namespace weltator.view.window
             {
                 if (!result.IsSucceed)
                 {
-                    ToastWaring(result.ErrMsg);
+                    ToastWarning(result.ErrMsg);
                     AfterLogin();
                     return;
                 }
@@ -233,7 +233,7 @@ namespace weltator.view.window
 
         private void Fail(string msg)
         {
-            ToastWaring(msg);
+            ToastWarning(msg);
             tvStatus.Text = "";
             pbLoading.Value = 0;
             SetBusy(false);

@@ -51,7 +51,7 @@ namespace weltator.module.runnable.task
         }
 
         private void PrintErr(string msg) {
-            RunOnUIThread(() => { Toast.Waring(msg); });
+            RunOnUIThread(() => { Toast.Warning(msg); });
         }
     }
 }

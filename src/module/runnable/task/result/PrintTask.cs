@@ -40,7 +40,7 @@ namespace weltator.module.runnable.task.result
         {
             RunOnUIThread(() =>
             {
-                Toast.Waring(msg);
+                Toast.Warning(msg);
             });
         }
     }
