@@ -248,7 +248,7 @@ namespace weltator.util
             Put(SET_PRO_AS_GIFT, detail);
         }
 
-        public void TypeOrderBargining(string detail)
+        public void TypeOrderBargaining(string detail)
         {
             Put(TYPE_ORDER_BARGAINING, detail);
         }

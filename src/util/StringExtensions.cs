@@ -57,7 +57,7 @@ namespace weltator.util
             return encoding.GetBytes(self);
         }
 
-        public static int GetBytesLenght(this String self, Encoding encoding = null)
+        public static int GetBytesLength(this String self, Encoding encoding = null)
         {
             return GetBytes(self, encoding).Length;
         }

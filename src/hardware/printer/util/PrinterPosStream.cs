@@ -148,7 +148,7 @@ namespace weltator.hardware.printer.util
             // length. Example: 80mm at size 2 gives (23 + 1) / 2 = 12, so a 6-byte title gets (12
             // - 6) / 2 = 3 leading spaces. A negative count adds none, and only the left side is
             // padded.
-            int count = ((getLineStringWidth(textSize) + 1)/2 - title.GetBytesLenght(encoding)) / 2;
+            int count = ((getLineStringWidth(textSize) + 1)/2 - title.GetBytesLength(encoding)) / 2;
             for (int i = 0; i < count; i++)
             {
                 temp.Append(" ");
