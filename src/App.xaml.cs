@@ -50,7 +50,7 @@ namespace weltator
                 LogHelper.Error(exception, "程序崩溃异常");
                 //捕捉异常，避免闪退
                 args.Handled = true;
-                HandlerException(exception);
+                HandleException(exception);
             };
 
             AppDomain.CurrentDomain.UnhandledException += (sender, args) =>
@@ -61,7 +61,7 @@ namespace weltator
             };
         }
 
-        private static void HandlerException(Exception exception)
+        private static void HandleException(Exception exception)
         {
             if (!Debug.debug)
             {
@@ -100,7 +100,7 @@ namespace weltator
 
         public static void Restart()
         {
-            // Same order as in HandlerException: set the flag first, then start the new process,
+            // Same order as in HandleException: set the flag first, then start the new process,
             // then shut this one down.
             Config.Set("restartFlag", "true");
             System.Windows.Forms.Application.Restart();
