@@ -29,7 +29,7 @@ namespace weltator.view.dialog
         /// Typed characters pile up here until Return hands them to OnGetCode.
         /// </summary>
         private String mPayCode = "";
-        private ScanGunHelper mScaGunHelper;
+        private ScanGunHelper mScanGunHelper;
         private int timeCount = 60;
         public Action<PayMethod> ActionVerifyCoupon;
         public MicroPayDialog(Window owner = null, bool isFace = false) : base(owner)
@@ -46,18 +46,18 @@ namespace weltator.view.dialog
             // charges this amount, not a later unpaid price.
             mPrice = mOrder.getUnpaidPrice();
             mOrderNo = mOrder.getNo();
-            mScaGunHelper = new ScanGunHelper();
+            mScanGunHelper = new ScanGunHelper();
             // Both the scanner callback and the Return hotkey lead to OnGetCode.
-            mScaGunHelper.SetListener((code, scanGun) => OnGetCode(code));
+            mScanGunHelper.SetListener((code, scanGun) => OnGetCode(code));
 
-            Map<Key, Action> ma = new Map<Key, Action>();
-            ma.Put(Key.Return, () =>
+            Map<Key, Action> map = new Map<Key, Action>();
+            map.Put(Key.Return, () =>
             {
                 if (mPayCode.IsEmpty()) return;
                 OnGetCode(mPayCode);
             }, KeyAlreadyExistAction.REPLACE);
 
-            HotKeyManager.Get().Register(this, ma);
+            HotKeyManager.Get().Register(this, map);
         }
 
         protected override void InitView()
@@ -110,7 +110,7 @@ namespace weltator.view.dialog
                 }
                 else
                 {
-                    ShowHindMessage("等待扫码(" + timeCount + "S)");
+                    ShowHintMessage("等待扫码(" + timeCount + "S)");
                     DelayClose();
                 }
             }, 1000, true);
@@ -141,7 +141,7 @@ namespace weltator.view.dialog
             // A code that fails the check only shows a message and starts no payment.
             if (!code.IsPayAuthCode())
             {
-                ShowHindMessage("付款码:"+code+ "有误,请重新扫描");
+                ShowHintMessage("付款码:"+code+ "有误,请重新扫描");
                 this.AlertDialog("付款码:" + code + "有误,请重新扫描");
                 return;
             }
@@ -213,7 +213,7 @@ namespace weltator.view.dialog
         {
             timeCount = 60;
             gLoading.Visibility = Visibility.Visible;
-            ShowHindMessage("正在支付，请稍后...");
+            ShowHintMessage("正在支付，请稍后...");
         }
         public void SetListener(Action<PayMethod> action)
         {
@@ -236,7 +236,7 @@ namespace weltator.view.dialog
         private MicroPayTask mPayTask;
         bool mIsPaying;
         bool mIsFacePay;
-        private void ShowHindMessage(string message)
+        private void ShowHintMessage(string message)
         {
             tbHintMessage.Text = message;
 
