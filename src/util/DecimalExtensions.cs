@@ -49,9 +49,9 @@ namespace weltator.util
         /// <summary>
         /// This is an exact float comparison with no tolerance, so round money with Trim first.
         /// </summary>
-        public static bool Gt(this float self, float anther)
+        public static bool Gt(this float self, float another)
         {
-            return self.CompareTo(anther) == 1;
+            return self.CompareTo(another) == 1;
         }
 
         public static bool Between(this float self, float v1, float v2)
@@ -60,14 +60,14 @@ namespace weltator.util
             return Gt(self, v1) && Lt(self, v2);
         }
 
-        public static bool Lt(this float self, float anther)
+        public static bool Lt(this float self, float another)
         {
-            return self.CompareTo(anther) == -1;
+            return self.CompareTo(another) == -1;
         }
 
-        public static bool Eq(this float self, float anther)
+        public static bool Eq(this float self, float another)
         {
-            return self.CompareTo(anther) == 0;
+            return self.CompareTo(another) == 0;
         }
     }
 }

@@ -35,9 +35,9 @@ namespace weltator.view.dialog
                     // aspect ratio, e.g. 2400x1200 on a 1920-wide screen becomes 1536x768.
                     if (Width > width || Height > height)
                     {
-                        var radio = Height / Width;
+                        var ratio = Height / Width;
                         Width = width * 0.8f;
-                        Height = Width * radio;
+                        Height = Width * ratio;
                         Scaled = true;
                         CenterWindowOnScreen();
                     }

@@ -170,11 +170,11 @@ namespace weltator.view.window
         public void OnClickNum(string num)
         {
             TextBox textbox = tbInputPsw;
-            var textbox_lenth = textbox.Text.Length;
-            var s_lenth = textbox.SelectedText.Length;
-            if (s_lenth < textbox_lenth)
+            var textbox_length = textbox.Text.Length;
+            var selected_length = textbox.SelectedText.Length;
+            if (selected_length < textbox_length)
             {
-                textbox.Text = textbox.Text.Remove(textbox.SelectionStart, s_lenth);
+                textbox.Text = textbox.Text.Remove(textbox.SelectionStart, selected_length);
             }
             else
             {

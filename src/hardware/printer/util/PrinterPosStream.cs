@@ -322,9 +322,9 @@ namespace weltator.hardware.printer.util
                 return null;
             try
             {
-                float radio = (float) maxWidth/bitmap.Width;
-                float width = bitmap.Width*radio;
-                float height = bitmap.Height*radio;
+                float ratio = (float) maxWidth/bitmap.Width;
+                float width = bitmap.Width*ratio;
+                float height = bitmap.Height*ratio;
                 Graphics g = Graphics.FromImage(bitmap);
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 g.DrawImage(bitmap, new Rectangle(0, 0, ((int) width), ((int) height)),
