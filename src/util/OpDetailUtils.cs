@@ -107,17 +107,17 @@ namespace weltator.util
         public void OnFinish(Order order)
         {
             float totalPrice = order.getTotalPrice();
-            float shouldPay = order.getPaidPrice();
+            float receivedPrice = order.getPaidPrice();
             var preDetail = "结算完成，单号：" + order.getNo() + "，";
             var changePrice = order.change_price;
             if (changePrice.CompareTo(0f) > 0)
             { //有找零
-                shouldPay += changePrice;
+                receivedPrice += changePrice;
             }
-            if (totalPrice.CompareTo(shouldPay) == 0)
+            if (totalPrice.CompareTo(receivedPrice) == 0)
             {
                 var discountPrice = order.getDiscountsPrice();
-                preDetail += "总价：" + totalPrice.Format() + "，实收：" + shouldPay.Format() + "，优惠：" + discountPrice.Format();
+                preDetail += "总价：" + totalPrice.Format() + "，实收：" + receivedPrice.Format() + "，优惠：" + discountPrice.Format();
             }
             else
             {

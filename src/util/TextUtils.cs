@@ -21,8 +21,8 @@ namespace weltator.util
             {
                 return false;
             }
-            var i = strArr[0];
-            bool isNull = i == null;
+            var first = strArr[0];
+            bool isNull = first == null;
             for (int j = 1; j < strArr.Length; j++)
             {
                 var v = strArr[j];
@@ -37,7 +37,7 @@ namespace weltator.util
                 else
                 {
                     //如果第一个不为空需要判断是否相等
-                    if (!i.Equals(v))
+                    if (!first.Equals(v))
                     {
                         return false;
                     }

@@ -62,8 +62,8 @@ namespace weltator.view.dialog
             int height = Screen.Bounds.Height;
             // On ints this means exactly 1024x768 screen bounds. Ratio is 220/600 ≈ 0.367 there,
             // and 200/820 ≈ 0.244 otherwise.
-            bool flag1 = System.Math.Abs(height - 768) < 1 && System.Math.Abs(width - 1024) < 1;
-            if (flag1)
+            bool is1024x768 = System.Math.Abs(height - 768) < 1 && System.Math.Abs(width - 1024) < 1;
+            if (is1024x768)
             {
                 this.Height = 220;
                 this.Width = 600;
@@ -92,10 +92,10 @@ namespace weltator.view.dialog
                 ButtonGrid1.Width = this.Width - 10;
                 // Font size is the height divided by 15, truncated. For example, a height of 220
                 // gives 14.
-                var h = (int)(this.Height / 15);
-                if (h != TextFontSize)
+                var fontSize = (int)(this.Height / 15);
+                if (fontSize != TextFontSize)
                 {
-                    this.TextFontSize = h;
+                    this.TextFontSize = fontSize;
                     // A notification is raised only on a real change, so bindings to TextFontSize
                     // update without redundant events.
                     OnPropertyChanged("TextFontSize");

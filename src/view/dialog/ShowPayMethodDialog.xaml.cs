@@ -151,7 +151,7 @@ namespace weltator.view.dialog
                 this.AlertDialog("会员余额不足，请选择其它支付方式");
                 return;
             }
-            PayMethod cashpayMethod = new PayMethod("余额支付", unpaidPrice.Trim(2), 0);
+            PayMethod balancePayMethod = new PayMethod("余额支付", unpaidPrice.Trim(2), 0);
             string vipNo = member.vip_no;
             // The charge is the unpaid price captured above, not one read when the task runs.
             mIsPaying = true;
@@ -162,12 +162,12 @@ namespace weltator.view.dialog
                 {
                     //第一步先扣除会员余额，这里扣除余额比较随便，
                     member.wallet = (member.wallet.Trim(2) - unpaidPrice).Trim2Str(2);
-                    cashpayMethod.card_no = vipNo;
-                    cashpayMethod.pay_no = result.Data.pay_no;
+                    balancePayMethod.card_no = vipNo;
+                    balancePayMethod.pay_no = result.Data.pay_no;
                     RunOnUiThread(() =>
                     {
-                        mOrderMng.addPay(cashpayMethod);
-                        OnPayOnce(cashpayMethod);
+                        mOrderMng.addPay(balancePayMethod);
+                        OnPayOnce(balancePayMethod);
                     });
                 }
                 else

@@ -67,7 +67,7 @@ namespace weltator.view.window
             HotKeyManager.Get().Register(this, mKeyActions);
 
             mScanGunHelper = new ScanGunHelper();
-            mScanGunHelper.SetListener((code, b) => OnScan(code));
+            mScanGunHelper.SetListener((code, scanGun) => OnScan(code));
             OrderEventBus.Get().Register(this);
         }
 
