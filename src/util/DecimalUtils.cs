@@ -30,7 +30,7 @@ namespace weltator.util
         public static float Trim(decimal value, int decimals = 2)
         {
             // Halves round away from zero: 2.345m becomes 2.35 and -2.345m becomes -2.35.
-            return (float)(float)Math.Round(value, decimals, MidpointRounding.AwayFromZero);
+            return (float)Math.Round(value, decimals, MidpointRounding.AwayFromZero);
         }
 
         public static decimal Trim2decimal(double value, int decimals = 2)

@@ -66,7 +66,7 @@ namespace weltator.view.dialog
         {
             _confirmAction = confirmAction;
             _cancelAction = cancelAction;
-            ViewOnClick.OnClickDown((UIElement)btConfirm, (sender, e) =>
+            ViewOnClick.OnClickDown(btConfirm, (sender, e) =>
             {
                 var currentTime = DateUtils.getTimeStamp();
                 if (currentTime - 200 < mLastInputTimeStamp)
@@ -81,7 +81,7 @@ namespace weltator.view.dialog
                 _confirmAction?.Invoke();
                 e.Handled = true;
             });
-            ViewOnClick.OnClickDown((UIElement)btCancel, (sender, e) =>
+            ViewOnClick.OnClickDown(btCancel, (sender, e) =>
             {
                 Close();
                 _cancelAction?.Invoke();
