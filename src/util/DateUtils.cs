@@ -31,8 +31,7 @@ namespace weltator.util
             DateTime time = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // Current local time truncated to whole seconds.
             long lTime = long.Parse(getTimeStampSeconds() + "0000000");
-            TimeSpan toNow = new TimeSpan(lTime);
-            return time.Add(toNow).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
+            return time.Add(new TimeSpan(lTime)).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         public static string SimpleFormat(DateTime dt)

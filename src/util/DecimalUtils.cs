@@ -71,8 +71,7 @@ namespace weltator.util
         {
             double tmp = Math.Pow(10, decimals);
             // Floors toward negative infinity: 1.239 becomes 1.23 and -1.231 becomes -1.24.
-            var res = Math.Floor(value * tmp) / tmp;
-            return (float)res;
+            return (float)(Math.Floor(value * tmp) / tmp);
         }
 
         public static String Format(float value)
@@ -117,8 +116,7 @@ namespace weltator.util
         {
             // Rounding to 4 decimals before the int cast absorbs float error. 0.29 × 100 is about
             // 28.99999 and becomes 29, not 28.
-            var f = Trim(value * 100, 4);
-            return (int)f;
+            return (int)Trim(value * 100, 4);
         }
 
         public static decimal mul(float v1, float v2, int decimals = 2)

@@ -125,7 +125,7 @@ namespace weltator.util
             }
 
             // Change is appended only when it is positive.
-            if (changePrice.CompareTo((0)) > 0)
+            if (changePrice.CompareTo(0) > 0)
             { //有找零
                 preDetail += "，找零：" + changePrice.Format();
             }

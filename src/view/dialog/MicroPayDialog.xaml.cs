@@ -86,8 +86,7 @@ namespace weltator.view.dialog
         {
             base.OnPreviewTextInput(e);
 
-            string str = e.Text;
-            mPayCode += str;
+            mPayCode += e.Text;
             e.Handled = true;
         }
         /// <summary>

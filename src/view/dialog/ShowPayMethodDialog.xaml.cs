@@ -240,11 +240,10 @@ namespace weltator.view.dialog
                 };
             TaskManager.Get().Enqueue(finalPayTask, (res) =>
             {
-                bool code = res.IsSucceed;
                 // Face pay is cancelled whatever the final payment outcome.
                 QtUtils.Get().cancelFacePay();
                 Order order = mOrder;
-                if (code)
+                if (res.IsSucceed)
                 {
                     // Paid-up is checked again after the final payment, and only a fully paid
                     // order is finished.

@@ -60,8 +60,7 @@ namespace weltator.view.window
             {
                 (parent as Panel).SizeChanged += (sender, args) =>
                 {
-                    var size = args.NewSize;
-                    FullKeyboard.Width = size.Width;
+                    FullKeyboard.Width = args.NewSize.Width;
                 };
             }
 
