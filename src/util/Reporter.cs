@@ -103,7 +103,7 @@ namespace weltator.util
                         mIsUploading = true;
                         // At most 500 rows are taken per tick; anything beyond waits for later
                         // ticks.
-                        List<OpLogModel> list = Dao().Query(500, 0);
+                        List<OpLogModel> list = Dao().Query(MAX_COMMIT_COUNT, 0);
                         if (list != null && list.Count > 0)
                         { //大于0条才上报
                           //末端节点数据同步到云端
