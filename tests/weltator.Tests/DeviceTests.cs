@@ -88,7 +88,7 @@ namespace weltator.Tests
             Process.Start("ln", "-s /dev/full lpt1.prn").WaitForExit();
             try
             {
-                var e = Assert.Throws<Exception>(() => new LtpPrinterWriter("lpt1").Write("x"));
+                var e = Assert.Throws<Exception>(() => new LptPrinterWriter("lpt1").Write("x"));
                 Assert.Equal(" 打印失败，端口：lpt1", e.Message);
             }
             finally

@@ -6,10 +6,10 @@ using System;
 namespace weltator.hardware.printer.writer
 {
     
-    public class LtpPrinterWriter : PrinterWriter
+    public class LptPrinterWriter : PrinterWriter
     {
         private string port;
-        public LtpPrinterWriter(string port)
+        public LptPrinterWriter(string port)
         {
             this.port = port;
         }
