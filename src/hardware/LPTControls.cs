@@ -92,9 +92,9 @@ namespace weltator.hardware
             var iBytesWritten = 0;
             // A fresh zeroed OVERLAPPED is used for every call. The return value is WriteFile's
             // success flag.
-            var HelloOL = new OVERLAPPED();
+            var overlapped = new OVERLAPPED();
             //mybyte为要打印的字节数组
-            return WriteFile(iHandle, mybyte, mybyte.Length, ref iBytesWritten, ref HelloOL);
+            return WriteFile(iHandle, mybyte, mybyte.Length, ref iBytesWritten, ref overlapped);
         }
 
         public bool Close()

@@ -31,27 +31,27 @@ namespace weltator.hardware.printer.util
         {
             var lastWin32Error = 0;
             var dwWritten = 0;
-            var zero = new IntPtr(0);
+            var hPrinter = new IntPtr(0);
             var documentInfo = new DOCINFOA();
             var flag = false;
             // "RAW" tells the spooler to pass the bytes to the printer unchanged.
             documentInfo.pDataType = "RAW";
             // Each step that succeeded is closed in reverse order: page, document, then printer.
             // The result is true only if WritePrinter itself succeeded.
-            if (OpenPrinter(szPrinterName, out zero, IntPtr.Zero))
+            if (OpenPrinter(szPrinterName, out hPrinter, IntPtr.Zero))
             {
-                if (StartDocPrinter(zero, 1, documentInfo))
+                if (StartDocPrinter(hPrinter, 1, documentInfo))
                 {
-                    if (StartPagePrinter(zero))
+                    if (StartPagePrinter(hPrinter))
                     {
-                        flag = WritePrinter(zero, pBytes, dwCount, out dwWritten);
-                        EndPagePrinter(zero);
+                        flag = WritePrinter(hPrinter, pBytes, dwCount, out dwWritten);
+                        EndPagePrinter(hPrinter);
                     }
 
-                    EndDocPrinter(zero);
+                    EndDocPrinter(hPrinter);
                 }
 
-                ClosePrinter(zero);
+                ClosePrinter(hPrinter);
             }
 
             if (!flag) lastWin32Error = Marshal.GetLastWin32Error();
@@ -67,15 +67,15 @@ namespace weltator.hardware.printer.util
             var binaryReader = new System.IO.BinaryReader(fileStream);
             var array = new byte[fileStream.Length];
             var flag = false;
-            var zero = new IntPtr(0);
+            var pBytes = new IntPtr(0);
             var num = Convert.ToInt32(fileStream.Length);
             array = binaryReader.ReadBytes(num);
             binaryReader.Close();
             // Unmanaged memory is allocated for the call and freed right after the send.
-            zero = Marshal.AllocCoTaskMem(num);
-            Marshal.Copy(array, 0, zero, num);
-            flag = SendBytesToPrinter(szPrinterName, zero, num);
-            Marshal.FreeCoTaskMem(zero);
+            pBytes = Marshal.AllocCoTaskMem(num);
+            Marshal.Copy(array, 0, pBytes, num);
+            flag = SendBytesToPrinter(szPrinterName, pBytes, num);
+            Marshal.FreeCoTaskMem(pBytes);
             return flag;
         }
 

@@ -27,21 +27,21 @@ namespace weltator.hardware.printer.writer
         /// </summary>
         public bool Write(byte[] bytes)
         {
-            var lTPControls = new LPTControls(port);
+            var lptControls = new LPTControls(port);
             try
             {
-                if (lTPControls.Open())
+                if (lptControls.Open())
                 {
                     var num = 0;
-                    var flag = lTPControls.Write(bytes);
+                    var flag = lptControls.Write(bytes);
                     // After the first failed write there are up to 4 more attempts, each on a
                     // fresh port object, with 100 ms between failures.
                     while (!flag && num <= 3)
                     {
-                        lTPControls.Close();
-                        lTPControls = new LPTControls(port);
-                        lTPControls.Open();
-                        flag = lTPControls.Write(bytes);
+                        lptControls.Close();
+                        lptControls = new LPTControls(port);
+                        lptControls.Open();
+                        flag = lptControls.Write(bytes);
                         if (!flag) Thread.Sleep(100);
 
                         num++;
@@ -60,7 +60,7 @@ namespace weltator.hardware.printer.writer
                 {
                     // Closes whichever port object was used last. Errors while closing are only
                     // logged, so they never hide the outcome of the write.
-                    lTPControls.Close();
+                    lptControls.Close();
                 }
                 catch (Exception e)
                 {
