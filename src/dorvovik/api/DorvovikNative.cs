@@ -133,8 +133,8 @@ namespace weltator.dorvovik.api
                         continue;
                     }
 
-                    IntPtr p1 = LoadLibrary(file);
-                    if (p1 == IntPtr.Zero)
+                    IntPtr hModule = LoadLibrary(file);
+                    if (hModule == IntPtr.Zero)
                     {
                         Console.WriteLine("### LoadLibrary failed! [{0}]", file);
                     }
@@ -214,8 +214,8 @@ namespace weltator.dorvovik.api
 
             try
             {
-                type_dorvovik_get_meta_info init = (type_dorvovik_get_meta_info)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_get_meta_info));
-                init(seendId, appId, json, process, finish);
+                type_dorvovik_get_meta_info func = (type_dorvovik_get_meta_info)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_get_meta_info));
+                func(seendId, appId, json, process, finish);
 
             }
             catch (SystemException err)
@@ -246,8 +246,8 @@ namespace weltator.dorvovik.api
 
             try
             {
-                type_dorvovik_get_biztid init = (type_dorvovik_get_biztid)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_get_biztid));
-                init(seendId, 0, callback);
+                type_dorvovik_get_biztid func = (type_dorvovik_get_biztid)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_get_biztid));
+                func(seendId, 0, callback);
             }
             catch (SystemException err)
             {
@@ -280,8 +280,8 @@ namespace weltator.dorvovik.api
 
             try
             {
-                type_dorvovik_start_service init = (type_dorvovik_start_service)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_start_service));
-                init(seendId, appId, serviceCode, json, process, finish);
+                type_dorvovik_start_service func = (type_dorvovik_start_service)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_start_service));
+                func(seendId, appId, serviceCode, json, process, finish);
 
             }
             catch (SystemException err)
@@ -315,8 +315,8 @@ namespace weltator.dorvovik.api
 
             try
             {
-                type_dorvovik_stop_service init = (type_dorvovik_stop_service)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_stop_service));
-                init(seendId, appId, serviceCode, json, process, finish);
+                type_dorvovik_stop_service func = (type_dorvovik_stop_service)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_stop_service));
+                func(seendId, appId, serviceCode, json, process, finish);
 
             }
             catch (SystemException err)
@@ -347,8 +347,8 @@ namespace weltator.dorvovik.api
 
             try
             {
-                type_dorvovik_zimid_init_for_test init = (type_dorvovik_zimid_init_for_test)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_zimid_init_for_test));
-                init(seendId, zimmetainfo, smileType, smileFlag, callback);
+                type_dorvovik_zimid_init_for_test func = (type_dorvovik_zimid_init_for_test)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_zimid_init_for_test));
+                func(seendId, zimmetainfo, smileType, smileFlag, callback);
             }
             catch (SystemException err)
             {
