@@ -29,36 +29,36 @@ namespace weltator.dorvovik.api
         // ------ dll func --------
         // dorvovik api functions
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        delegate void type_dorvovik_get_biztid(int seendId, int mode, CallbackDorvovikString callback);
+        delegate void type_dorvovik_get_biztid(int seedId, int mode, CallbackDorvovikString callback);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        delegate void type_dorvovik_get_meta_info(int seendId,
+        delegate void type_dorvovik_get_meta_info(int seedId,
         [MarshalAs(UnmanagedType.LPStr)] String appId,
         [MarshalAs(UnmanagedType.LPStr)] String json,
         CallbackDorvovikResponse process, CallbackDorvovikResponse finish);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        delegate void type_dorvovik_init(int seendId,
+        delegate void type_dorvovik_init(int seedId,
             [MarshalAs(UnmanagedType.LPStr)] String appId,
             [MarshalAs(UnmanagedType.LPStr)] String appVersion,
             [MarshalAs(UnmanagedType.LPStr)] String json,
             CallbackDorvovikResponse process, CallbackDorvovikResponse finish);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        delegate void type_dorvovik_start_service(int seendId,
+        delegate void type_dorvovik_start_service(int seedId,
             [MarshalAs(UnmanagedType.LPStr)] String appId,
             [MarshalAs(UnmanagedType.LPStr)] String serviceCode,
             [MarshalAs(UnmanagedType.LPStr)] String json,
             CallbackDorvovikResponse process, CallbackDorvovikResponse finish);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        delegate void type_dorvovik_stop_service(int seendId,
+        delegate void type_dorvovik_stop_service(int seedId,
             [MarshalAs(UnmanagedType.LPStr)] String appId,
             [MarshalAs(UnmanagedType.LPStr)] String serviceCode,
             [MarshalAs(UnmanagedType.LPStr)] String json,
             CallbackDorvovikResponse process, CallbackDorvovikResponse finish);
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        delegate void type_dorvovik_zimid_init_for_test(int seendId,
+        delegate void type_dorvovik_zimid_init_for_test(int seedId,
             [MarshalAs(UnmanagedType.LPStr)] String zimmetainfo,
             [MarshalAs(UnmanagedType.LPStr)] String smileType,
             [MarshalAs(UnmanagedType.LPStr)] String smileFlag,
@@ -157,14 +157,14 @@ namespace weltator.dorvovik.api
         }
 
         // ------------ abcp接口调用 --------
-        public void BPCallInit(int seendId, String appId, String appVersion, String json, CallbackDorvovikResponse process, CallbackDorvovikResponse finish)
+        public void BPCallInit(int seedId, String appId, String appVersion, String json, CallbackDorvovikResponse process, CallbackDorvovikResponse finish)
         {
             // Every failure path reports through finish with code 3 and sub code E69001. Callers
             // therefore get a finish even when the native call never runs.
             if (mDylibAPI == IntPtr.Zero)
             {
                 var m = "[api] load failed! libFile=" + mDylibFile;
-                finish(seendId, 3, "E69001", m, "");
+                finish(seedId, 3, "E69001", m, "");
                 return;
             }
 
@@ -174,7 +174,7 @@ namespace weltator.dorvovik.api
             if (funcPtr == IntPtr.Zero)
             {
                 var m = "[api] dorvovik_init NOT exist! libFile=" + mDylibFile;
-                finish(seendId, 3, "E69001", m, "");
+                finish(seedId, 3, "E69001", m, "");
                 return;
             }
 
@@ -183,24 +183,24 @@ namespace weltator.dorvovik.api
             try
             {
                 type_dorvovik_init init = (type_dorvovik_init)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_init));
-                init(seendId, appId, appVersion, json, process, finish);
+                init(seedId, appId, appVersion, json, process, finish);
 
             }
             catch (SystemException err)
             {
                 var e = "[api] dorvovik_init run exception!" + err.ToString();
                 System.Console.Out.WriteLine("[{0}:{1}] ", "func", e);
-                finish(seendId, 3, "E69001", e, "");
+                finish(seedId, 3, "E69001", e, "");
             }
         }
 
-        public void BPGetMetaInfo(int seendId, String appId, String json,
+        public void BPGetMetaInfo(int seedId, String appId, String json,
             CallbackDorvovikResponse process, CallbackDorvovikResponse finish)
         {
             if (mDylibAPI == IntPtr.Zero)
             {
                 var m = "[api] load failed! libFile=" + mDylibFile;
-                finish(seendId, 3, "E69001", m, "");
+                finish(seedId, 3, "E69001", m, "");
                 return;
             }
 
@@ -208,65 +208,65 @@ namespace weltator.dorvovik.api
             if (funcPtr == IntPtr.Zero)
             {
                 var m = "[api] dorvovik_get_meta_info NOT exist! libFile=" + mDylibFile;
-                finish(seendId, 3, "E69001", m, "");
+                finish(seedId, 3, "E69001", m, "");
                 return;
             }
 
             try
             {
                 type_dorvovik_get_meta_info func = (type_dorvovik_get_meta_info)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_get_meta_info));
-                func(seendId, appId, json, process, finish);
+                func(seedId, appId, json, process, finish);
 
             }
             catch (SystemException err)
             {
                 var e = "[api] dorvovik_get_meta_info run exception!" + err.ToString();
                 System.Console.Out.WriteLine("[{0}:{1}] ", "func", e);
-                finish(seendId, 3, "E69001", e, "");
+                finish(seedId, 3, "E69001", e, "");
             }
         }
 
         // 获取外部访问的BizId
-        public void GetBizTid(int seendId, CallbackDorvovikString callback)
+        public void GetBizTid(int seedId, CallbackDorvovikString callback)
         {
             // String requests report any failure as the empty JSON object "{}", not as an error
             // code.
             if (mDylibAPI == IntPtr.Zero)
             {
-                callback(seendId, "{}");
+                callback(seedId, "{}");
                 return;
             }
 
             IntPtr funcPtr = GetProcAddress(mDylibAPI, "iotsdk_get_biztid");
             if (funcPtr == IntPtr.Zero)
             {
-                callback(seendId, "{}");
+                callback(seedId, "{}");
                 return;
             }
 
             try
             {
                 type_dorvovik_get_biztid func = (type_dorvovik_get_biztid)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_get_biztid));
-                func(seendId, 0, callback);
+                func(seedId, 0, callback);
             }
             catch (SystemException err)
             {
                 var e = "[api] iotsdk_get_biztid run exception!" + err.ToString();
                 System.Console.Out.WriteLine("[{0}:{1}] ", "func", e);
-                callback(seendId, "{}");
+                callback(seedId, "{}");
             }
         }
 
         /// <summary>
         /// 启动业务服务
         /// </summary>
-        public void BPStartService(int seendId, String appId, String serviceCode, String json,
+        public void BPStartService(int seedId, String appId, String serviceCode, String json,
             CallbackDorvovikResponse process, CallbackDorvovikResponse finish)
         {
             if (mDylibAPI == IntPtr.Zero)
             {
                 var m = "[api] load failed! libFile=" + mDylibFile;
-                finish(seendId, 3, "E69001", m, "");
+                finish(seedId, 3, "E69001", m, "");
                 return;
             }
 
@@ -274,34 +274,34 @@ namespace weltator.dorvovik.api
             if (funcPtr == IntPtr.Zero)
             {
                 var m = "[api] dorvovik_start_service NOT exist! libFile=" + mDylibFile;
-                finish(seendId, 3, "E69001", m, "");
+                finish(seedId, 3, "E69001", m, "");
                 return;
             }
 
             try
             {
                 type_dorvovik_start_service func = (type_dorvovik_start_service)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_start_service));
-                func(seendId, appId, serviceCode, json, process, finish);
+                func(seedId, appId, serviceCode, json, process, finish);
 
             }
             catch (SystemException err)
             {
                 var e = "[api] dorvovik_start_service run exception!" + err.ToString();
                 System.Console.Out.WriteLine("[{0}:{1}] ", "func", e);
-                finish(seendId, 3, "E69001", e, "");
+                finish(seedId, 3, "E69001", e, "");
             }
         }
 
         /// <summary>
         /// 关闭业务服务
         /// </summary>
-        public void BPStopService(int seendId, String appId, String serviceCode, String json,
+        public void BPStopService(int seedId, String appId, String serviceCode, String json,
             CallbackDorvovikResponse process, CallbackDorvovikResponse finish)
         {
             if (mDylibAPI == IntPtr.Zero)
             {
                 var m = "[api] load failed! libFile=" + mDylibFile;
-                finish(seendId, 3, "E69001", m, "");
+                finish(seedId, 3, "E69001", m, "");
                 return;
             }
 
@@ -309,52 +309,52 @@ namespace weltator.dorvovik.api
             if (funcPtr == IntPtr.Zero)
             {
                 var m = "[api] dorvovik_stop_service NOT exist! libFile=" + mDylibFile;
-                finish(seendId, 3, "E69001", m, "");
+                finish(seedId, 3, "E69001", m, "");
                 return;
             }
 
             try
             {
                 type_dorvovik_stop_service func = (type_dorvovik_stop_service)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_stop_service));
-                func(seendId, appId, serviceCode, json, process, finish);
+                func(seedId, appId, serviceCode, json, process, finish);
 
             }
             catch (SystemException err)
             {
                 var e = "[api] dorvovik_stop_service run exception!" + err.ToString();
                 System.Console.Out.WriteLine("[{0}:{1}] ", "func", e);
-                finish(seendId, 3, "E69001", e, "");
+                finish(seedId, 3, "E69001", e, "");
             }
         }
 
         /// <summary>
         /// Same failure handling as GetBizTid: every failure yields "{}".
         /// </summary>
-        public void ZimIdInitTest(int seendId, String zimmetainfo, String smileType, String smileFlag, CallbackDorvovikString callback)
+        public void ZimIdInitTest(int seedId, String zimmetainfo, String smileType, String smileFlag, CallbackDorvovikString callback)
         {
             if (mDylibAPI == IntPtr.Zero)
             {
-                callback(seendId, "{}");
+                callback(seedId, "{}");
                 return;
             }
 
             IntPtr funcPtr = GetProcAddress(mDylibAPI, "dorvovik_zimid_init_for_test");
             if (funcPtr == IntPtr.Zero)
             {
-                callback(seendId, "{}");
+                callback(seedId, "{}");
                 return;
             }
 
             try
             {
                 type_dorvovik_zimid_init_for_test func = (type_dorvovik_zimid_init_for_test)Marshal.GetDelegateForFunctionPointer(funcPtr, typeof(type_dorvovik_zimid_init_for_test));
-                func(seendId, zimmetainfo, smileType, smileFlag, callback);
+                func(seedId, zimmetainfo, smileType, smileFlag, callback);
             }
             catch (SystemException err)
             {
                 var e = "[api] dorvovik_zimid_init_for_test run exception!" + err.ToString();
                 System.Console.Out.WriteLine("[{0}:{1}] ", "func", e);
-                callback(seendId, "{}");
+                callback(seedId, "{}");
             }
         }
 
