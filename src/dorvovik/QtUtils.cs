@@ -386,18 +386,18 @@ namespace weltator.dorvovik
             };
 
             var paramStr = serviceParam.ToString(Newtonsoft.Json.Formatting.None);
-            DorvovikInvoke.CallbackResponse action2 = null;
+            DorvovikInvoke.CallbackResponse onFinish = null;
             // In verify-only mode the callback is empty, so action is never invoked and no ftoken
             // or barcode is stored.
             if (onlyVerify)
             {
-                action2 = (code, subCode, msg, result) =>
+                onFinish = (code, subCode, msg, result) =>
                 {
                 };
             }
             else
             {
-                action2 = (code, subCode, msg, result) =>
+                onFinish = (code, subCode, msg, result) =>
                 {
                     try
                     {
@@ -412,10 +412,10 @@ namespace weltator.dorvovik
                         // The reply is nested JSON: the outer object's "result" is a JSON string,
                         // and its "extInfo" is another JSON string holding code, subCode, ftoken
                         // and barCode.
-                        var jsonObj1 = JsonUtils.fromJson<JObject>(result, false);
-                        if (jsonObj1 != null && jsonObj1.ContainsKey("result"))
+                        var replyJson = JsonUtils.fromJson<JObject>(result, false);
+                        if (replyJson != null && replyJson.ContainsKey("result"))
                         {
-                            jsonObj = JsonUtils.fromJson<JObject>(jsonObj1["result"].ToString(), false);
+                            jsonObj = JsonUtils.fromJson<JObject>(replyJson["result"].ToString(), false);
                         }
 
                         if (jsonObj == null)
@@ -430,12 +430,12 @@ namespace weltator.dorvovik
                         var extInfoJson = JsonUtils.fromJson<JObject>(extInfoStr, false);
                         var initResult = extInfoJson.GetValue("code").Value<int>();
 
-                        var subCode1 = extInfoJson.GetValue("subCode").ToString();
+                        var extSubCode = extInfoJson.GetValue("subCode").ToString();
                         var subMsg = extInfoJson.GetValue("subMessage").ToString();
 
                         // Cancel codes are checked before the inner result code, so a cancel is
                         // reported as a cancel whatever that code is.
-                        if (IsCancel(subCode1))
+                        if (IsCancel(extSubCode))
                         {
                             action(false, "用户取消刷脸", "", "");
                             return;
@@ -453,7 +453,7 @@ namespace weltator.dorvovik
                             // The barcode is cached only for a scanned-barcode subCode.
                             // reportTradeCall uses the presence of this entry to pick the Barcode
                             // source.
-                            if (isScanBarcode(subCode1))
+                            if (isScanBarcode(extSubCode))
                             {
                                 mapNoBarcode.Put(no, barCode, KeyAlreadyExistAction.REPLACE);
                             }
@@ -487,7 +487,7 @@ namespace weltator.dorvovik
 
             try
             {
-                DorvovikInvoke.DorvovikStartService(appId, "BPaaSTemplatePosV1", paramStr, null, action2);
+                DorvovikInvoke.DorvovikStartService(appId, "BPaaSTemplatePosV1", paramStr, null, onFinish);
             }
             catch (Exception e)
             {
@@ -613,17 +613,17 @@ namespace weltator.dorvovik
         public void reportTradeCall(Order order, List<PayMethod> payMethodList)
         {
             if (!Enable()) return;
-            string str = "";
+            string payMethod = "";
             // The last entry of type 支付 wins. With none, payMethod is "" and the trade source
             // becomes Other.
             foreach (PayMethod m in payMethodList)
             {
                 if (m.type.Equals("支付"))
                 {
-                    str = m.name;
+                    payMethod = m.name;
                 }
             }
-            this.reportTradeCall(order, str);
+            this.reportTradeCall(order, payMethod);
         }
 
         public void reportTradeCall(Order order, string payMethod)
@@ -833,13 +833,13 @@ namespace weltator.dorvovik
                 // both entries' ranks.
                 Func<object, int> rank = o =>
                 {
-                    var newOne = (JObject)o;
-                    var s = newOne.GetValue("type")?.ToString();
-                    if (s != null && s.Equals("优惠"))
+                    var entry = (JObject)o;
+                    var type = entry.GetValue("type")?.ToString();
+                    if (type != null && type.Equals("优惠"))
                         return 10;
                     // 线下聚合支付方式
-                    var s1 = newOne.GetValue("name")?.ToString();
-                    if (s1 != null && (s1.Equals("支付宝支付") || s1.Equals("微信支付")))
+                    var name = entry.GetValue("name")?.ToString();
+                    if (name != null && (name.Equals("支付宝支付") || name.Equals("微信支付")))
                     {
                         return -10;
                     }
@@ -891,7 +891,7 @@ namespace weltator.dorvovik
                 var method = pm.type;
                 if (method.Equals("优惠"))
                 {
-                    var @object = new JObject
+                    var discount = new JObject
                     {
                         {
                             "amount", "￥" + DecimalUtils.Format(pm.price)
@@ -901,7 +901,7 @@ namespace weltator.dorvovik
                         }
                     };
 
-                    discountsList.Add(@object);
+                    discountsList.Add(discount);
                 } else if (method.Equals("支付"))
                 {
                     // 支付码
