@@ -532,12 +532,12 @@ namespace weltator.dorvovik
             {
                 try
                 {
-                    var failAction = "会员登录失败\n请联系收银员重试";
+                    var failMsg = "会员登录失败\n请联系收银员重试";
                     if (code != 1000)
                     {
                         // Every failure is thrown into the catch below so all of them share one
                         // path: log, toast the message, then action(false, msg, "").
-                        throw new Exception(failAction);
+                        throw new Exception(failMsg);
                     }
                     var json = JsonUtils.fromJson<JObject>(resultStr, false);
                     var resultSubCode = json.GetValue("subCode")?.Value<string>();
@@ -551,7 +551,7 @@ namespace weltator.dorvovik
                     // 开卡成功：用户开卡成功 10000
                     if (!(subResultCode == 1000 || subResultCode == 10000))
                     {
-                        throw new Exception(json?.GetValue("subMessage")?.ToString() ?? failAction);
+                        throw new Exception(json?.GetValue("subMessage")?.ToString() ?? failMsg);
                     }
                     var extInfo = json.GetValue("extInfo")?.ToString();
                     var extra = JObject.Parse(extInfo);
@@ -559,7 +559,7 @@ namespace weltator.dorvovik
                     // 判断是否有会员
                     if (!hasMemb)
                     {
-                        throw new Exception(failAction);
+                        throw new Exception(failMsg);
                     }
 
                     var memInf = JObject.Parse(extra.GetValue("memberInfo")?.ToString()??string.Empty);
@@ -576,25 +576,25 @@ namespace weltator.dorvovik
                     switch (loginType)
                     {
                         case "MEMBER_LOGIN":
-                            var successAction = "";
+                            var successMsg = "";
                             // Only a login shows a toast; a bind succeeds silently on the screen.
                             if (forLogin)
                             {
-                                successAction = "会员登录成功";
-                                this.toast(successAction);
+                                successMsg = "会员登录成功";
+                                this.toast(successMsg);
                             }
                             else
                             {
-                                successAction = "会员绑定成功";
+                                successMsg = "会员绑定成功";
                             }
-                            action(true, successAction, memNo);
+                            action(true, successMsg, memNo);
                             break;
                         case "MEMBER_OPEN_CARD":
                             this.toast("会员开卡成功");
                             action(true,"会员开卡成功", memNo);
                             break;
                         default:
-                            throw new Exception(failAction);
+                            throw new Exception(failMsg);
                     }
                 }
                 catch (Exception e)
