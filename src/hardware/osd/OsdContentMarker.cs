@@ -502,14 +502,14 @@ namespace weltator.hardware.osd
                 sb.Append(lineTxt);
             }
 
-            string line2 = "合计:" + format(Trim(totalOrgPrice));
+            string totalLine = "合计:" + format(Trim(totalOrgPrice));
             Staff user = Staff();
             if (user != null)
             {
-                line2 += "  收银员:" + user.no;
+                totalLine += "  收银员:" + user.no;
             }
 
-            EndLine(sb, line2, TextFormatUtil);
+            EndLine(sb, totalLine, TextFormatUtil);
             return sb.ToString();
         }
 

@@ -230,10 +230,10 @@ namespace weltator.hardware.printer.util
         /// </summary>
         public void print(string fontSize, string str, bool printLineFeed = true)
         {
-            var s = curFontSize;
+            var oldFontSize = curFontSize;
             setFontSize(fontSize);
             print(str, printLineFeed);
-            setFontSize(s);
+            setFontSize(oldFontSize);
         }
 
         public void AddRange(List<string[]> pd)

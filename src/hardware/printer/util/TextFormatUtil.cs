@@ -161,16 +161,16 @@ namespace weltator.hardware.printer.util
         /// </summary>
         private string subText(string showText, int holdSize)
         {
-            int beginIndex = 0;
+            int byteCount = 0;
             int endIndex = 0;
             int dotsSize = getBytesLength("..");
             for (int i = 0; i < showText.Length; i++)
             {
                 string intercept = showText.Substring(i, 1);
-                beginIndex += getBytesLength(intercept);
+                byteCount += getBytesLength(intercept);
                 endIndex = i;
 
-                if (beginIndex > holdSize - dotsSize)
+                if (byteCount > holdSize - dotsSize)
                 {
                     break;
                 }
@@ -182,17 +182,17 @@ namespace weltator.hardware.printer.util
 
         private static int getMaxLength(Object[] msgs)
         {
-            int maxIndex = 0;
+            int maxLength = 0;
             foreach (var msg in msgs)
             {
                 var msgLength = getBytesLength(msg.ToString());
-                if (msgLength > maxIndex)
+                if (msgLength > maxLength)
                 {
-                    maxIndex = msgLength;
+                    maxLength = msgLength;
                 }
             }
 
-            return maxIndex;
+            return maxLength;
         }
 
         /// <summary>
