@@ -30,7 +30,7 @@ namespace weltator.hardware.printer.util
 
         public const string TAG_SETSIZE = "TAG_SETSIZE";
 
-        public const string TAG_PALY_BUZZ = "TAG_PALY_BUZZ";
+        public const string TAG_PLAY_BUZZ = "TAG_PALY_BUZZ";
 
         public const string TAG_PAPERCUT = "TAG_PAPERCUT";
 
@@ -38,7 +38,7 @@ namespace weltator.hardware.printer.util
 
         public const string TAG_FEED_PAPERCUT = "TAG_FEED_PAPERCUT";
 
-        public const string TAG_PRINT_ADN_FEED_LINE = "TAG_PRINT_ADN_FEED_LINE";
+        public const string TAG_PRINT_AND_FEED_LINE = "TAG_PRINT_ADN_FEED_LINE";
 
         /// <summary>
         /// STAR and LINE are shared array instances, and the same instance is added each time.
@@ -200,7 +200,7 @@ namespace weltator.hardware.printer.util
         {
             printData.Add(new[]
             {
-                TAG_PALY_BUZZ,
+                TAG_PLAY_BUZZ,
                 printId.ToString()
             });
         }
