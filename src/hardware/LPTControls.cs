@@ -55,7 +55,7 @@ namespace weltator.hardware
             //dwShareMode:共享方式. 0为独占方式
             //lpSecurityAttributes:安全描述结构指针
             //hTemplateFile:模板文件句柄
-            iHandle = CreateFile(port, Convert.ToUInt32(1u << 30), 0, 0, 3, 0, Convert.ToInt32(0));
+            iHandle = CreateFile(port, 1u << 30, 0, 0, 3, 0, 0);
             // Creation disposition 3 is OPEN_EXISTING, so the port must already exist. With share
             // mode 0, a port held by another process also fails, and CreateFile returns -1.
             if (iHandle == -1)
