@@ -730,10 +730,8 @@ namespace weltator.dorvovik
             };
 
             var config = new JObject();
-            var bo = true;
-            var bo1 = true;
-            config.Add("isShowPosDefaultPayResult", bo);
-            config.Add("isOpenLoading", bo1);
+            config.Add("isShowPosDefaultPayResult", true);
+            config.Add("isOpenLoading", true);
             config.Add("timeout", 20);
 
             // payTrade and config go as JSON strings, and the page times out after 20.
@@ -822,8 +820,7 @@ namespace weltator.dorvovik
                 foreach (PayMethod pm in orderPayList)
                 {
                     var payload = new JObject();
-                    var valueOfM = pm.name;
-                    payload.Add("name", valueOfM);
+                    payload.Add("name", pm.name);
                     payload.Add("type", pm.type);
                     payload.Add("amount", DecimalUtils.parse2fen(pm.price));
                     paymentList.Add(payload);

@@ -78,8 +78,7 @@ namespace weltator.hardware
             {
                 throw new Exception("端口未打开!");
             }
-            bool printResult = WriteBt(bytes);
-            return printResult;
+            return WriteBt(bytes);
         }
 
         public bool WriteBt(byte[] mybyte)

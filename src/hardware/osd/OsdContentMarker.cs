@@ -547,9 +547,8 @@ namespace weltator.hardware.osd
 
         private static Staff Staff()
         {
-            Staff staff = ShopConfigUtils.get()
+            return ShopConfigUtils.get()
                 .GetCurStaff();
-            return staff;
         }
 
         private string ClearHangupOrderData(int size)

@@ -36,7 +36,7 @@ namespace weltator.hardware.osd
         {
             TaskManager.PostDelay(() =>
             {
-                bool ret = mOsd.init(ip);
+                mOsd.init(ip);
             }, 50, true);
         }
 

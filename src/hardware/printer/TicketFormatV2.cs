@@ -327,8 +327,7 @@ namespace weltator.hardware.printer
                 
                 printData.feedLine(2);
                 printData.paperCut();
-                var pd = printData.getPrintData();
-                return pd;
+                return printData.getPrintData();
             }
 
 

@@ -57,14 +57,12 @@ namespace weltator.hardware.printer.model
 
         public static Printer getInnerPrinter()
         {
-            var printer =
-                new Printer("usb打印机")
+            return new Printer("usb打印机")
                 {
                     type = "usb打印机",
                     //打印纸质大小，如果内接打印机修改里面纸张型号，要改这儿
                     spe = GlobalSetting.Get().DeviceSetting.PrintSpe
                 };
-            return printer;
         }
     }
 }

@@ -248,8 +248,6 @@ namespace weltator.hardware.printer.util
 
         private Bitmap scalingBitmap(int maxWidth)
         {
-            var num =
-                System.Windows.Media.Imaging.BitmapCreateOptions.IgnoreColorProfile;
             return null;
         }
 

@@ -81,7 +81,6 @@ namespace weltator.hardware.printer.util
 
         public static bool SendStringToPrinter(string szPrinterName, string szString)
         {
-            var num = szString.Length;
             var bytes = Global.TICKET_ENCODING.GetBytes(szString);
             // The buffer is sized from the encoded bytes, not from the string length, since one
             // character may encode to several bytes.

@@ -16,12 +16,11 @@ namespace weltator.hardware.printer.util
         /// <returns></returns>
         public Bitmap url2Bitmap(string text)
         {
-            var r = new BarcodeWriter
+            return new BarcodeWriter
             {
                 Format = BarcodeFormat.QR_CODE,
                 Options = new EncodingOptions {Height = 250, Width = 250}
             }.Write(text);
-            return r;
         }
 
         /// <summary>
@@ -30,7 +29,7 @@ namespace weltator.hardware.printer.util
         /// </summary>
         public Bitmap barcode2Bitmap(string content, bool showHri)
         {
-            var result = new BarcodeWriter
+            return new BarcodeWriter
             {
                 Format = BarcodeFormat.CODE_128,
                 Options = new EncodingOptions
@@ -41,8 +40,6 @@ namespace weltator.hardware.printer.util
                     Margin = 4
                 }
             }.Write(content);
-
-            return result;
         }
 
         /// <summary>
@@ -63,8 +60,7 @@ namespace weltator.hardware.printer.util
                 stream.Position = 0;
                 using (var read = new Bitmap(stream))
                 {
-                    var result = new Bitmap(read);
-                    return result;
+                    return new Bitmap(read);
                 }
             }
         }
